@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+using quadaRa.Core.Common;
+
+namespace quadaRa.Core.Converter
+{
+    public class BooleanNegationConverter : TwoWayConverter
+    {
+        #region Converter Methods
+
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Accepts a ReactiveProperty<bool> or a plain bool; any other type, including null,
+            // throws on the cast.
+            return value is ReactiveProperty<bool> reactiveValue ? !reactiveValue.Value : !(bool)value;
+        }
+
+        public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Passes the value back unchanged rather than negating it again.
+            return value;
+        }
+
+        #endregion
+    }
+}

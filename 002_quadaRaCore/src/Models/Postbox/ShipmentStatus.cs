@@ -1,0 +1,11 @@
+namespace quadaRa.Core.Models.Postbox
+{
+    /// <summary>
+    /// No member is 0, so default(ShipmentStatus) matches neither Delivered nor Removed.
+    /// </summary>
+    public enum ShipmentStatus
+    {
+        Delivered = 1,
+        Removed = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace quadaRa.Core.Services.Rtp
+{
+    public interface IRtpSender
+    {
+        void Send(byte[] data);
+    }
+}

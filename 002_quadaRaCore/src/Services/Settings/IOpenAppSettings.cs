@@ -1,0 +1,7 @@
+namespace quadaRa.Core.Services.Settings
+{
+    public interface IOpenAppSettings
+    {
+        void Open();
+    }
+}

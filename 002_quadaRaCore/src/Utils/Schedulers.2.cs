@@ -1,0 +1,19 @@
+using System.Reactive.Concurrency;
+
+namespace quadaRa.Core.Utils
+{
+    public enum CreateOn
+    {
+        TaskPool,
+        NewThread
+    }
+    /// <summary>
+    /// One place to get each scheduler, so they can be swapped in tests.
+    /// </summary>
+    public interface IKnowAllSchedulers
+    {
+        IScheduler UiScheduler { get; }
+        IScheduler NewThreadScheduler { get; }
+        IScheduler TaskPoolScheduler { get; }
+    }
+}
