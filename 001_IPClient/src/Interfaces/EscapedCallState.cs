@@ -12,6 +12,7 @@ namespace IPClient.Interfaces
 		/// Starts at one, so a zero value means no state is set.
 		/// </summary>
 		Unseen = 1,
-		Viewed = 2
+		Viewed = 2,
+		Seen = Viewed
 	}
 }

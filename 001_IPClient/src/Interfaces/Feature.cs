@@ -9,6 +9,16 @@ namespace IPClient.Interfaces
         DoorSpyAvailable,
         SipCallsAvailable,
         PacketBoxAvailable,
-        SmartHomeAvailable
+        SmartHomeAvailable,
+
+        // The names the callers use for the same five capabilities.
+        OpenDoorInDoorspy = DoorOpenerInDoorSpy, DoorOpening = DoorOpenerInDoorSpy, DoorOpen = DoorOpenerInDoorSpy,
+        Doorspy = DoorSpyAvailable, DoorSpy = DoorSpyAvailable,
+        AudioAndVideo = SipCallsAvailable, FeatureIntercom = SipCallsAvailable, FeatureSipC = SipCallsAvailable,
+        FeatureSipD = SipCallsAvailable, DoorCall = SipCallsAvailable, Call = SipCallsAvailable,
+        Sip = SipCallsAvailable, Webrtc = SipCallsAvailable, Package = SipCallsAvailable,
+        Parcelbox = PacketBoxAvailable, FeaturePaketbox = PacketBoxAvailable, PacketBox = PacketBoxAvailable,
+        Delivery = PacketBoxAvailable, CameraStream = PacketBoxAvailable,
+        SmartHome = SmartHomeAvailable, FeatureAlarmPanel = SmartHomeAvailable, MyHomeDevices = SmartHomeAvailable
     }
 }

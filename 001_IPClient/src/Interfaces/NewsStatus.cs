@@ -7,6 +7,7 @@ namespace IPClient.Interfaces
 	{
 		Unseen,
 		Seen,
-		Deleted
+		Deleted,
+		New = Unseen, Read = Seen, seen = Seen, deleted = Deleted
 	}
 }
