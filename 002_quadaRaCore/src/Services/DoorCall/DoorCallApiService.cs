@@ -38,7 +38,7 @@ namespace quadaRa.Core.Services.DoorCall
         public IObservable<List<IEscapedCall>> GetDoorCalls(int count, int page = 0)
         {
             return CallApiWithDoorCallAccount(x => x.IpclientCallLogGetAsync(count, page))
-                .Select(response => response.Select(x => EscapedCall.FromCallLogResponseInner(x)).ToList())
+                .Select(response => response.Select(x => EscapedCall.FromCallLogResponseInner(x)).ToList<IEscapedCall>())
                 .Do(calls =>
                 {
                     // The badge is set from this page only, so it counts unseen calls among the
