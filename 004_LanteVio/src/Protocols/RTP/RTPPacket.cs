@@ -38,7 +38,10 @@ namespace LanteVio.Protocols.RTP
             JPEG = 26,
             H261 = 31,
             MPV = 32,
-            H263 = 34
+            H263 = 34,
+
+            PCMU_8000kbit = PCMU,
+            Dynamic_FEC_2013 = 127
         }
 
         public byte Version { get; set; }

@@ -10,7 +10,9 @@ namespace LanteVio.Protocols.SIP
             Register = 0,
             Unregister = 1,
             UnregisterOther = 2,
-            FetchBindings = 3
+            FetchBindings = 3,
+            GetRegisterState = 4,
+            RegisterState = Register
         }
         public enum Callees
         {

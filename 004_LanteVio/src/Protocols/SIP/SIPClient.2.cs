@@ -1,5 +1,4 @@
 using LanteVio.Protocols.SDP;
-using LanteVio.Protocols.SIP.Security;
 using System;
 using System.IO;
 using System.Text;
@@ -32,7 +31,9 @@ namespace LanteVio.Protocols.SIP
             Notify,
             Info,
             Register,
-            Prack
+            Prack,
+            Unknown = Invalid,
+            Response = Invalid
         }
 
         /// <summary>
@@ -791,7 +792,7 @@ namespace LanteVio.Protocols.SIP
             Send(response);
         }
 
-        public void SendRinging(SIPMessage message, SDPPacket sdp)
+        public void SendRinging(SIPMessage message, SDPPacket sdp = null)
         {
             SIPMessage response = _RequestBuilder.BuildResponseTo(message, SIPStatus.Ringing);
             if (sdp != null)

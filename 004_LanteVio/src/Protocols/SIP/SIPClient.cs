@@ -22,6 +22,8 @@ namespace LanteVio.Protocols.SIP
 			Disconnected,
 			InvalidLogin,
 			Forbidden,
+			NotRegistered = Connecting,
+			ConnectionError = Forbidden,
 		}
 
 		public SIPEvents.LogLevels LogLevel { get; set; } = SIPEvents.LogLevels.Error;

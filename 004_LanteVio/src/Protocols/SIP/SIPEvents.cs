@@ -11,6 +11,8 @@ namespace LanteVio.Protocols.SIP
 		{
 			Unknwon,
 			CallCompletedElsewhere,
+			Normal = Unknwon,
+			NoReason = Unknwon,
 		}
 
 		public delegate void LogDelegate(string message, LogLevels level);
@@ -22,6 +24,10 @@ namespace LanteVio.Protocols.SIP
 			Warn,
 			Info,
 			Debug,
+			ERROR = Error,
+			WARN = Warn,
+			INFO = Info,
+			ALL = Debug,
 		}
 
 		public delegate void SipAcceptDelegate(SIPCallOutgoing call, SDPPacket sdp);
