@@ -28,6 +28,9 @@ namespace quadaRa.Core.Utils
                 case NextOn.UI: return observable.ObserveOn(Schedulers.UiScheduler);
                 case NextOn.TaskPool: return observable.ObserveOn(Schedulers.TaskPoolScheduler);
                 case NextOn.NewThread: return observable.ObserveOn(Schedulers.NewThreadScheduler);
+                case NextOn.CurrentThread: return observable.ObserveOn(Scheduler.CurrentThread);
+                case NextOn.BackgroundThread:
+                case NextOn.Background: return observable.ObserveOn(Schedulers.TaskPoolScheduler);
                 default: throw new ArgumentException($"unknown {nameof(NextOn)} value: {on}");
             }
         }
@@ -41,6 +44,7 @@ namespace quadaRa.Core.Utils
             {
                 case CreateOn.TaskPool: return observable.SubscribeOn(Schedulers.TaskPoolScheduler);
                 case CreateOn.NewThread: return observable.SubscribeOn(Schedulers.NewThreadScheduler);
+                case CreateOn.UiThread: return observable.SubscribeOn(Schedulers.UiScheduler);
                 default: throw new ArgumentException($"unknown {nameof(CreateOn)} value: {on}");
             }
         }
@@ -48,7 +52,7 @@ namespace quadaRa.Core.Utils
         /// <summary>
         /// Applies the subscribe scheduler first, then the delivery scheduler.
         /// </summary>
-        public static IObservable<T> Schedule<T>(this IObservable<T> observable, CreateOn on, NextOn non)
+        public static IObservable<T> Schedule<T>(this IObservable<T> observable, CreateOn on = CreateOn.TaskPool, NextOn non = NextOn.TaskPool)
         {
             return observable.Schedule(on).Schedule(non);
         }
@@ -57,7 +61,7 @@ namespace quadaRa.Core.Utils
         /// Runs the action on the chosen scheduler and passes its result or exception to the
         /// returned task.
         /// </summary>
-        public static Task Run<T>(Func<T> action, NextOn runOn)
+        public static Task Run<T>(Func<T> action, NextOn runOn = NextOn.TaskPool)
         {
             IScheduler scheduler = null;
             switch (runOn)
@@ -65,6 +69,9 @@ namespace quadaRa.Core.Utils
                 case NextOn.UI: scheduler = Schedulers.UiScheduler; break;
                 case NextOn.TaskPool: scheduler = Schedulers.TaskPoolScheduler; break;
                 case NextOn.NewThread: scheduler = Schedulers.NewThreadScheduler; break;
+                case NextOn.CurrentThread: scheduler = Scheduler.CurrentThread; break;
+                case NextOn.BackgroundThread:
+                case NextOn.Background: scheduler = Schedulers.TaskPoolScheduler; break;
             }
 
             var tcs = new TaskCompletionSource<T>();

@@ -47,5 +47,10 @@ namespace quadaRa.Core.Utils
             Array.Copy(arr, 0, result, toAdd.Length, arr.Length);
             return result;
         }
+
+        public static byte[] ExtendStart(this byte[] arr, params byte[] toAdd)
+        {
+            return ExtendStart<byte>(arr, toAdd);
+        }
     }
 }

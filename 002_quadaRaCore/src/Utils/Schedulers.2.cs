@@ -5,7 +5,18 @@ namespace quadaRa.Core.Utils
     public enum CreateOn
     {
         TaskPool,
-        NewThread
+        NewThread,
+        UiThread
+    }
+
+    public enum NextOn
+    {
+        UI,
+        TaskPool,
+        NewThread,
+        CurrentThread,
+        BackgroundThread,
+        Background
     }
     /// <summary>
     /// One place to get each scheduler, so they can be swapped in tests.

@@ -6,7 +6,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using MvvmCross;
 using quadaRa.Core.Common;
-using IDisposer = quadaRa.Core.Common.IDisposer;
+using IDisposer = quadaRa.Core.Utils.IDisposer;
 
 namespace quadaRa.Core.Utils
 {

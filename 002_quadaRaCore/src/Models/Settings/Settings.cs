@@ -57,8 +57,7 @@ namespace quadaRa.Core.Models.Settings
             var audio = CurrentAudioSettings.Compare(oldSettings.CurrentAudioSettings);
             var video = CurrentVideoSettings.Compare(oldSettings.CurrentVideoSettings);
 
-            // The section results are ORed so that several changed sections are all reported, for
-            // example General | Video gives 0x0A.
+            // The section results are ORed so that several changed sections are all reported.
             return (SettingsChanged)((long)account | (long)general | (long)audio | (long)video);
         }
 

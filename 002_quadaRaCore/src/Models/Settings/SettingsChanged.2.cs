@@ -11,6 +11,7 @@ namespace quadaRa.Core.Models.Settings
     {
         None                    = 0x0000_0000_0000_0000,
         Any                     = 0x0000_00FF_FFFF_FFFF,
+        All                     = Any,
 
         //Accounts
         Accounts                = 0x0000_0000_0000_00FF,
@@ -38,5 +39,14 @@ namespace quadaRa.Core.Models.Settings
 
         //Cached Settings
         Cached                  = 0x0000_00FF_0000_0000
+    }
+
+    public static class SettingsChangedExtensions
+    {
+        public static bool Has(this SettingsChanged settings, SettingsChanged mask)
+        {
+            // True when any bit of the mask is set.
+            return (settings & mask) != 0;
+        }
     }
 }

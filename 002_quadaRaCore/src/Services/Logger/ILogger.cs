@@ -14,18 +14,18 @@ namespace quadaRa.Core.Services.Logger
         void Initialize(System.Reflection.Assembly assembly, string assemblyName);
 
         void Log(string log,
-                 LogLevel logLevel = LogLevel.Info,
-                 string memberName = "",
-                 string filePath = "",
-                 int line = 0,
-                 LogCategory logCategory = LogCategory.Other);
+                 LogLevel level = LogLevel.Info,
+                 [System.Runtime.CompilerServices.CallerMemberName] string caller = null,
+                 [System.Runtime.CompilerServices.CallerFilePath] string filePath = null,
+                 [System.Runtime.CompilerServices.CallerLineNumber] int line = 0,
+                 LogCategory category = LogCategory.Other);
 
         void LogException(Exception ex,
                                 [System.Runtime.CompilerServices.CallerMemberName] string memberName = null,
                                 [System.Runtime.CompilerServices.CallerFilePath] string filePath = null,
                                 [System.Runtime.CompilerServices.CallerLineNumber] int line = 0,
                                 LogLevel logLevel = LogLevel.Error,
-                                LogCategory logCategory = LogCategory.Other);
+                                LogCategory category = LogCategory.Other);
 
         void DebugLog(string log,
                       TimeSpan? toastDisplayTime = null,
@@ -37,8 +37,6 @@ namespace quadaRa.Core.Services.Logger
                       [System.Runtime.CompilerServices.CallerLineNumber] int line = 0,
                       LogCategory logCategory = LogCategory.Other);
 
-#if DEBUG
         Task<System.IO.Stream> GetCompressedLogs();
-#endif
     }
 }

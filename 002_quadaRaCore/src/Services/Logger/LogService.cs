@@ -49,33 +49,33 @@ namespace quadaRa.Core.Services.Logger
         }
 
         public void Log(string log,
-                        LogLevel logLevel = LogLevel.Info,
-                        string memberName = null,
-                        string filePath = null,
-                        int line = 0,
-                        LogCategory logCategory = LogCategory.Other)
+                        LogLevel level = LogLevel.Info,
+                        [CallerMemberName] string caller = null,
+                        [CallerFilePath] string filePath = null,
+                        [CallerLineNumber] int line = 0,
+                        LogCategory category = LogCategory.Other)
         {
-            DoLog($"[{logCategory}]:{memberName}:{line} {log}", logLevel, logCategory);
+            DoLog($"[{category}]:{caller}:{line} {log}", level, category);
         }
 
         public void LogException(Exception ex,
-                                 string memberName = null,
-                                 string filePath = null,
-                                 int line = 0,
+                                 [CallerMemberName] string memberName = null,
+                                 [CallerFilePath] string filePath = null,
+                                 [CallerLineNumber] int line = 0,
                                  LogLevel logLevel = LogLevel.Error,
-                                 LogCategory logCategory = LogCategory.Other)
+                                 LogCategory category = LogCategory.Other)
         {
             if (ex == null)
             {
                 DoLog(
-                    $"[{logCategory}]:{memberName}:{line} called {nameof(LogException)} with NULL",
-                    LogLevel.Error, logCategory);
+                    $"[{category}]:{memberName}:{line} called {nameof(LogException)} with NULL",
+                    LogLevel.Error, category);
                 return;
             }
 
             DoLog(
-                $"[{logCategory}]:{memberName}:{line} {ex.GetType().FullName} : {ex.ToLongMessage()} \n {ex.StackTrace}",
-                logLevel, logCategory);
+                $"[{category}]:{memberName}:{line} {ex.GetType().FullName} : {ex.ToLongMessage()} \n {ex.StackTrace}",
+                logLevel, category);
         }
 
         private void DoLog(string log, LogLevel logLevel = LogLevel.Info,

@@ -88,10 +88,10 @@ namespace quadaRa.Core.Services.Rtp
             }
             catch (Exception e)
             {
-                _logger.Log($"RtpClient failed to dispose: {e.Message}", LogLevel.Info, logCategory: LogCategory.RTPInfo);
+                _logger.Log($"RtpClient failed to dispose: {e.Message}", LogLevel.Info, category: LogCategory.RTPInfo);
             }
 
-            _logger.Log("Disposed RtpClient", LogLevel.Info, logCategory: LogCategory.RTPInfo);
+            _logger.Log("Disposed RtpClient", LogLevel.Info, category: LogCategory.RTPInfo);
 
             // Set even when disposal threw, so a second call does nothing.
             _isDisposed = true;
@@ -173,7 +173,7 @@ namespace quadaRa.Core.Services.Rtp
                             },
                         err =>
                             {
-                                _logger.LogException(err, logLevel: LogLevel.Error, logCategory: LogCategory.RTPInfo);
+                                _logger.LogException(err, logLevel: LogLevel.Error, category: LogCategory.RTPInfo);
                             }).DependsOn(_videoSendDisposable);
             }
             else

@@ -84,7 +84,7 @@ namespace quadaRa.Core.Services.Rtp
                 .StartWith(0)
                 .TakeWhile(_ => !_audioOutputService.IsRunning)
                 .Do(_ =>
-                    _logger.Log("waiting for Audio Output to Startup", LogLevel.Debug, logCategory: LogCategory.RTPInfo))
+                    _logger.Log("waiting for Audio Output to Startup", LogLevel.Debug, category: LogCategory.RTPInfo))
                 .Subscribe(_ => _audioOutputService.PlayMulawPackets(new AudioReader(_rtpClient.ReceiveAudio)
                     .DependsOn(_receiveAudioDisposable)))
                 .DependsOn(_disposables);
@@ -100,12 +100,12 @@ namespace quadaRa.Core.Services.Rtp
             Observable.Interval(TimeSpan.FromSeconds(0.5), MvvmCross.Mvx.IoCProvider.Resolve<IKnowAllSchedulers>().TaskPoolScheduler)
                 .TakeWhile(_ => !_audioRecordingService.IsRunning)
                 .Do(_ =>
-                    _logger.Log("waiting for Audio Recording to Startup", LogLevel.Debug, logCategory: LogCategory.RTPInfo))
+                    _logger.Log("waiting for Audio Recording to Startup", LogLevel.Debug, category: LogCategory.RTPInfo))
                 .Subscribe(_ =>
                 {
                     _audioRecordingService.OnNewMulawPacket().TakeUntil(_onClose)
                         .Subscribe(_rtpClient.SendAudio,
-                            e => _logger.LogException(e, logLevel: LogLevel.Error, logCategory: LogCategory.RTPInfo))
+                            e => _logger.LogException(e, logLevel: LogLevel.Error, category: LogCategory.RTPInfo))
                         .DependsOn(_sendAudioDisposable);
                 })
                 .DependsOn(_disposables);
