@@ -73,7 +73,7 @@ namespace LanteVio.Protocols.SIP
 
 				indexBeg = _RemoteUri.LastIndexOf(':');
 
-				if (indexBeg >= 0)
+				if (indexBeg > 3) // index 3 is the colon of "sip:", not a port
 				{
 					_RemoteUri = _RemoteUri.Remove(indexBeg).Trim();
 				}

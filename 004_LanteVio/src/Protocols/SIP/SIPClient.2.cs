@@ -830,9 +830,10 @@ namespace LanteVio.Protocols.SIP
         public void SendAck(SIPMessage message, SIPMessage request)
         {
             // The ACK starts as a response copy of message, then its start line is replaced with
-            // an ACK to the original request's URI.
+            // an ACK to the original request's URI and its CSeq names ACK.
             SIPMessage response = _RequestBuilder.BuildResponseTo(message);
             response.SetCommand(SIPMessage.SIPCommand.Ack, request.Uri);
+            response.CSeq = message.CSeqID + " ACK";
             Send(response);
         }
 
