@@ -100,21 +100,28 @@ namespace quadaRa.Tests.LanteVio
             Assert.Equal(SIPClient.Status.Registered, client.CurrentStatus);
         }
 
+        private const string Dialog = "Via: SIP/2.0/TCP 127.0.0.1:5060;branch=z9hG4bK77\r\nFrom: <sip:door@127.0.0.1>;tag=d1\r\nTo: <sip:app@127.0.0.1>\r\nCall-ID: call-1\r\n";
+
+        /// <summary>The peer rings the client, which answers 100 and 180; returns the call that OnInvite gave.</summary>
+        private static SIPCallIncomming Ring(Peer peer, SIPClient client)
+        {
+            SIPCallIncomming call = null;
+            client.OnInvite += (incoming, offer) => { call = incoming; return null; };
+            peer.Write($"INVITE sip:app@127.0.0.1 SIP/2.0\r\n{Dialog}CSeq: 1 INVITE\r\nContact: <sip:door@127.0.0.1:5060;transport=tcp>\r\n"
+                + $"Content-Type: application/sdp\r\nContent-Length: {SdpAndH264Tests.Offer.Length}\r\n\r\n{SdpAndH264Tests.Offer}");
+            Assert.StartsWith("SIP/2.0 100 ", peer.Read().Start);
+            Assert.StartsWith("SIP/2.0 180 ", peer.Read().Start);
+            return call;
+        }
+
         [Fact]
         public void IncomingInviteIsRungAnsweredWithSdpAndEndedByBye()
         {
             using var peer = new Peer();
             using var client = Register(peer);
-            SIPCallIncomming call = null;
             SIPEvents.EndReason? endReason = null;
-            client.OnInvite += (incoming, offer) => { call = incoming; return null; };
             client.OnEnd += (ended, status, reason) => endReason = reason;
-
-            const string dialog = "Via: SIP/2.0/TCP 127.0.0.1:5060;branch=z9hG4bK77\r\nFrom: <sip:door@127.0.0.1>;tag=d1\r\nTo: <sip:app@127.0.0.1>\r\nCall-ID: call-1\r\n";
-            peer.Write($"INVITE sip:app@127.0.0.1 SIP/2.0\r\n{dialog}CSeq: 1 INVITE\r\nContact: <sip:door@127.0.0.1:5060;transport=tcp>\r\n"
-                + $"Content-Type: application/sdp\r\nContent-Length: {SdpAndH264Tests.Offer.Length}\r\n\r\n{SdpAndH264Tests.Offer}");
-            Assert.StartsWith("SIP/2.0 100 ", peer.Read().Start);
-            Assert.StartsWith("SIP/2.0 180 ", peer.Read().Start);
+            var call = Ring(peer, client);
 
             // A request is not also taken for a response: the next message is the 200, not a 481.
             call.Accept(SDPPacket.Parse(SdpAndH264Tests.Offer.Replace("7078", "4000")));
@@ -122,9 +129,26 @@ namespace quadaRa.Tests.LanteVio
             Assert.StartsWith("SIP/2.0 200 ", ok.Start);
             Assert.Equal(4000, SDPPacket.Parse(ok.Body).FindULawAudioPort());
 
-            peer.Write($"BYE sip:app@127.0.0.1 SIP/2.0\r\n{dialog.Replace("<sip:app@127.0.0.1>", Peer.Header(ok.Headers, "To"))}CSeq: 2 BYE\r\nContent-Length: 0\r\n\r\n");
+            peer.Write($"BYE sip:app@127.0.0.1 SIP/2.0\r\n{Dialog.Replace("<sip:app@127.0.0.1>", Peer.Header(ok.Headers, "To"))}CSeq: 2 BYE\r\nContent-Length: 0\r\n\r\n");
             Assert.StartsWith("SIP/2.0 200 ", peer.Read().Start);
             Assert.True(SpinWait.SpinUntil(() => endReason == SIPEvents.EndReason.Normal, 5000));
+        }
+
+        [Fact]
+        public void IncomingInviteCancelledElsewhereIsTerminated()
+        {
+            using var peer = new Peer();
+            using var client = Register(peer);
+            SIPEvents.EndReason? endReason = null;
+            client.OnEnd += (ended, status, reason) => endReason = reason;
+            Ring(peer, client);
+
+            peer.Write($"CANCEL sip:app@127.0.0.1 SIP/2.0\r\n{Dialog}CSeq: 1 CANCEL\r\nReason: SIP;cause=200;text=\"Call completed elsewhere\"\r\nContent-Length: 0\r\n\r\n");
+            Assert.Equal("1 CANCEL", Peer.Header(peer.Read().Headers, "CSeq"));
+            var terminated = peer.Read();
+            Assert.StartsWith("SIP/2.0 487 ", terminated.Start);
+            Assert.Equal("1 INVITE", Peer.Header(terminated.Headers, "CSeq"));
+            Assert.True(SpinWait.SpinUntil(() => endReason == SIPEvents.EndReason.CallCompletedElsewhere, 5000));
         }
 
         [Fact]

@@ -96,14 +96,14 @@ namespace LanteVio.Protocols.SDP
 
         /// <summary>
         /// A media section of another kind than audio or video, or with another transport than
-        /// RTP/AVP, is skipped with its a= lines.
+        /// RTP/AVP, is skipped with its a= lines. A missing body gives an empty description.
         /// </summary>
         public static SDPPacket Parse(string text)
         {
             var sdp = new SDPPacket();
             MediaAttribute media = null;
             bool inMedia = false;
-            foreach (var line in text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var line in (text ?? "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (line.Length < 2 || line[1] != '=')
                     continue;

@@ -819,7 +819,10 @@ namespace LanteVio.Protocols.SIP
 
         public void SendRequestCancelled(SIPMessage message)
         {
-            Send(_RequestBuilder.BuildResponseTo(message, SIPStatus.RequestTerminated));
+            // Answers the cancelled INVITE, which has the CANCEL's CSeq number.
+            SIPMessage response = _RequestBuilder.BuildResponseTo(message, SIPStatus.RequestTerminated);
+            response.CSeq = message.CSeqID + " INVITE";
+            Send(response);
         }
 
         public void SendServiceUnavailable(SIPMessage message)
