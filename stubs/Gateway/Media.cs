@@ -1,0 +1,467 @@
+// Stand-in for the gateway device's door station media: its camera (a synthetic H.264 stream of
+// SPS, PPS and I_PCM slices sent as RTP, large NAL units fragmented into FU-A as a camera does, and
+// PNG snapshots), its loudspeaker/microphone (a PCMU tone over RTP, the app's audio written to WAV).
+// RTP goes to 127.0.0.1 only.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Gateway
+{
+    public static class Media
+    {
+        public const int VideoWidth = 176, VideoHeight = 144, H264PayloadType = 99;
+        private const int MaxRtpPayload = 1200;
+
+        // ---- audio ----
+
+        /// <summary>A two-tone chime at 8 kHz, 16 bit; variant shifts the pitch a little.</summary>
+        public static short[] Tone(double seconds, int variant = 0)
+        {
+            var samples = new short[(int)(seconds * 8000)];
+            for (var i = 0; i < samples.Length; i++)
+                samples[i] = ToneSample(i, variant);
+            return samples;
+        }
+
+        public static short ToneSample(long i, int variant)
+        {
+            var t = i / 8000.0;
+            var frequency = (t % 1.0 < 0.5 ? 660 : 550) + 10 * (variant % 5);
+            var envelope = 1.0 - (t % 0.5) * 1.2;
+            return (short)(8000 * envelope * Math.Sin(2 * Math.PI * frequency * t));
+        }
+
+        public static byte MuLawEncode(short sample)
+        {
+            const int bias = 0x84, clip = 32635;
+            int pcm = sample;
+            var sign = pcm < 0 ? 0x80 : 0;
+            if (sign != 0) pcm = -pcm;
+            if (pcm > clip) pcm = clip;
+            pcm += bias;
+            var exponent = 7;
+            for (var mask = 0x4000; (pcm & mask) == 0 && exponent > 0; exponent--, mask >>= 1) { }
+            var mantissa = (pcm >> (exponent + 3)) & 0x0F;
+            return (byte)~(sign | (exponent << 4) | mantissa);
+        }
+
+        public static short MuLawDecode(byte value)
+        {
+            int u = ~value;
+            var t = (((u & 0x0F) << 3) + 0x84) << ((u & 0x70) >> 4);
+            return (short)((u & 0x80) != 0 ? 0x84 - t : t - 0x84);
+        }
+
+        public static byte[] Wav(short[] samples)
+        {
+            var stream = new MemoryStream();
+            using (var writer = new WavWriter(stream, true))
+                writer.Write(samples, 0, samples.Length);
+            return stream.ToArray();
+        }
+
+        /// <summary>Writes 8 kHz 16-bit mono PCM; the sizes in the header are set on Dispose.</summary>
+        public class WavWriter : IDisposable
+        {
+            private readonly Stream _stream;
+            private readonly bool _leaveOpen;
+            private int _dataBytes;
+
+            public WavWriter(Stream stream, bool leaveOpen = false)
+            {
+                _stream = stream;
+                _leaveOpen = leaveOpen;
+                WriteHeader();
+            }
+
+            public void Write(short[] samples, int offset, int count)
+            {
+                lock (_stream)
+                {
+                    for (var i = offset; i < offset + count; i++)
+                    {
+                        _stream.WriteByte((byte)samples[i]);
+                        _stream.WriteByte((byte)(samples[i] >> 8));
+                    }
+                    _dataBytes += count * 2;
+                }
+            }
+
+            private void WriteHeader()
+            {
+                var w = new BinaryWriter(_stream, Encoding.ASCII, true);
+                _stream.Position = 0;
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + _dataBytes);
+                w.Write(Encoding.ASCII.GetBytes("WAVEfmt ")); w.Write(16);
+                w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(_dataBytes);
+                w.Flush();
+            }
+
+            public void Dispose()
+            {
+                lock (_stream)
+                {
+                    WriteHeader();
+                    _stream.Position = _stream.Length;
+                    if (!_leaveOpen) _stream.Dispose();
+                }
+            }
+        }
+
+        // ---- pictures ----
+
+        /// <summary>A 320x240 PNG snapshot of the camera: a door in a wall, lit differently per call and time.</summary>
+        public static byte[] Picture(string camera, DateTime time, int seed)
+        {
+            const int width = 320, height = 240;
+            var raw = new byte[(width * 3 + 1) * height];
+            var hue = (camera.GetHashCode() & 0x3F) + seed * 23 + time.Second;
+            for (var y = 0; y < height; y++)
+            {
+                var row = y * (width * 3 + 1);
+                for (var x = 0; x < width; x++)
+                {
+                    var door = x > 120 && x < 200 && y > 50;
+                    var light = 255 - Math.Abs(x - 160) / 2 - y / 4;
+                    var p = row + 1 + x * 3;
+                    raw[p] = (byte)(door ? 90 + hue % 60 : light * 3 / 4);
+                    raw[p + 1] = (byte)(door ? 50 : light * 2 / 3);
+                    raw[p + 2] = (byte)(door ? 30 : (light + hue) % 200);
+                }
+            }
+
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            var header = new byte[13];
+            PutInt(header, 0, width); PutInt(header, 4, height);
+            header[8] = 8; header[9] = 2;
+            Chunk(png, "IHDR", header);
+            var compressed = new MemoryStream();
+            using (var z = new ZLibStream(compressed, CompressionLevel.Fastest, true))
+                z.Write(raw);
+            Chunk(png, "IDAT", compressed.ToArray());
+            Chunk(png, "IEND", Array.Empty<byte>());
+            return png.ToArray();
+        }
+
+        private static void Chunk(Stream png, string type, byte[] data)
+        {
+            var buffer = new byte[data.Length + 12];
+            PutInt(buffer, 0, data.Length);
+            Encoding.ASCII.GetBytes(type).CopyTo(buffer, 4);
+            data.CopyTo(buffer, 8);
+            PutInt(buffer, data.Length + 8, (int)Crc32(buffer, 4, data.Length + 4));
+            png.Write(buffer);
+        }
+
+        private static uint Crc32(byte[] data, int offset, int count)
+        {
+            var crc = 0xFFFFFFFFu;
+            for (var i = offset; i < offset + count; i++)
+            {
+                crc ^= data[i];
+                for (var k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+            }
+            return ~crc;
+        }
+
+        private static void PutInt(byte[] buffer, int offset, int value)
+        {
+            buffer[offset] = (byte)(value >> 24); buffer[offset + 1] = (byte)(value >> 16);
+            buffer[offset + 2] = (byte)(value >> 8); buffer[offset + 3] = (byte)value;
+        }
+
+        // ---- H.264 ----
+
+        private class BitWriter
+        {
+            private readonly List<byte> _bytes = new List<byte>();
+            private int _bit;
+
+            public bool Aligned => _bit == 0;
+
+            public void Bits(uint value, int count)
+            {
+                for (var i = count - 1; i >= 0; i--)
+                {
+                    if (_bit == 0) _bytes.Add(0);
+                    if (((value >> i) & 1) != 0) _bytes[_bytes.Count - 1] |= (byte)(0x80 >> _bit);
+                    _bit = (_bit + 1) % 8;
+                }
+            }
+
+            public void Ue(uint value)
+            {
+                var v = value + 1;
+                var length = 0;
+                for (var t = v; t > 1; t >>= 1) length++;
+                Bits(0, length);
+                Bits(v, length + 1);
+            }
+
+            public void Se(int value) => Ue(value <= 0 ? (uint)(-2 * value) : (uint)(2 * value - 1));
+
+            public void Trailing()
+            {
+                Bits(1, 1);
+                while (_bit != 0) Bits(0, 1);
+            }
+
+            public byte[] ToArray() => _bytes.ToArray();
+        }
+
+        /// <summary>Header byte plus the payload with emulation prevention bytes.</summary>
+        private static byte[] Nal(int refIdc, int type, byte[] rbsp)
+        {
+            var nal = new List<byte>(rbsp.Length + rbsp.Length / 64 + 1) { (byte)((refIdc << 5) | type) };
+            var zeros = 0;
+            foreach (var b in rbsp)
+            {
+                if (zeros >= 2 && b <= 3)
+                {
+                    nal.Add(3);
+                    zeros = 0;
+                }
+                nal.Add(b);
+                zeros = b == 0 ? zeros + 1 : 0;
+            }
+            return nal.ToArray();
+        }
+
+        /// <summary>Baseline profile, level 1.0, QCIF, picture order count type 2.</summary>
+        public static byte[] Sps()
+        {
+            var w = new BitWriter();
+            w.Bits(66, 8); w.Bits(0xC0, 8); w.Bits(10, 8);
+            w.Ue(0); w.Ue(0); w.Ue(2); w.Ue(1); w.Bits(0, 1);
+            w.Ue(VideoWidth / 16 - 1); w.Ue(VideoHeight / 16 - 1);
+            w.Bits(1, 1); w.Bits(1, 1); w.Bits(0, 1); w.Bits(0, 1);
+            w.Trailing();
+            return Nal(3, 7, w.ToArray());
+        }
+
+        public static byte[] Pps()
+        {
+            var w = new BitWriter();
+            w.Ue(0); w.Ue(0); w.Bits(0, 1); w.Bits(0, 1); w.Ue(0); w.Ue(0); w.Ue(0);
+            w.Bits(0, 1); w.Bits(0, 2); w.Se(0); w.Se(0); w.Se(0);
+            w.Bits(1, 1); w.Bits(0, 1); w.Bits(0, 1);
+            w.Trailing();
+            return Nal(3, 8, w.ToArray());
+        }
+
+        /// <summary>An IDR slice of I_PCM macroblocks: a lit wall with a bar that moves with the frame number.</summary>
+        public static byte[] IdrSlice(int frame)
+        {
+            var w = new BitWriter();
+            w.Ue(0); w.Ue(7); w.Ue(0); w.Bits(0, 4); w.Ue((uint)(frame & 0xFFFF));
+            w.Bits(0, 1); w.Bits(0, 1); w.Se(0); w.Ue(1);
+            var bar = frame * 4 % VideoWidth;
+            for (var my = 0; my < VideoHeight / 16; my++)
+                for (var mx = 0; mx < VideoWidth / 16; mx++)
+                {
+                    w.Ue(25);
+                    while (!w.Aligned) w.Bits(0, 1);
+                    for (var y = 0; y < 16; y++)
+                        for (var x = 0; x < 16; x++)
+                        {
+                            var px = mx * 16 + x;
+                            var py = my * 16 + y;
+                            w.Bits((uint)(Math.Abs(px - bar) < 8 ? 220 : 40 + (px + py) / 3), 8);
+                        }
+                    for (var i = 0; i < 128; i++)
+                        w.Bits((uint)(i < 64 ? 110 + my * 2 : 140 + mx), 8);
+                }
+            w.Trailing();
+            return Nal(3, 5, w.ToArray());
+        }
+
+        /// <summary>The RTP payloads of one NAL unit: itself, or FU-A fragments when it is too large.</summary>
+        public static IEnumerable<byte[]> Packetize(byte[] nal)
+        {
+            if (nal.Length <= MaxRtpPayload)
+            {
+                yield return nal;
+                yield break;
+            }
+
+            for (var offset = 1; offset < nal.Length; offset += MaxRtpPayload - 2)
+            {
+                var length = Math.Min(MaxRtpPayload - 2, nal.Length - offset);
+                var fragment = new byte[length + 2];
+                fragment[0] = (byte)((nal[0] & 0xE0) | 28);
+                fragment[1] = (byte)((offset == 1 ? 0x80 : 0) | (offset + length == nal.Length ? 0x40 : 0) | (nal[0] & 0x1F));
+                Array.Copy(nal, offset, fragment, 2, length);
+                yield return fragment;
+            }
+        }
+    }
+
+    /// <summary>One RTP stream to one receiver on 127.0.0.1.</summary>
+    public class RtpStream
+    {
+        private readonly UdpClient _socket;
+        private readonly IPEndPoint _to;
+        private readonly byte _payloadType;
+        private readonly uint _ssrc;
+        private ushort _sequence = (ushort)Random.Shared.Next();
+
+        public RtpStream(UdpClient socket, IPEndPoint to, int payloadType, uint ssrc)
+        {
+            if (!IPAddress.IsLoopback(to.Address))
+                throw new InvalidOperationException($"refusing to send RTP to {to}: only 127.0.0.1 is allowed");
+            _socket = socket;
+            _to = to;
+            _payloadType = (byte)payloadType;
+            _ssrc = ssrc;
+        }
+
+        public void Send(byte[] payload, uint timestamp, bool marker)
+        {
+            var packet = new byte[12 + payload.Length];
+            packet[0] = 0x80;
+            packet[1] = (byte)((marker ? 0x80 : 0) | _payloadType);
+            packet[2] = (byte)(_sequence >> 8); packet[3] = (byte)_sequence;
+            packet[4] = (byte)(timestamp >> 24); packet[5] = (byte)(timestamp >> 16); packet[6] = (byte)(timestamp >> 8); packet[7] = (byte)timestamp;
+            packet[8] = (byte)(_ssrc >> 24); packet[9] = (byte)(_ssrc >> 16); packet[10] = (byte)(_ssrc >> 8); packet[11] = (byte)_ssrc;
+            payload.CopyTo(packet, 12);
+            _sequence++;
+            _socket.Send(packet, packet.Length, _to);
+        }
+    }
+
+    /// <summary>
+    /// The door station's side of one call: an audio and a video socket on 127.0.0.1, a tone and a
+    /// video stream sent to the app, and the app's audio written to a WAV file.
+    /// </summary>
+    public class MediaSession : IDisposable
+    {
+        private readonly UdpClient _audio = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        private readonly UdpClient _video = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _videoCts, _audioCts;
+        private Media.WavWriter _recording;
+
+        public int AudioPort => ((IPEndPoint)_audio.Client.LocalEndPoint).Port;
+        public int VideoPort => ((IPEndPoint)_video.Client.LocalEndPoint).Port;
+        public uint AudioSsrc { get; } = (uint)Random.Shared.Next();
+        public uint VideoSsrc { get; } = (uint)Random.Shared.Next();
+
+        /// <summary>The SDP of this side: PCMU audio (sendrecv) and H.264 video (sendonly).</summary>
+        public string Sdp(string sessionName, bool audio = true, bool video = true)
+        {
+            var id = DateTime.UtcNow.Ticks % 1000000000;
+            var sdp = $"v=0\r\no=gateway {id} {id} IN IP4 127.0.0.1\r\ns={sessionName}\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\n";
+            if (audio)
+                sdp += $"m=audio {AudioPort} RTP/AVP 0\r\na=rtpmap:0 PCMU/8000\r\na=sendrecv\r\n";
+            if (video)
+                sdp += $"m=video {VideoPort} RTP/AVP {Media.H264PayloadType}\r\na=rtpmap:{Media.H264PayloadType} H264/90000\r\n" +
+                       $"a=fmtp:{Media.H264PayloadType} packetization-mode=1;profile-level-id=42C00A\r\na=sendonly\r\n";
+            return sdp;
+        }
+
+        public void SendVideo(IPEndPoint to)
+        {
+            var stream = new RtpStream(_video, to, Media.H264PayloadType, VideoSsrc);
+            _videoCts?.Cancel();
+            _videoCts = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token);
+            var token = _videoCts.Token;
+            Program.Log($"video: H.264 to {to}");
+            Paced(200, token, frame =>
+            {
+                var timestamp = (uint)(frame * 18000);
+                stream.Send(Media.Sps(), timestamp, false);
+                stream.Send(Media.Pps(), timestamp, false);
+                var fragments = new List<byte[]>(Media.Packetize(Media.IdrSlice(frame)));
+                for (var i = 0; i < fragments.Count; i++)
+                    stream.Send(fragments[i], timestamp, i == fragments.Count - 1);
+            });
+        }
+
+        public void SendAudio(IPEndPoint to)
+        {
+            var stream = new RtpStream(_audio, to, 0, AudioSsrc);
+            _audioCts?.Cancel();
+            _audioCts = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token);
+            Program.Log($"audio: PCMU tone to {to}");
+            Paced(20, _audioCts.Token, packet =>
+            {
+                var payload = new byte[160];
+                for (var i = 0; i < 160; i++)
+                    payload[i] = Media.MuLawEncode(Media.ToneSample(packet * 160L + i, 0));
+                stream.Send(payload, (uint)(packet * 160), packet == 0);
+            });
+        }
+
+        /// <summary>Writes every PCMU packet that arrives on the audio socket to a WAV file.</summary>
+        public void Record(string wavPath)
+        {
+            _recording = new Media.WavWriter(File.Create(wavPath));
+            var token = _cts.Token;
+            Program.Log($"audio: recording the app's audio to {wavPath}");
+            new Thread(() =>
+            {
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                while (!token.IsCancellationRequested)
+                {
+                    try
+                    {
+                        var packet = _audio.Receive(ref from);
+                        if (packet.Length <= 12 || (packet[1] & 0x7F) != 0) continue;
+                        var start = 12 + (packet[0] & 0x0F) * 4;
+                        var samples = new short[Math.Max(0, packet.Length - start)];
+                        for (var i = 0; i < samples.Length; i++)
+                            samples[i] = Media.MuLawDecode(packet[start + i]);
+                        _recording.Write(samples, 0, samples.Length);
+                    }
+                    catch (Exception)
+                    {
+                        if (token.IsCancellationRequested) return;
+                    }
+                }
+            }) { IsBackground = true, Name = "RTP record" }.Start();
+        }
+
+        public void StopVideo() => _videoCts?.Cancel();
+
+        private static void Paced(int periodMs, CancellationToken token, Action<int> tick)
+        {
+            new Thread(() =>
+            {
+                var clock = Stopwatch.StartNew();
+                for (var n = 0; !token.IsCancellationRequested; n++)
+                {
+                    try
+                    {
+                        tick(n);
+                    }
+                    catch (Exception e)
+                    {
+                        Program.Log("RTP send stopped: " + e.Message);
+                        return;
+                    }
+                    var wait = (n + 1) * periodMs - (int)clock.ElapsedMilliseconds;
+                    if (wait > 0) token.WaitHandle.WaitOne(wait);
+                }
+            }) { IsBackground = true, Name = "RTP send" }.Start();
+        }
+
+        public void Dispose()
+        {
+            _cts.Cancel();
+            _audio.Close();
+            _video.Close();
+            _recording?.Dispose();
+            _recording = null;
+        }
+    }
+}
