@@ -1,0 +1,8 @@
+namespace quadaRa.Core.Views
+{
+    public enum SwitchButtonSelection
+    {
+        Left,
+        Right
+    }
+}
