@@ -79,17 +79,25 @@ namespace quadaRa.Tests.LanteVio
         private static SIPClient Register(Peer peer)
         {
             var client = new SIPClient("127.0.0.1", peer.Port, "app", "secret") { Enabled = true };
-            peer.Accept();
-            var register = peer.Read();
-            Assert.StartsWith("REGISTER sip:127.0.0.1 ", register.Start);
-            peer.Reply(register, "401 Unauthorized", "WWW-Authenticate: Digest realm=\"door\", nonce=\"4f2a\", algorithm=MD5\r\n");
+            try
+            {
+                peer.Accept();
+                var register = peer.Read();
+                Assert.StartsWith("REGISTER sip:127.0.0.1 ", register.Start);
+                peer.Reply(register, "401 Unauthorized", "WWW-Authenticate: Digest realm=\"door\", nonce=\"4f2a\", algorithm=MD5\r\n");
 
-            var authorized = peer.Read();
-            string expected = Md5(Md5("app:door:secret") + ":4f2a:" + Md5("REGISTER:sip:127.0.0.1"));
-            bool valid = Peer.Header(authorized.Headers, "Authorization")?.Contains($"response=\"{expected}\"") == true;
-            peer.Reply(authorized, valid ? "200 OK" : "401 Unauthorized");
-            SpinWait.SpinUntil(() => client.CurrentStatus == SIPClient.Status.Registered, 5000);
-            return client;
+                var authorized = peer.Read();
+                string expected = Md5(Md5("app:door:secret") + ":4f2a:" + Md5("REGISTER:sip:127.0.0.1"));
+                bool valid = Peer.Header(authorized.Headers, "Authorization")?.Contains($"response=\"{expected}\"") == true;
+                peer.Reply(authorized, valid ? "200 OK" : "401 Unauthorized");
+                SpinWait.SpinUntil(() => client.CurrentStatus == SIPClient.Status.Registered, 5000);
+                return client;
+            }
+            catch
+            {
+                client.Dispose(); // its threads would otherwise keep the test run alive
+                throw;
+            }
         }
 
         [Fact]
