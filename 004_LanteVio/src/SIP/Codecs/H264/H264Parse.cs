@@ -17,7 +17,7 @@ namespace LanteVio.SIP.Codecs.H264
             NALTypeFUA = 28
         }
 
-        public static NalUnitTypes GetNalUnitType(byte header)
+        internal static NalUnitTypes GetNalUnitType(byte header)
         {
             return (NalUnitTypes)(header & 0x1F);
         }
