@@ -446,7 +446,7 @@ namespace Gateway
                     }
                     catch (Exception e)
                     {
-                        Program.Log("RTP send stopped: " + e.Message);
+                        if (!token.IsCancellationRequested) Program.Log("RTP send stopped: " + e.Message);
                         return;
                     }
                     var wait = (n + 1) * periodMs - (int)clock.ElapsedMilliseconds;

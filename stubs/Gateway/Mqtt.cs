@@ -57,6 +57,8 @@ namespace Gateway
                     var path = topic.Substring(0, topic.Length - "/command".Length);
                     var value = e.ApplicationMessage.ConvertPayloadToString();
                     Program.Log($"MQTT: command {value} for {path} from {e.ClientId}");
+                    // the device keeps the state, retained on the event topic; a stale retained command would contradict it
+                    e.ApplicationMessage.Retain = false;
                     _ = Set(path, value);
                 }
                 return Task.CompletedTask;
