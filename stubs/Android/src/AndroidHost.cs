@@ -1,0 +1,45 @@
+// Stand-in only (no Android counterpart): the settings of the stand-in device that the phone program
+// (or a test) fills before the app starts. Each defaults to an environment variable.
+using System;
+using System.IO;
+
+namespace Android
+{
+    /// <summary>
+    /// Where the stand-in device keeps the app's files and where its microphone listens.
+    /// </summary>
+    public static class AndroidHost
+    {
+        static string _dataFolder = Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
+
+        /// <summary>
+        /// The app's data folder (files/, shared_prefs/, sound/, logcat.txt). ANDROID_DATA_DIR, else
+        /// quadaRa-android under the temp folder, kept between runs like a phone's storage.
+        /// </summary>
+        public static string DataFolder
+        {
+            get => _dataFolder ??= Path.Combine(Path.GetTempPath(), "quadaRa-android");
+            set => _dataFolder = value;
+        }
+
+        /// <summary>
+        /// The app's assets (what Context.Assets reads): ANDROID_ASSETS_DIR, else none.
+        /// </summary>
+        public static string AssetsFolder { get; set; } = Environment.GetEnvironmentVariable("ANDROID_ASSETS_DIR");
+
+        /// <summary>
+        /// A WAV file the microphone (AudioRecord) plays into the app: ANDROID_MIC_WAV, else silence.
+        /// </summary>
+        public static string MicrophoneWav { get; set; } = Environment.GetEnvironmentVariable("ANDROID_MIC_WAV");
+
+        /// <summary>
+        /// Returns the named folder under DataFolder, created when missing.
+        /// </summary>
+        internal static string Folder(string name)
+        {
+            var path = Path.Combine(DataFolder, name);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+}

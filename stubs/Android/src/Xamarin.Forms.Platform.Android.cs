@@ -1,0 +1,230 @@
+// Stand-in for Xamarin.Forms.Platform.Android (the Android platform of Xamarin.Forms, not served for
+// net10.0): Forms.Init, ExportRendererAttribute, the renderer bases (VisualElementRenderer,
+// ViewRenderer, SliderRenderer, ListViewRenderer) that hand a Forms element to a native view and
+// attach its platform effects, PlatformEffect, ElementChangedEventArgs, ColorExtensions.ToAndroid and
+// FormsEditText.
+using System;
+using System.ComponentModel;
+using Android.Content;
+using Android.OS;
+using Android.Widget;
+using AView = Android.Views.View;
+using AViewGroup = Android.Views.ViewGroup;
+
+namespace Xamarin.Forms
+{
+    /// <summary>
+    /// Starts Xamarin.Forms on the device.
+    /// </summary>
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        internal static Context Context { get; private set; }
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+            Context = activity;
+            IsInitialized = true;
+        }
+    }
+
+    /// <summary>
+    /// Registers a renderer type for a Forms element type.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+
+        public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals) { }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public static class ColorExtensions
+    {
+        public static global::Android.Graphics.Color ToAndroid(this Color self)
+        {
+            byte Channel(double value) => (byte)Math.Round(Math.Clamp(value, 0, 1) * 255);
+            return new global::Android.Graphics.Color(Channel(self.R), Channel(self.G), Channel(self.B), Channel(self.A));
+        }
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+
+        public TElement NewElement { get; }
+    }
+
+    public class VisualElementChangedEventArgs : ElementChangedEventArgs<VisualElement>
+    {
+        public VisualElementChangedEventArgs(VisualElement oldElement, VisualElement newElement) : base(oldElement, newElement) { }
+    }
+
+    public interface IVisualElementRenderer : IDisposable
+    {
+        VisualElement Element { get; }
+
+        AView View { get; }
+
+        event EventHandler<VisualElementChangedEventArgs> ElementChanged;
+
+        void SetElement(VisualElement element);
+    }
+
+    /// <summary>
+    /// A platform effect: attached to the native control (Control) and its renderer (Container).
+    /// </summary>
+    public abstract class PlatformEffect : PlatformEffect<AViewGroup, AView>
+    {
+    }
+
+    /// <summary>
+    /// Shows a Forms element as native views: hands the element on through OnElementChanged and
+    /// attaches the element's platform effects to the native control.
+    /// </summary>
+    public abstract class VisualElementRenderer<TElement> : AViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
+    {
+        protected VisualElementRenderer(Context context) : base(context) { }
+
+        public TElement Element { get; private set; }
+
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        public AView View => this;
+
+        public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
+
+        internal virtual AView EffectControl => this;
+
+        void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
+
+        public void SetElement(TElement element)
+        {
+            var oldElement = Element;
+            if (oldElement != null)
+            {
+                oldElement.PropertyChanged -= OnElementPropertyChanged;
+                ((IElementController)oldElement).EffectControlProvider = null;
+            }
+            Element = element;
+            if (element != null) element.PropertyChanged += OnElementPropertyChanged;
+            OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+            if (element != null) ((IElementController)element).EffectControlProvider = this;
+        }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) =>
+            ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement, e.NewElement));
+
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+
+        void IEffectControlProvider.RegisterEffect(Effect effect)
+        {
+            if (effect is PlatformEffect platformEffect)
+            {
+                platformEffect.SetContainer(this);
+                platformEffect.SetControl(EffectControl);
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+            {
+                Element.PropertyChanged -= OnElementPropertyChanged;
+                ((IElementController)Element).EffectControlProvider = null;
+            }
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>
+    /// A renderer whose element is shown by one native view, the Control.
+    /// </summary>
+    public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
+    {
+        protected ViewRenderer(Context context) : base(context) { }
+
+        public TNativeView Control { get; private set; }
+
+        internal override AView EffectControl => Control;
+
+        protected void SetNativeControl(TNativeView control)
+        {
+            if (Control != null) RemoveView(Control);
+            Control = control;
+            if (control != null) AddView(control);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) Control?.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>
+    /// Shows a Slider as a SeekBar of 0..1000 and moves the slider's value with it.
+    /// </summary>
+    public class SliderRenderer : ViewRenderer<Slider, SeekBar>
+    {
+        const int Steps = 1000;
+
+        public SliderRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Slider> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null) return;
+            if (Control == null)
+            {
+                var seekBar = new SeekBar(Context) { Max = Steps };
+                seekBar.ProgressChanged += (s, args) =>
+                {
+                    if (args.FromUser && Element != null)
+                        Element.Value = Element.Minimum + (Element.Maximum - Element.Minimum) * args.Progress / Steps;
+                };
+                SetNativeControl(seekBar);
+            }
+            UpdateProgress();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == Slider.ValueProperty.PropertyName || e.PropertyName == Slider.MinimumProperty.PropertyName || e.PropertyName == Slider.MaximumProperty.PropertyName)
+                UpdateProgress();
+        }
+
+        void UpdateProgress()
+        {
+            var range = Element.Maximum - Element.Minimum;
+            Control.Progress = range <= 0 ? 0 : (int)((Element.Value - Element.Minimum) / range * Steps);
+        }
+    }
+
+    public class ListViewRenderer : ViewRenderer<ListView, global::Android.Widget.ListView>
+    {
+        public ListViewRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null && e.NewElement != null) SetNativeControl(new global::Android.Widget.ListView(Context));
+        }
+    }
+
+    public class FormsEditText : EditText
+    {
+        public FormsEditText(Context context) : base(context) { }
+    }
+}
