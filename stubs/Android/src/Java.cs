@@ -333,10 +333,9 @@ namespace Java.IO
 namespace Java.Interop
 {
     /// <summary>
-    /// JavaCast: a checked cast between bound types.
+    /// Nothing of Java.Interop is called; 003 only imports the namespace.
     /// </summary>
-    public static class JavaObjectExtensions
+    static class JavaInterop
     {
-        public static T JavaCast<T>(this Java.Lang.Object instance) where T : class => (T)(object)instance;
     }
 }

@@ -228,3 +228,13 @@ namespace Xamarin.Forms.Platform.Android
         public FormsEditText(Context context) : base(context) { }
     }
 }
+
+namespace Xamarin.Forms.Platform.Android.AppCompat
+{
+    /// <summary>
+    /// Nothing of the AppCompat renderers is called; 003 only imports the namespace.
+    /// </summary>
+    static class AppCompatRenderers
+    {
+    }
+}
