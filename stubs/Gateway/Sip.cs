@@ -449,7 +449,7 @@ namespace Gateway
         {
             lock (_lock)
             {
-                if (_call == null || !IPAddress.TryParse(ip, out var address) || !IPAddress.IsLoopback(address))
+                if (_call == null || !IPAddress.TryParse(ip, out var address) || !IPAddress.IsLoopback(address = address.MapToIPv4()))
                     return null;
                 _call.Media.SendVideo(new IPEndPoint(address, port));
                 return _call.Media.Sdp("Early media", audio: false);
@@ -580,8 +580,8 @@ namespace Gateway
             string media = null;
             foreach (var line in (sdp ?? "").Split('\n').Select(l => l.Trim()))
             {
-                if (line.StartsWith("c=IN IP4 ", StringComparison.Ordinal))
-                    IPAddress.TryParse(line.Substring(9).Split('/')[0], out address);
+                if (line.StartsWith("c=IN IP", StringComparison.Ordinal) && IPAddress.TryParse(line.Substring(9).Split('/')[0], out address))
+                    address = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
                 else if (line.StartsWith("m=", StringComparison.Ordinal))
                 {
                     var parts = line.Substring(2).Split(' ');
