@@ -5,10 +5,10 @@ using Xamarin.Forms;
 namespace quadaRa.Core.Views
 {
     /// <summary>
-    /// Round button with an icon and an optional text below it. A tap flips IsToggled and runs
-    /// ToggleCommand with the new state when one is set, then runs Command. Without a background
-    /// image a white circle is drawn; an empty name draws no background. Names may carry a "res:"
-    /// prefix for an app resource.
+    /// Round button with an icon and an optional text below it. A tap runs ToggleCommand with the
+    /// opposite of IsToggled when one is set (the bound view model then reports the new state
+    /// through IsToggled), then runs Command. Without a background image a white circle is drawn;
+    /// an empty name draws no background. Names may carry a "res:" prefix for an app resource.
     /// </summary>
     public class RoundButton : TouchableContentView
     {
@@ -24,7 +24,7 @@ namespace quadaRa.Core.Views
         public static readonly BindableProperty IconMarginProperty = Create(nameof(IconMargin), typeof(Thickness), default(Thickness));
 
         public static readonly BindableProperty IsToggledProperty =
-            BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(RoundButton), false, BindingMode.TwoWay,
+            BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(RoundButton), false,
                 propertyChanged: (bindable, oldValue, newValue) => ((RoundButton)bindable).Refresh());
 
         public static readonly BindableProperty ToggleCommandProperty =
@@ -84,10 +84,9 @@ namespace quadaRa.Core.Views
 
         protected override void OnTapped()
         {
-            if (ToggleCommand != null)
+            if (ToggleCommand?.CanExecute(!IsToggled) == true)
             {
-                IsToggled = !IsToggled;
-                ToggleCommand.Execute(IsToggled);
+                ToggleCommand.Execute(!IsToggled);
             }
 
             base.OnTapped();
