@@ -1,17 +1,25 @@
 // Stand-in for the gateway device's REST API (and the vendor cloud's demo-account call), served
-// by HttpListener on http://127.0.0.1:<HttpPort> under /api/v1 (a gateway) and /v1 (the demo
-// host), with the JSON of the IPClient models. Credentials are checked with Basic: a request
+// by the framework's Kestrel on 127.0.0.1, HTTP on <HttpPort> and HTTPS (self-signed) on
+// <HttpsPort>, under /api/v1 (a gateway) and /v1 (the demo host), with the JSON of the IPClient
+// models. Credentials are checked with Basic: a request
 // without them is challenged, a wrong user or password gets 401. /status, password reset and the
 // demo account work without credentials, as before a login.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using IPClient.Model;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
 namespace Gateway
@@ -52,26 +60,42 @@ namespace Gateway
             _ssdp = ssdp;
         }
 
+        /// <summary>
+        /// Kestrel on 127.0.0.1: HTTP on HttpPort, and HTTPS on HttpsPort with a self-signed
+        /// certificate made at start. Any Host header is taken (an address typed in the app, a demo host).
+        /// </summary>
         public void Start()
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{_settings.HttpPort}/");
-            listener.Start();
-            Task.Run(async () =>
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.ConfigureKestrel(kestrel =>
             {
-                while (true)
-                {
-                    var context = await listener.GetContextAsync();
-                    _ = Task.Run(() => Serve(context));
-                }
+                kestrel.Listen(IPAddress.Loopback, _settings.HttpPort);
+                if (_settings.HttpsPort > 0)
+                    kestrel.Listen(IPAddress.Loopback, _settings.HttpsPort, listen => listen.UseHttps(Certificate()));
             });
+            var app = builder.Build();
+            app.Run(Serve);
+            app.StartAsync().Wait();
         }
 
-        private async Task Serve(HttpListenerContext context)
+        private static X509Certificate2 Certificate()
+        {
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=quadaRa gateway stand-in", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddIpAddress(IPAddress.Loopback);
+            names.AddDnsName("localhost");
+            request.CertificateExtensions.Add(names.Build());
+            using var made = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+            return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
+        }
+
+        private async Task Serve(HttpContext context)
         {
             var request = context.Request;
             var response = context.Response;
-            var path = request.Url.AbsolutePath.TrimEnd('/');
+            var path = request.Path.Value.TrimEnd('/');
             foreach (var prefix in new[] { "/api/v1", "/v1" })
                 if (path.StartsWith(prefix + "/", StringComparison.OrdinalIgnoreCase))
                 {
@@ -79,25 +103,26 @@ namespace Gateway
                     break;
                 }
 
-            var route = $"{request.HttpMethod} {path.ToLowerInvariant()}";
+            var route = $"{request.Method} {path.ToLowerInvariant()}";
             var status = 200;
             object result;
             try
             {
                 string body;
-                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                using (var reader = new StreamReader(request.Body, Encoding.UTF8))
                     body = await reader.ReadToEndAsync();
 
-                var user = User(request);
+                var authorization = request.Headers.Authorization.ToString();
+                var user = User(authorization);
                 var anonymous = route is "GET /status" or "POST /ipclient/account/resetpassword"
                     or "POST /ipclient/demo/createaccount" or "GET /description.xml";
                 if (user == null && !anonymous)
                 {
-                    response.AddHeader("WWW-Authenticate", "Basic realm=\"gateway\"");
-                    throw new HttpError(401, request.Headers["Authorization"] == null ? "credentials required" : "wrong user or password");
+                    response.Headers.WWWAuthenticate = "Basic realm=\"gateway\"";
+                    throw new HttpError(401, authorization.Length == 0 ? "credentials required" : "wrong user or password");
                 }
 
-                result = Route(route, path, request, body, user);
+                result = Route(route, path, request.Method, request.Host.Host, HttpUtility.ParseQueryString(request.QueryString.Value ?? ""), body, user);
             }
             catch (HttpError e)
             {
@@ -115,18 +140,16 @@ namespace Gateway
                 ? new Raw { Bytes = Array.Empty<byte>(), ContentType = "application/json" }
                 : new Raw { Bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result, Json)), ContentType = "application/json" });
             response.ContentType = raw.ContentType;
-            response.ContentLength64 = raw.Bytes.Length;
-            await response.OutputStream.WriteAsync(raw.Bytes);
-            response.Close();
+            response.ContentLength = raw.Bytes.Length;
+            await response.Body.WriteAsync(raw.Bytes);
             if (route != "GET /status")
-                Program.Log($"REST {request.HttpMethod} {request.Url.PathAndQuery} -> {status}");
+                Program.Log($"REST {request.Method} {request.Path}{request.QueryString} -> {status}");
         }
 
         /// <summary>The user of a valid Basic Authorization header, else null.</summary>
-        private string User(HttpListenerRequest request)
+        private string User(string header)
         {
-            var header = request.Headers["Authorization"];
-            if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+            if ( !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
                 return null;
             try
             {
@@ -142,9 +165,8 @@ namespace Gateway
         private static T Body<T>(string body) =>
             JsonConvert.DeserializeObject<T>(body, Json) ?? throw new HttpError(400, "a JSON body is required");
 
-        private object Route(string route, string path, HttpListenerRequest request, string body, string user)
+        private object Route(string route, string path, string method, string host, NameValueCollection query, string body, string user)
         {
-            var query = request.QueryString;
             var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
 
             switch (route)
@@ -162,7 +184,7 @@ namespace Gateway
                         ExternalAddress = "127.0.0.1",
                         MacAddress = "02:00:00:00:00:01",
                         UnitId = "1",
-                        DemoMode = request.Url.Host.StartsWith("demo", StringComparison.OrdinalIgnoreCase)
+                        DemoMode = host.StartsWith("demo", StringComparison.OrdinalIgnoreCase)
                     };
 
                 case "GET /ipclient/feature":
@@ -369,7 +391,7 @@ namespace Gateway
                     Deliverer deliverer;
                     lock (_state.Lock)
                         deliverer = _state.Deliverers.FirstOrDefault(d => d.Id == itemId) ?? throw new HttpError(404, $"no deliverer {itemId}");
-                    switch (request.HttpMethod, segments.Length > 5 ? segments[5].ToLowerInvariant() : null)
+                    switch (method, segments.Length > 5 ? segments[5].ToLowerInvariant() : null)
                     {
                         case ("PUT", null):
                             var payload = Body<Deliverer>(body);
@@ -395,7 +417,7 @@ namespace Gateway
                             return deliverer;
                     }
                 }
-                else if (segments[3].Equals("shipmentTest", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "PUT"
+                else if (segments[3].Equals("shipmentTest", StringComparison.OrdinalIgnoreCase) && method == "PUT"
                          && segments.Length == 6 && segments[5].Equals("removed", StringComparison.OrdinalIgnoreCase))
                 {
                     Shipment shipment;
@@ -412,7 +434,7 @@ namespace Gateway
                 }
             }
 
-            if (segments.Length == 2 && segments[0] == "files" && request.HttpMethod == "GET")
+            if (segments.Length == 2 && segments[0] == "files" && method == "GET")
                 return ServeFile(segments[1]);
 
             throw new HttpError(404, $"no operation {route}");

@@ -18,6 +18,9 @@ namespace Gateway
         /// <summary>Port of the REST API (base paths /api/v1 and /v1), the files and description.xml.</summary>
         public int HttpPort { get; set; } = 8080;
 
+        /// <summary>Port of the same API over HTTPS (self-signed certificate); 0 turns it off.</summary>
+        public int HttpsPort { get; set; } = 8443;
+
         /// <summary>Port of the SIP registrar and door station (plain TCP).</summary>
         public int SipPort { get; set; } = 5060;
 
