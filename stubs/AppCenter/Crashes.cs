@@ -67,7 +67,9 @@ namespace Microsoft.AppCenter.Crashes
 
         public static event EventHandler<SendingErrorReportEventArgs> SendingErrorReport;
 
+#pragma warning disable CS0067 // never raised: no report is ever sent
         public static event EventHandler<SentErrorReportEventArgs> SentErrorReport;
+#pragma warning restore CS0067
 
         public static event EventHandler<FailedToSendErrorReportEventArgs> FailedToSendErrorReport;
 

@@ -238,3 +238,55 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
     {
     }
 }
+
+namespace Xamarin.Forms.Platform.Android
+{
+    /// <summary>
+    /// An activity hosting a Forms application: it makes the application current and tells it when
+    /// the app starts, goes to sleep (paused) and resumes; back goes to the application's pages first.
+    /// </summary>
+    public class FormsAppCompatActivity : global::Android.App.Activity
+    {
+        Application _application;
+        bool _started;
+        bool _asleep;
+
+        internal System.Reflection.Assembly ResourceAssembly { get; set; }
+
+        protected void LoadApplication(Application application)
+        {
+            _application = application ?? throw new ArgumentNullException(nameof(application));
+            Application.Current = application;
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (_application == null || _started) return;
+            _started = true;
+            _application.SendStart();
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            if (_application == null) return;
+            _asleep = true;
+            _application.SendSleep();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (_application == null || !_asleep) return;
+            _asleep = false;
+            _application.SendResume();
+        }
+
+        public override void OnBackPressed()
+        {
+            if (_application?.MainPage?.SendBackButtonPressed() == true) return;
+            base.OnBackPressed();
+        }
+    }
+}
