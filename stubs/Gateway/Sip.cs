@@ -274,7 +274,7 @@ namespace Gateway
                 fields.TryGetValue("uri", out var uri);
                 fields.TryGetValue("response", out var response);
                 bool knownNonce;
-                lock (_lock) knownNonce = nonce != null && _nonces.Contains(nonce);
+                lock (_lock) knownNonce = nonce != null && _nonces.Remove(nonce);
                 if (knownNonce && user != null && _settings.UserPasswords.TryGetValue(user, out var password))
                 {
                     var ha1 = Md5($"{user}:{Realm}:{password}");

@@ -117,6 +117,8 @@ namespace Gateway
         /// <summary>An unanswered call leaves a mailbox message: the visitor's recording, as WAV.</summary>
         public void AddMailbox(CallLogResponseInner entry)
         {
+            lock (Lock)
+                if (!CallLog.Contains(entry)) return;
             var name = $"call-{entry.Id}.wav";
             File.WriteAllBytes(Path.Combine(_settings.DataDir, name), Media.Wav(Media.Tone(3, entry.Id ?? 1)));
             lock (Lock)
