@@ -80,9 +80,8 @@ namespace quadaRa.Core
         };
 
         /// <summary>
-        /// Every registration sits in one try block, so a throw part way through leaves every later
-        /// service unregistered and no custom start set. The error goes only to the console because
-        /// the logger may not be resolvable yet.
+        /// Every registration sits in one try block. A failure is written to the console, because
+        /// the logger may not be resolvable yet, and then rethrown so that it cannot pass unseen.
         /// </summary>
         public override void Initialize()
         {
@@ -176,6 +175,7 @@ namespace quadaRa.Core
             catch (Exception ex)
             {
                 Console.WriteLine($"Error in CoreApp.Initialize(): {ex.ToLongMessage()}\n{ex.StackTrace}");
+                throw;
             }
         }
 

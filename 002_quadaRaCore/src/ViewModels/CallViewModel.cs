@@ -294,6 +294,22 @@ namespace quadaRa.Core.ViewModels
                 .DependsOn(ViewModelLifeTime);
         }
 
+        /// <summary>
+        /// Collects the gateway's extra triggers (door and light have their own buttons) into one
+        /// list and publishes it for the three extra buttons.
+        /// </summary>
+        private void GetExtraCommands()
+        {
+            _callControlService.GetTriggers()
+                .Aggregate(new List<ITrigger>(), (l, x) =>
+                {
+                    l.Add(x);
+                    return l;
+                })
+                .Subscribe(_onNewTriggers.OnNext, err => _logger.LogException(err, category: LogCategory.Network))
+                .DependsOn(ViewModelLifeTime);
+        }
+
         private void UpdateListOfExtraCommands()
         {
             // The subject starts with null, so WhereNotNull holds back the property-changed events

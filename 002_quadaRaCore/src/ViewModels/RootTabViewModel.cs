@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using CoreApp;
+using static quadaRa.Core.CoreApp;
 using IPClient.Interfaces;
 using MvvmCross;
 using MvvmCross.Base;

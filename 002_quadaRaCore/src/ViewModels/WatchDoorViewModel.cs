@@ -131,7 +131,7 @@ namespace quadaRa.Core.ViewModels
 
             // Aggregate collects the whole trigger stream into one list and emits it only on
             // completion, so the buttons are filled once rather than once per trigger.
-            _doorCallApi.GetTriggers()
+            _callControlService.GetTriggers()
                 .Aggregate(new List<ITrigger>(), (l, x) =>
                 {
                     l.Add(x);
@@ -145,9 +145,9 @@ namespace quadaRa.Core.ViewModels
                     _logger.LogException(err, category: LogCategory.Network);
                 });
 
-            // DoorOpened is confirmation from the call control service, separate from the OpenDoor
+            // OnOpenDoor is confirmation from the call control service, separate from the OpenDoor
             // request below, so success feedback appears only when that confirmation arrives.
-            _callControlService.DoorOpened
+            _callControlService.OnOpenDoor()
                 .ObserveOn(SynchronizationContext.Current)
                 .Subscribe(a =>
                 {
@@ -269,7 +269,7 @@ namespace quadaRa.Core.ViewModels
                                 TimeSpan.FromSeconds(2)));
                     });
 
-            _callControlService.LightSwitched
+            _callControlService.OnLightToggled()
                 .ObserveOn(SynchronizationContext.Current)
                 .Subscribe(a =>
                 {
@@ -362,7 +362,7 @@ namespace quadaRa.Core.ViewModels
         #endregion
 
         /// <summary>
-        /// A light failure is only logged; success feedback comes from the LightSwitched
+        /// A light failure is only logged; success feedback comes from the OnLightToggled
         /// subscription.
         /// </summary>
         private async Task OnLightTriggered()

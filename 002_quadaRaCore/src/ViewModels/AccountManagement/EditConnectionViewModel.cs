@@ -11,7 +11,7 @@ using quadaRa.Core.Services.Api;
 using quadaRa.Core.Services.Config;
 using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Utils;
-using CoreApp;
+using static quadaRa.Core.CoreApp;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

@@ -13,7 +13,7 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
-using CoreApp = quadaRa.Core.App;
+using CoreApp = quadaRa.Core.CoreApp;
 using quadaRa.Core.Common;
 using quadaRa.Core.Messages;
 using quadaRa.Core.Models.Logger;

@@ -1,0 +1,11 @@
+namespace quadaRa.Core.ViewModels.Config
+{
+    /// <summary>
+    /// The volume that a slider of the sound settings changes.
+    /// </summary>
+    public enum VolumeType
+    {
+        TalkVolume,
+        BellVolume
+    }
+}
