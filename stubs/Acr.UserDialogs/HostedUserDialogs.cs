@@ -8,6 +8,8 @@ namespace Acr.UserDialogs
 {
     public class HostedUserDialogs : IUserDialogs
     {
+        private CancellationTokenSource _loading;
+
         public IDisposable Toast(ToastConfig config)
         {
             var dismiss = new CancellationTokenSource();
@@ -97,7 +99,7 @@ namespace Acr.UserDialogs
             {
                 if (!loading.IsCancellationRequested)
                     t.Result.ShowLoading(title, maskType);
-            }, TaskContinuationOptions.OnlyOnRanToCompletion);
+            }, TaskContinuationOptions.OnlyOnRanToCompletion | TaskContinuationOptions.ExecuteSynchronously);
         }
 
         public void HideLoading()
@@ -105,8 +107,6 @@ namespace Acr.UserDialogs
             Interlocked.Exchange(ref _loading, null)?.Cancel();
             UserDialogs.Host?.HideLoading();
         }
-
-        private CancellationTokenSource _loading;
 
         private static async Task<IUserDialogsHost> WaitForHost(CancellationToken token)
         {
