@@ -23,14 +23,22 @@ namespace Android
         }
 
         /// <summary>
-        /// The app's assets (what Context.Assets reads): ANDROID_ASSETS_DIR, else none.
+        /// The app's assets (what Context.Assets reads): ANDROID_ASSETS_DIR, else the Assets folder
+        /// next to the program (the app's build copies its assets there), else none.
         /// </summary>
-        public static string AssetsFolder { get; set; } = Environment.GetEnvironmentVariable("ANDROID_ASSETS_DIR");
+        public static string AssetsFolder { get; set; } = Environment.GetEnvironmentVariable("ANDROID_ASSETS_DIR")
+            ?? (Directory.Exists(Path.Combine(AppContext.BaseDirectory, "Assets")) ? Path.Combine(AppContext.BaseDirectory, "Assets") : null);
 
         /// <summary>
         /// A WAV file the microphone (AudioRecord) plays into the app: ANDROID_MIC_WAV, else silence.
         /// </summary>
         public static string MicrophoneWav { get; set; } = Environment.GetEnvironmentVariable("ANDROID_MIC_WAV");
+
+        /// <summary>
+        /// The port on 127.0.0.1 where the phone takes push messages (the push cloud stand-in posts
+        /// them to /push): ANDROID_PUSH_PORT, else 8091. The push token names it after its last ':'.
+        /// </summary>
+        public static int PushPort { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("ANDROID_PUSH_PORT"), out var port) ? port : 8091;
 
         /// <summary>
         /// Returns the named folder under DataFolder, created when missing.

@@ -1,12 +1,17 @@
 // Stand-in for the Firebase and Google Play services bindings that 003_quadaRaDroid calls:
 // Firebase.FirebaseApp, Firebase.Messaging (FirebaseMessaging with the device's token,
 // FirebaseMessagingService, RemoteMessage), Android.Gms.Tasks.Task and its awaiter in
-// Android.Gms.Extensions. A plain stand-in of the push cloud: the token is made on this device and
-// kept in the data folder; FirebaseMessaging.Deliver hands a message to the app as a push would.
+// Android.Gms.Extensions. A plain stand-in of the push cloud's phone end: once Firebase is
+// initialized the phone takes pushes as HTTP POSTs of {"to": token, "data": {...}} to
+// http://127.0.0.1:<AndroidHost.PushPort>/push and hands each to the app's messaging service. The
+// token is made on this device, kept in the data folder, and ends in ":<port>".
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text.Json;
+using System.Threading;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Android.App;
@@ -21,7 +26,15 @@ namespace Firebase
 
         public static FirebaseApp Instance { get; private set; }
 
-        public static FirebaseApp InitializeApp(Context context) => Instance ??= new FirebaseApp();
+        public static FirebaseApp InitializeApp(Context context)
+        {
+            lock (typeof(FirebaseApp))
+            {
+                if (Instance != null) return Instance;
+                Messaging.FirebaseMessaging.StartReceiving();
+                return Instance = new FirebaseApp();
+            }
+        }
     }
 }
 
@@ -79,9 +92,49 @@ namespace Firebase.Messaging
                 var path = Path.Combine(Android.AndroidHost.Folder(""), "fcm_token");
                 if (!File.Exists(path))
                     File.WriteAllText(path, Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_'));
-                return (Java.Lang.Object)new Java.Lang.String(File.ReadAllText(path).Trim());
+                return (Java.Lang.Object)new Java.Lang.String(File.ReadAllText(path).Trim() + ":" + Android.AndroidHost.PushPort);
             }
         }));
+
+        /// <summary>
+        /// Takes the pushes posted to http://127.0.0.1:PushPort/push.
+        /// </summary>
+        internal static void StartReceiving()
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{Android.AndroidHost.PushPort}/push/");
+            try
+            {
+                listener.Start();
+            }
+            catch (HttpListenerException e)
+            {
+                Android.Util.Log.Error("FirebaseMessaging", $"cannot take pushes on port {Android.AndroidHost.PushPort}: {e.Message}");
+                return;
+            }
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    try
+                    {
+                        using var reader = new StreamReader(context.Request.InputStream);
+                        using var body = JsonDocument.Parse(reader.ReadToEnd());
+                        var builder = new RemoteMessage.Builder(body.RootElement.TryGetProperty("to", out var to) ? to.GetString() : null);
+                        foreach (var pair in body.RootElement.GetProperty("data").EnumerateObject())
+                            builder.AddData(pair.Name, pair.Value.GetString());
+                        Deliver(builder.Build());
+                        context.Response.StatusCode = 200;
+                    }
+                    catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException)
+                    {
+                        context.Response.StatusCode = 400;
+                    }
+                    context.Response.Close();
+                }
+            }) { IsBackground = true, Name = "push" }.Start();
+        }
 
         /// <summary>
         /// Stand-in for the push cloud: starts the app's messaging service (the FirebaseMessagingService

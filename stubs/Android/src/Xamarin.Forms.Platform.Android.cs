@@ -5,6 +5,13 @@
 // FormsEditText.
 using System;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
@@ -14,7 +21,8 @@ using AViewGroup = Android.Views.ViewGroup;
 namespace Xamarin.Forms
 {
     /// <summary>
-    /// Starts Xamarin.Forms on the device.
+    /// Starts Xamarin.Forms on the device: its platform services (the main thread is the main
+    /// looper), device info, system styles, and the renderers and effects the app exports.
     /// </summary>
     public static class Forms
     {
@@ -25,7 +33,13 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
+            if (IsInitialized) return;
             IsInitialized = true;
+            Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
+            Device.Info = new Platform.Android.AndroidDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<Internals.ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
+            Internals.Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
     }
 
@@ -287,6 +301,148 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (_application?.MainPage?.SendBackButtonPressed() == true) return;
             base.OnBackPressed();
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    /// <summary>
+    /// Xamarin.Forms' view of the device. The stand-in phone's network reaches only this machine.
+    /// </summary>
+    sealed class AndroidPlatformServices : Internals.IPlatformServices
+    {
+        static readonly Handler MainHandler = new Handler(Looper.MainLooper);
+        static readonly HttpClient Http = new HttpClient();
+
+        public bool IsInvokeRequired => !Looper.MainLooper.IsCurrentThread;
+
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+        public string RuntimePlatform => Device.Android;
+
+        public void BeginInvokeOnMainThread(Action action) => MainHandler.Post(action);
+
+        public Internals.Ticker CreateTicker() => new LooperTicker();
+
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+        public string GetHash(string input) => Convert.ToHexString(MD5.HashData(System.Text.Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
+
+        public string GetMD5Hash(string input) => GetHash(input);
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10,
+            NamedSize.Small => 14,
+            NamedSize.Medium => 17,
+            NamedSize.Large => 22,
+            NamedSize.Body => 16,
+            NamedSize.Header => 96,
+            NamedSize.Title => 24,
+            NamedSize.Subtitle => 16,
+            NamedSize.Caption => 12,
+            _ => 14
+        };
+
+        public Color GetNamedColor(string name) => Color.Default;
+
+        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+        {
+            if (!uri.IsLoopback) throw new HttpRequestException("No route to " + uri.Host + ": the phone's network reaches only this machine");
+            return await Http.GetStreamAsync(uri, cancellationToken);
+        }
+
+        public Internals.IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorageFile();
+
+        public void OpenUriAction(Uri uri) => global::Android.Util.Log.Info("Forms", "open " + uri);
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            void Tick()
+            {
+                if (callback()) MainHandler.PostDelayed(Tick, (long)interval.TotalMilliseconds);
+            }
+            MainHandler.PostDelayed(Tick, (long)interval.TotalMilliseconds);
+        }
+
+        public void QuitApplication() => global::Android.App.ActivityManagerService.FinishAll();
+
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
+    }
+
+    /// <summary>
+    /// Animation frames every 16 ms on the main looper.
+    /// </summary>
+    sealed class LooperTicker : Internals.Ticker
+    {
+        static readonly Handler MainHandler = new Handler(Looper.MainLooper);
+        int _run;
+
+        protected override void EnableTimer()
+        {
+            var run = ++_run;
+            void Frame()
+            {
+                if (run != _run) return;
+                SendSignals(-1);
+                MainHandler.PostDelayed(Frame, 16);
+            }
+            MainHandler.Post(Frame);
+        }
+
+        protected override void DisableTimer() => _run++;
+    }
+
+    sealed class AndroidDeviceInfo : Internals.DeviceInfo
+    {
+        static global::Android.Util.DisplayMetrics Metrics => global::Android.Content.Res.Resources.System.DisplayMetrics;
+
+        public override Size PixelScreenSize => new Size(Metrics.WidthPixels, Metrics.HeightPixels);
+
+        public override Size ScaledScreenSize => new Size(Metrics.WidthPixels / Metrics.Density, Metrics.HeightPixels / Metrics.Density);
+
+        public override double ScalingFactor => Metrics.Density;
+    }
+
+    /// <summary>
+    /// The app's own files (files/ in the data folder).
+    /// </summary>
+    sealed class IsolatedStorageFile : Internals.IIsolatedStorageFile
+    {
+        static string PathOf(string path) => Path.Combine(global::Android.AndroidHost.Folder("files"), path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(PathOf(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
+    }
+
+    /// <summary>
+    /// The device's text styles (Device.Styles).
+    /// </summary>
+    sealed class SystemResourcesProvider : Internals.ISystemResourcesProvider
+    {
+        public Internals.IResourceDictionary GetSystemResources()
+        {
+            Style LabelStyle(double size) => new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = size } } };
+            return new ResourceDictionary
+            {
+                [Device.Styles.TitleStyleKey] = LabelStyle(24),
+                [Device.Styles.SubtitleStyleKey] = LabelStyle(16),
+                [Device.Styles.BodyStyleKey] = LabelStyle(14),
+                [Device.Styles.ListItemTextStyleKey] = LabelStyle(16),
+                [Device.Styles.ListItemDetailTextStyleKey] = LabelStyle(14),
+                [Device.Styles.CaptionStyleKey] = LabelStyle(12)
+            };
         }
     }
 }
