@@ -14,16 +14,6 @@ namespace quadaRa.Core.Common
 
     }
 
-    public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
-    {
-        new T Value { get; set; }
-    }
-
-    public interface IReadOnlyReactiveProperty<T> : IObservable<T>, INotifyPropertyChanged
-    {
-        T Value { get; }
-    }
-
     public class ReactiveProperty<T> : IReactiveProperty<T>
     {
         public event PropertyChangedEventHandler PropertyChanged;

@@ -39,13 +39,13 @@ namespace quadaRa.Core.Services.Sip
         SIPEvents.LogLevels LogLevel { get; set; }
 
         IObservable<(SIPCallOutgoing call, SDPPacket sdp)> OnAccept { get; }
-        IObservable<(SIPCall call, string dtmfCode, int duration)> OnDtmf { get; }
+        IObservable<(SIPCall call, string key, int duration)> OnDtmf { get; }
         IObservable<(SIPCall call, SDPPacket sdp)> OnEarlyMedia { get; }
-        IObservable<(SIPCall call, SIPStatus status, SIPEvents.EndReason reason)> OnEnd { get; }
-        IObservable<(SIPCall call, string text, string mime)> OnInfo { get; }
+        IObservable<(SIPCall call, SIPStatus status, SIPEvents.EndReason endReason)> OnEnd { get; }
+        IObservable<(SIPCall call, string contentType, string body)> OnInfo { get; }
         IObservable<(SIPCallIncomming call, SDPPacket sdp)> OnInvite { get; }
         IObservable<(SIPCallIncomming call, SDPPacket sdp)> OnReInvite { get; }
-        IObservable<(string logMessage, SIPEvents.LogLevels logLevel)> OnLog { get; }
+        IObservable<(string log, SIPEvents.LogLevels level)> OnLog { get; }
         IObservable<(SIPCall call, string text)> OnTextMessage { get; }
 
         /// <summary>

@@ -14,14 +14,14 @@ namespace quadaRa.Core.Services.Sip
     {
         IReadOnlyReactiveProperty<SIPClient.Status> OnStatusChanged { get; }
         IObservable<ISipOutgoingCall> OnAccept { get; }
-        IObservable<(SIPCall call, string dtmfCode, int duration)> OnDtmf { get; }
+        IObservable<(SIPCall call, string key, int duration)> OnDtmf { get; }
         IObservable<(SIPCall call, SDPPacket sdp)> OnEarlyMedia { get; }
-        IObservable<(ISipCall call, SIPStatus status, SIPEvents.EndReason reason)> OnEnd { get; }
-        IObservable<(SIPCall call, string text, string mime)> OnInfo { get; }
+        IObservable<(ISipCall sipCall, SIPStatus status, SIPEvents.EndReason endReason)> OnEnd { get; }
+        IObservable<(SIPCall call, string contentType, string body)> OnInfo { get; }
         IObservable<ISipIncomingCall> OnInvite { get; }
         IObservable<ISipIncomingCall> OnReInvite { get; }
 
-        IObservable<(string logMessage, SIPEvents.LogLevels logLevel)> OnLog { get; }
+        IObservable<(string log, SIPEvents.LogLevels level)> OnLog { get; }
 
         IObservable<ISipClient> Login(string hostname, int port, string username, SecureString password, string guid);
         void Logout(ISipClient client);

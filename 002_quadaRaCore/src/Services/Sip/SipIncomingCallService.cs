@@ -137,11 +137,11 @@ namespace quadaRa.Core.Services.Sip
                         // stream and is used directly. Without one, the SDP from the API is used.
                         if (videoSyncSource != null)
                         {
-                            rtpSession.Init(sdp, receiveVideo: false, audioSyncSource: audioSyncSource, videoSyncSource: videoSyncSource);
+                            rtpSession.Init(sdp, hasAudio: false, audioSyncSource: audioSyncSource, videoSyncSource: videoSyncSource);
                         }
                         else
                         {
-                            rtpSession.Init(Rtp_SDPPacket.Parse(earlyMediaSdp), receiveVideo: false);
+                            rtpSession.Init(Rtp_SDPPacket.Parse(earlyMediaSdp), hasAudio: false);
                         }
                     }
                     catch (Exception e)
@@ -175,10 +175,10 @@ namespace quadaRa.Core.Services.Sip
                 // The audio sync source is read here but not passed on, since early media only
                 // sets up video.
                 _rtpSession.TryGetSyncSource(incomingCallSdp, Rtp_SDPPacket.MediaAttribute.Media.Audio);
-                _rtpSession.Init(incomingCallSdp, receiveVideo: false, videoSyncSource: videoSyncSource);
+                _rtpSession.Init(incomingCallSdp, hasAudio: false, videoSyncSource: videoSyncSource);
 
                 var port = incomingCallSdp.FindVideoPort(payloadType);
-                var sdpPacket = _sipService.GenerateAnswerSdp(account.SipClient, incomingCallSdp, _rtpSession.AudioPort, _rtpSession.VideoPort, isEarlyMedia: true);
+                var sdpPacket = _sipService.GenerateAnswerSdp(account.SipClient, incomingCallSdp, _rtpSession.AudioPort, _rtpSession.VideoPort, deleteAudio: true);
                 call.SendSessionProgress(sdpPacket);
             }
             catch (Exception e)

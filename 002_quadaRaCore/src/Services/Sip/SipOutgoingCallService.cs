@@ -59,7 +59,7 @@ namespace quadaRa.Core.Services.Sip
                             {
                                 var sdp = Rtp_SDPPacket.Parse(x.Sdp);
                                 var videoSyncSource = rtpSession.TryGetSyncSource(sdp, Rtp_SDPPacket.MediaAttribute.Media.Video);
-                                rtpSession.Init(sdp, receiveVideo: false, videoSyncSource: videoSyncSource);
+                                rtpSession.Init(sdp, hasAudio: false, videoSyncSource: videoSyncSource);
                             }
                             catch (Exception e)
                             {

@@ -12,7 +12,7 @@ using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Utils;
 using LanteVio.Protocols.SDP;
 using LanteVio.Protocols.SIP;
-using LanteVio.Protocols.SIP.SIPEvents;
+using static LanteVio.Protocols.SIP.SIPEvents;
 using static quadaRa.Core.Services.Sip.SipService;
 
 namespace quadaRa.Core.Services.Sip;
@@ -40,18 +40,18 @@ public partial class SipService : ISipService
     /// </summary>
     public IObservable<ISipOutgoingCall> OnAccept => _onAcceptSubject;
 
-    public IObservable<(SIPCall, string, int)> OnDtmf => _onDtmfSubject;
+    public IObservable<(SIPCall call, string key, int duration)> OnDtmf => _onDtmfSubject;
 
-    public IObservable<(SIPCall, SDPPacket)> OnEarlyMedia => _onEarlyMediaSubject;
+    public IObservable<(SIPCall call, SDPPacket sdp)> OnEarlyMedia => _onEarlyMediaSubject;
 
     /// <summary>
     /// The subject is seeded with a null call so it has a starting value; the filter stops
     /// subscribers from seeing that seed, but they still get the last real end event replayed.
     /// </summary>
-    public IObservable<(ISipCall, SIPStatus, EndReason)> OnEnd =>
+    public IObservable<(ISipCall sipCall, SIPStatus status, EndReason endReason)> OnEnd =>
         _onEndSubject.Where(x => x.Item1 != null);
 
-    public IObservable<(SIPCall, string, string)> OnInfo => _onInfoSubject;
+    public IObservable<(SIPCall call, string contentType, string body)> OnInfo => _onInfoSubject;
 
     /// <summary>
     /// The null seed is filtered out; a late subscriber still gets the most recent invite replayed.
@@ -60,7 +60,7 @@ public partial class SipService : ISipService
 
     public IObservable<ISipIncomingCall> OnReInvite => _onReInviteSubject.WhereNotNull();
 
-    public IObservable<(string, LogLevels)> OnLog => _onLogSubject;
+    public IObservable<(string log, LogLevels level)> OnLog => _onLogSubject;
 
     public IObservable<(SIPCall, string)> OnTextMessage => _onTextMessageSubject;
     
@@ -214,6 +214,23 @@ public partial class SipService : ISipService
         }
 
         return sdp;
+    }
+
+    /// <summary>
+    /// Passes the events of the client on to this service's streams until the client is disposed.
+    /// </summary>
+    private void SubscribeToSipClient(ISipClient client)
+    {
+        client.CurrentStatus.Subscribe(sipClient_OnStatusChanged).DependsOn(client);
+        client.OnAccept.Subscribe(sipClient_OnAccept).DependsOn(client);
+        client.OnDtmf.Subscribe(_onDtmfSubject.OnNext).DependsOn(client);
+        client.OnEarlyMedia.Subscribe(_onEarlyMediaSubject.OnNext).DependsOn(client);
+        client.OnEnd.Subscribe(sipClient_OnEnd).DependsOn(client);
+        client.OnInfo.Subscribe(_onInfoSubject.OnNext).DependsOn(client);
+        client.OnInvite.Subscribe(sipClient_OnInvite).DependsOn(client);
+        client.OnReInvite.Subscribe(sipClient_OnReInvite).DependsOn(client);
+        client.OnLog.Subscribe(_onLogSubject.OnNext).DependsOn(client);
+        client.OnTextMessage.Subscribe(_onTextMessageSubject.OnNext).DependsOn(client);
     }
 
     private void sipClient_OnStatusChanged(SIPClient.Status obj)

@@ -13,6 +13,9 @@ namespace quadaRa.Core.Services.Video
 {
     public enum NalUnitStart
     {
+        /// <summary>
+        /// The values are the start code lengths in bytes, 3 or 4.
+        /// </summary>
         None = -1,
         _00_00_01 = 3,
         _00_00_00_01 = 4,

@@ -1,17 +1,9 @@
 using System;
+using System.Reactive;
 using LanteVio.Protocols.RTP;
 
 namespace quadaRa.Core.Services.Video
 {
-    public enum NalUnitStart
-    {
-        /// <summary>
-        /// The values are the start code lengths in bytes, 3 or 4.
-        /// </summary>
-        _00_00_01 = 3,
-        _00_00_00_01 = 4,
-    }
-
     /// <summary>
     /// The values match the H.264 NAL unit type numbers.
     /// </summary>
@@ -21,7 +13,8 @@ namespace quadaRa.Core.Services.Video
         CodedSliceOfANonIdrPicture = 1,
         CodedSliceOfAIdrPicture = 5,
         SequenceParameterSet = 7,
-        PictureParameterSet = 8
+        PictureParameterSet = 8,
+        AccessUnitDelimiter = 9
     }
 
     /// <summary>
@@ -34,5 +27,9 @@ namespace quadaRa.Core.Services.Video
         IObservable<byte[]> OnNewSample();
         IObservable<byte[]> PPS { get; }
         IObservable<byte[]> SPS { get; }
+        /// <summary>
+        /// Emits once for each complete sample that leaves the decoding pipeline.
+        /// </summary>
+        IObservable<Unit> FrameDecoded { get; }
     }
 }

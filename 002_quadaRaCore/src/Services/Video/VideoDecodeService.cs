@@ -1,4 +1,5 @@
 using System;
+using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using MvvmCross;
@@ -34,11 +35,31 @@ namespace quadaRa.Core.Services.Video
 
         public IObservable<byte[]> PPS => _onPPS;
         public IObservable<byte[]> SPS => _onSPS;
+        public IObservable<Unit> FrameDecoded => OnNewSample().AsUnit();
 
         public VideoDecodeService(ILogger logger, ISettingsService settingsService)
         {
             _logger = logger;
             _settingsService = settingsService;
+        }
+
+        /// <summary>
+        /// Puts the packets into the jitter buffer by sequence number and passes them on in that
+        /// order; a missing packet is skipped once the buffer is full.
+        /// </summary>
+        public IDisposable DecodeH264Packets(IObservable<RTPPacket> onDataReceived)
+        {
+            return onDataReceived.Subscribe(packet =>
+            {
+                lock (_jitterBuffer)
+                {
+                    _jitterBuffer.Put(packet, packet.SequenceNumber);
+                    while (_jitterBuffer.HasData && _jitterBuffer.Get(out var ordered))
+                    {
+                        _rawDataSubject.OnNext(ordered);
+                    }
+                }
+            }, e => _logger.LogException(e, category: LogCategory.Video));
         }
 
         /// <summary>

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using quadaRa.Core.Services.Settings;
+
+namespace quadaRa.Core.Services.Api
+{
+    /// <summary>
+    /// Keeps the accounts in the settings and saves the settings after each change. An account is
+    /// found by equality, so a copy with the same credentials stands for the stored one.
+    /// </summary>
+    public class AccountManager : IAccountManager
+    {
+        private readonly ISettingsService _settingsService;
+
+        public AccountManager(ISettingsService settingsService)
+        {
+            _settingsService = settingsService;
+        }
+
+        private List<Account> StoredAccounts => _settingsService.CurrentSettings.Accounts;
+
+        public IReadOnlyList<IAccount> Accounts
+        {
+            get
+            {
+                lock (this)
+                {
+                    return StoredAccounts.ToList();
+                }
+            }
+        }
+
+        public void AddAccount(IAccount account)
+        {
+            lock (this)
+            {
+                if (StoredAccounts.Contains(account))
+                    return;
+
+                StoredAccounts.Add((Account) account);
+            }
+
+            _settingsService.Save();
+        }
+
+        public void RemoveAccount(IAccount account)
+        {
+            lock (this)
+            {
+                StoredAccounts.RemoveAll(stored => stored.Equals(account));
+            }
+
+            _settingsService.Save();
+        }
+
+        public IAccount ActivateAccount(IAccount account)
+        {
+            return SetActive(account, true);
+        }
+
+        public void DeactivateAccount(IAccount account)
+        {
+            SetActive(account, false);
+        }
+
+        /// <summary>
+        /// The updated data replaces the stored account and keeps its activation.
+        /// </summary>
+        public void UpdateAccount(IAccount updatedAccountData)
+        {
+            lock (this)
+            {
+                var index = StoredAccounts.FindIndex(stored => stored.Equals(updatedAccountData));
+                if (index < 0)
+                    return;
+
+                var updated = (Account) updatedAccountData;
+                updated.IsActive = StoredAccounts[index].IsActive;
+                StoredAccounts[index] = updated;
+            }
+
+            _settingsService.Save();
+        }
+
+        private Account SetActive(IAccount account, bool isActive)
+        {
+            Account stored;
+            lock (this)
+            {
+                stored = StoredAccounts.FirstOrDefault(a => a.Equals(account));
+                if (stored == null)
+                    return null;
+
+                stored.IsActive = isActive;
+                if (account is Account given)
+                    given.IsActive = isActive;
+            }
+
+            _settingsService.Save();
+            return stored;
+        }
+    }
+}
