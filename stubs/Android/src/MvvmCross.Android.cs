@@ -149,7 +149,7 @@ namespace MvvmCross.Platforms.Android.Views
             base.OnCreate(bundle);
             MvxAndroidSetupSingleton.EnsureSingletonAvailable(ApplicationContext).EnsureInitialized();
             RunAppStartAsync(bundle).ContinueWith(
-                t => global::Android.Util.Log.Error("MvxSplashScreenActivity", t.Exception.ToLongString()),
+                t => global::Android.Util.Log.Error("MvxSplashScreenActivity", t.Exception.ToString()),
                 TaskContinuationOptions.OnlyOnFaulted);
         }
 
