@@ -14,6 +14,8 @@ using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 using ProgressBar = Android.Widget.ProgressBar;
 
+[assembly: ExportRenderer(typeof(ExtendedSlider), typeof(quadaRa.Droid.ExtendedSliderRenderer))]
+
 namespace quadaRa.Droid
 {
     /// <summary>

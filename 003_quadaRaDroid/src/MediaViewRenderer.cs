@@ -19,6 +19,8 @@ using quadaRa.Core.Views;
 using Xamarin.Forms.Platform.Android;
 using MediaCodecList = Android.Media.MediaCodecList;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MediaView), typeof(quadaRa.Droid.MediaViewRenderer))]
+
 namespace quadaRa.Droid
 {
     /// <summary>

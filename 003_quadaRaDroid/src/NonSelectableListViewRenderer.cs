@@ -8,6 +8,8 @@ using Xamarin.Forms.Platform.Android;
 using TextAlignment = Xamarin.Forms.TextAlignment;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(quadaRa.Core.Views.NonSelectableListView), typeof(quadaRa.Droid.NonSelectableListViewRenderer))]
+
 namespace quadaRa.Droid
 {
     /// <summary>

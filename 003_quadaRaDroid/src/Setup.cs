@@ -281,9 +281,9 @@ namespace quadaRa.Droid
             // exception itself, so the log shows that the crash ended the process.
             if (e.IsTerminating)
             {
-                logService.Log($"UNHANDLED EXCEPTION: sender={sender} This is a critical exception that was not caught properly.\nPlease report this to customer support.\nThe app will TERMINATE now.", LogLevel.Fatal, category: LogCategory.App);
+                logService.Log($"UNHANDLED EXCEPTION: sender={sender} This is a critical exception that was not caught properly.\nPlease report this to customer support.\nThe app will TERMINATE now.", LogLevel.Fatal, category: LogCategory.Other);
             }
-            logService.LogException(exception, level: LogLevel.Fatal, category: LogCategory.App);
+            logService.LogException(exception, logLevel: LogLevel.Fatal, category: LogCategory.Other);
         }
         private static void OnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
@@ -297,13 +297,13 @@ namespace quadaRa.Droid
                 // exceptions with no stack trace are skipped as well.
                 if (exception.InnerException?.StackTrace != null && !exception.InnerException.StackTrace.Contains("MvxImageViewRenderer.OnElementChanged"))
                 {
-                    logService.LogException(exception.InnerException, level: LogLevel.Warn, category: LogCategory.App);
+                    logService.LogException(exception.InnerException, logLevel: LogLevel.Warning, category: LogCategory.Other);
                 }
                 foreach (var innerException in exception.InnerExceptions)
                 {
                     if (innerException.StackTrace != null && !innerException.StackTrace.Contains("MvxImageViewRenderer.OnElementChanged"))
                     {
-                        logService.LogException(innerException, level: LogLevel.Warn, category: LogCategory.App);
+                        logService.LogException(innerException, logLevel: LogLevel.Warning, category: LogCategory.Other);
                     }
                 }
             }

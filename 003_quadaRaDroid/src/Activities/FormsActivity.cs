@@ -89,7 +89,7 @@ namespace quadaRa.Droid.Activities
             try
             {
                 Xamarin.Forms.Forms.Init(this, bundle);
-                Logger.Log("Droid Lifecycle - OnCreate", LogLevel.DEBUG, category: LogCategory.STARTUP);
+                Logger.Log("Droid Lifecycle - OnCreate", LogLevel.Debug, category: LogCategory.LifeCycle);
                 base.OnCreate(bundle);
 
                 Xamarin.Essentials.Platform.Init(this, bundle);
@@ -98,7 +98,7 @@ namespace quadaRa.Droid.Activities
 
                 Window?.AddFlags(WindowManagerFlags.KeepScreenOn);
 
-                Logger.Log($"FormsActivitiy OnCreate successful", LogLevel.INFO);
+                Logger.Log($"FormsActivitiy OnCreate successful", LogLevel.Info);
                 _mvxMessenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
                 _settingsService = Mvx.IoCProvider.Resolve<ISettingsService>();
                 _backgroundService = Mvx.IoCProvider.Resolve<IBackgroundService>();
@@ -126,8 +126,8 @@ namespace quadaRa.Droid.Activities
             }
             catch (Exception ex)
             {
-                Logger.Log("Crash in FormsActivity OnCreate", LogLevel.ERROR, category: LogCategory.STARTUP);
-                Logger.LogException(ex, category: LogCategory.STARTUP);
+                Logger.Log("Crash in FormsActivity OnCreate", LogLevel.Error, category: LogCategory.LifeCycle);
+                Logger.LogException(ex, category: LogCategory.LifeCycle);
             }
         }
 
@@ -175,7 +175,7 @@ namespace quadaRa.Droid.Activities
                 {
                     // This uses the _logger field rather than the Logger property, so it is null
                     // if nothing has resolved it yet.
-                    _logger.LogException(ex, category: LogCategory.STARTUP);
+                    _logger.LogException(ex, category: LogCategory.LifeCycle);
                 }
             }).FireAndForget();
         }
@@ -184,7 +184,7 @@ namespace quadaRa.Droid.Activities
         {
             try
             {
-                Logger.Log("Droid Lifecycle - OnStop", LogLevel.DEBUG, category: LogCategory.STARTUP);
+                Logger.Log("Droid Lifecycle - OnStop", LogLevel.Debug, category: LogCategory.LifeCycle);
                 // Hiding the activity moves the app to background operation unless QuitApp set the
                 // flag. The flag is reset here so it applies to one stop only.
                 _activityHelperService.AppState = ApplicationState.Background;
@@ -220,7 +220,7 @@ namespace quadaRa.Droid.Activities
         {
             try
             {
-                Logger.Log("Droid Lifecycle - OnDestroy", LogLevel.DEBUG, category: LogCategory.STARTUP);
+                Logger.Log("Droid Lifecycle - OnDestroy", LogLevel.Debug, category: LogCategory.LifeCycle);
                 // The wake lock and multicast lock are released before base.OnDestroy.
                 _activityHelperService.ReleaseWakeLock();
                 _multicastLock.Release();
@@ -248,17 +248,17 @@ namespace quadaRa.Droid.Activities
 
         protected override void OnRestart()
         {
-            Logger.Log("Droid Lifecycle - OnRestart", LogLevel.DEBUG, category: LogCategory.STARTUP);
+            Logger.Log("Droid Lifecycle - OnRestart", LogLevel.Debug, category: LogCategory.LifeCycle);
             base.OnRestart();
             // Coming back to the foreground turns background operation off again, mirroring
             // OnStop.
-            _activityHelperService.AppState = ApplicationState.Foreground;
+            _activityHelperService.AppState = ApplicationState.Inactive;
             _backgroundService.DeactivateBackgroundExecution();
         }
 
         protected override void OnResume()
         {
-            Logger.Log("Droid Lifecycle - OnResume", LogLevel.DEBUG, category: LogCategory.STARTUP);
+            Logger.Log("Droid Lifecycle - OnResume", LogLevel.Debug, category: LogCategory.LifeCycle);
             base.OnResume();
             if (Window != null)
             {
@@ -270,10 +270,10 @@ namespace quadaRa.Droid.Activities
             {
                 Logger.Log(
                     "Could not get reference to 'Window' in FormsActivitys OnCreate. KeepScreenOn might not be working.",
-                    LogLevel.DEBUG, category: LogCategory.STARTUP);
+                    LogLevel.Debug, category: LogCategory.LifeCycle);
             }
 
-            Logger.Log($"FormsActivitiy OnResume Called", LogLevel.DEBUG);
+            Logger.Log($"FormsActivitiy OnResume Called", LogLevel.Debug);
 
             try
             {
@@ -281,8 +281,8 @@ namespace quadaRa.Droid.Activities
             }
             catch (Exception ex)
             {
-                Logger.Log($"Exception in FormsActivity OnResume", LogLevel.DEBUG, category: LogCategory.STARTUP);
-                Logger.LogException(ex, category: LogCategory.STARTUP);
+                Logger.Log($"Exception in FormsActivity OnResume", LogLevel.Debug, category: LogCategory.LifeCycle);
+                Logger.LogException(ex, category: LogCategory.LifeCycle);
                 // Rethrows after logging. "throw ex" resets the stack trace to this method.
                 throw ex;
             }
@@ -290,7 +290,7 @@ namespace quadaRa.Droid.Activities
 
         protected override void OnStart()
         {
-            Logger.Log("Droid Lifecycle - OnStart", LogLevel.DEBUG, category: LogCategory.STARTUP);
+            Logger.Log("Droid Lifecycle - OnStart", LogLevel.Debug, category: LogCategory.LifeCycle);
             // Handles the notification action carried by the launch intent. The extras become an
             // empty dictionary when there are none.
             var notification = new Notification(Intent?.Extras?.ToMeltenexDictionary() ?? new Dictionary<string, string>());
@@ -326,7 +326,7 @@ namespace quadaRa.Droid.Activities
 
         protected override void OnPause()
         {
-            Logger.Log("Droid Lifecycle - OnPause", LogLevel.DEBUG, category: LogCategory.STARTUP);
+            Logger.Log("Droid Lifecycle - OnPause", LogLevel.Debug, category: LogCategory.LifeCycle);
             base.OnPause();
         }
 
@@ -371,19 +371,19 @@ namespace quadaRa.Droid.Activities
             Crashes.SendingErrorReport += (sender, args) =>
             {
                 var logger = Mvx.IoCProvider.Resolve<ILogger>();
-                logger?.Log($"sending crash report id={args?.Report?.Id} crash-time={args?.Report?.AppErrorTime} (utc)", LogLevel.DEBUG, category: LogCategory.STARTUP);
+                logger?.Log($"sending crash report id={args?.Report?.Id} crash-time={args?.Report?.AppErrorTime} (utc)", LogLevel.Debug, category: LogCategory.LifeCycle);
             };
 
             Crashes.SentErrorReport += (sender, args) =>
             {
                 var logger = Mvx.IoCProvider.Resolve<ILogger>();
-                logger?.Log("successfully sent crash report", LogLevel.DEBUG, category: LogCategory.STARTUP);
+                logger?.Log("successfully sent crash report", LogLevel.Debug, category: LogCategory.LifeCycle);
             };
 
             Crashes.FailedToSendErrorReport += (sender, args) =>
             {
                 var logger = Mvx.IoCProvider.Resolve<ILogger>();
-                logger?.Log("failed to send crash report", LogLevel.DEBUG, category: LogCategory.STARTUP);
+                logger?.Log("failed to send crash report", LogLevel.Debug, category: LogCategory.LifeCycle);
             };
         }
 
@@ -408,7 +408,7 @@ namespace quadaRa.Droid.Activities
             }
             catch (Exception ex)
             {
-                Logger.Log($"Error occured hiding keyboard: {ex}", LogLevel.ERROR, category: LogCategory.STARTUP);
+                Logger.Log($"Error occured hiding keyboard: {ex}", LogLevel.Error, category: LogCategory.LifeCycle);
             }
         }
     }

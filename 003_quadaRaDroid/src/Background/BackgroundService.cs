@@ -67,7 +67,7 @@ namespace quadaRa.Droid.Background
         {
             base.OnCreate();
             _currentNotifications.Clear();
-            Logger.Log("Background Service -> created", LogLevel.Information, LogCategory.Background);
+            Logger.Log("Background Service -> created", LogLevel.Info, category: LogCategory.LifeCycle);
         }
 
         public override void OnDestroy()
@@ -78,14 +78,14 @@ namespace quadaRa.Droid.Background
             // the cleared dictionary can then skip the cancel.
             CancelNotification(NOTIFICATION_ID_DEFAULT);
             _currentNotifications.Clear();
-            Logger.Log("Background Service -> destroyed", LogLevel.Debug, LogCategory.Background);
+            Logger.Log("Background Service -> destroyed", LogLevel.Debug, category: LogCategory.LifeCycle);
         }
 
         public override IBinder OnBind(Intent intent)
         {
             _binder = new BackgroundServiceBinder(this);
             _currentNotifications.Clear();
-            Logger.Log("Background Service successfully bound", LogLevel.Debug, LogCategory.Background);
+            Logger.Log("Background Service successfully bound", LogLevel.Debug, category: LogCategory.LifeCycle);
 
             return _binder;
         }
@@ -94,7 +94,7 @@ namespace quadaRa.Droid.Background
         {
             base.OnRebind(intent);
             _currentNotifications.Clear();
-            Logger.Log("Background Service rebound", LogLevel.Debug, LogCategory.Background);
+            Logger.Log("Background Service rebound", LogLevel.Debug, category: LogCategory.LifeCycle);
         }
 
         public override bool OnUnbind(Intent intent)
@@ -109,7 +109,7 @@ namespace quadaRa.Droid.Background
         // See: https://developer.android.com/reference/android/app/Service#START_STICKY
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            Logger.Log("Contoso background service successfully started", LogLevel.Debug, LogCategory.Background);
+            Logger.Log("Contoso background service successfully started", LogLevel.Debug, category: LogCategory.LifeCycle);
 
             // Sticky lets the system recreate the service after killing it, with a null intent, so
             // this method must not rely on intent.
@@ -127,7 +127,7 @@ namespace quadaRa.Droid.Background
 
             NotificationChannelCreator.EnsureNotificationChannelsAreCreated();
 
-            Logger.Log("Background Service execution activated", LogLevel.Debug, LogCategory.Background);
+            Logger.Log("Background Service execution activated", LogLevel.Debug, category: LogCategory.LifeCycle);
         }
 
         public void DeactivateExecution()
@@ -140,7 +140,7 @@ namespace quadaRa.Droid.Background
             manager.CancelAll();
             CancelNotification(NOTIFICATION_ID_DEFAULT);
 
-            Logger.Log("Background Service execution deactivated", LogLevel.Debug, LogCategory.Background);
+            Logger.Log("Background Service execution deactivated", LogLevel.Debug, category: LogCategory.LifeCycle);
 
             // don't stop self.
         }

@@ -41,7 +41,7 @@ namespace quadaRa.Droid.Background
             }
             else
             {
-                _logger.Log("Got invalid Binder when connecting background service", LogLevel.Information, LogCategory.Background);
+                _logger.Log("Got invalid Binder when connecting background service", LogLevel.Info, category: LogCategory.LifeCycle);
             }
         }
 
@@ -63,7 +63,7 @@ namespace quadaRa.Droid.Background
                 _voipService.ActivateExecution();
             }
             else
-                _logger.Log("VoipService is not available when activating background execution", LogLevel.Warning, LogCategory.Background);
+                _logger.Log("VoipService is not available when activating background execution", LogLevel.Warning, category: LogCategory.LifeCycle);
         }
 
         public void DeactivateBackgroundExecution()
@@ -76,7 +76,7 @@ namespace quadaRa.Droid.Background
                 _voipService.StopForeground(true);
             }
             else
-                _logger.Log("VoipService is not available when deactivating background execution", LogLevel.Debug, LogCategory.Background);
+                _logger.Log("VoipService is not available when deactivating background execution", LogLevel.Debug, category: LogCategory.LifeCycle);
         }
     }
 }

@@ -6,6 +6,8 @@ using MvvmCross.Platforms.Android;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportEffect(typeof(quadaRa.Droid.Effects.CustomSliderEffect), nameof(quadaRa.Droid.Effects.CustomSliderEffect))]
+
 namespace quadaRa.Droid.Effects
 {
     public class CustomSliderEffect : PlatformEffect

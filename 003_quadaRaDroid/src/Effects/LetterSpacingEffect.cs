@@ -5,6 +5,8 @@ using quadaRa.Core.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportEffect(typeof(quadaRa.Droid.Effects.LetterSpacingEffect), nameof(quadaRa.Droid.Effects.LetterSpacingEffect))]
+
 namespace quadaRa.Droid.Effects
 {
     public class LetterSpacingEffect : PlatformEffect

@@ -11,6 +11,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: ResolutionGroupName(EffectConstants.Namespace)]
+[assembly: ExportEffect(typeof(quadaRa.Droid.Effects.TouchEffect), nameof(quadaRa.Droid.Effects.TouchEffect))]
+
 namespace quadaRa.Droid.Effects
 {
     /// <summary>

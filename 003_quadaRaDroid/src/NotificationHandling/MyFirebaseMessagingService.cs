@@ -46,7 +46,7 @@ namespace quadaRa.Droid.NotificationHandling
             base.OnNewToken(token);
 
             SendRegistrationToServer(token);
-            this.Logger?.Log("Firebase refreshed Token", LogLevel.Info, nameof(OnNewToken), LogCategory.Service);
+            this.Logger?.Log("Firebase refreshed Token", LogLevel.Info, nameof(OnNewToken), category: LogCategory.PushNotification);
         }
 
         // Runs the same setup as the message path, because a token refresh can also arrive with

@@ -3,6 +3,8 @@ using quadaRa.Core.Views;
 using quadaRa.Droid.Renderer.Blur;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BlurView), typeof(quadaRa.Droid.Renderer.BlurViewRenderer))]
+
 namespace quadaRa.Droid.Renderer
 {
     public class BlurViewRenderer : ViewRenderer<BlurView, Android.Views.View>

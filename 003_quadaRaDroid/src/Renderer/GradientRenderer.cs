@@ -4,6 +4,8 @@ using quadaRa.Core.Views;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(GradientView), typeof(quadaRa.Droid.Renderer.GradientRenderer))]
+
 namespace quadaRa.Droid.Renderer
 {
     public class GradientRenderer : ViewRenderer<GradientView, AView>

@@ -161,13 +161,13 @@ namespace quadaRa.Droid.Services
                     .TakeUntil(_onStop)
                     .Subscribe(
                         _ => { },
-                        (err) => { _logger.LogException(err, category: LogCategory.AUDIO); })
+                        (err) => { _logger.LogException(err, category: LogCategory.Audio); })
                     .DependsOn(_onStop);
             }
             catch (Exception ex)
             {
-                _logger.Log("could not start audio output", LogLevel.ERROR, category: LogCategory.AUDIO);
-                _logger.LogException(ex, category: LogCategory.AUDIO);
+                _logger.Log("could not start audio output", LogLevel.Error, category: LogCategory.Audio);
+                _logger.LogException(ex, category: LogCategory.Audio);
             }
         }
 

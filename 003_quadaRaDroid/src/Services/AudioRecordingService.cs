@@ -54,7 +54,7 @@ namespace quadaRa.Droid.Services
                     {
                         try
                         {
-                            if (mode == SpeakerMode.Earpiece)
+                            if (mode == SpeakerMode.PhoneSpeaker)
                             {
                                 ActivityHelperService.SetAudioMode(Mode.Normal);
                                 ActivityHelperService.ReleaseWakeLock();
@@ -95,7 +95,7 @@ namespace quadaRa.Droid.Services
         {
             // The speaker is reset even when nothing is recording, which in turn releases the wake
             // lock via the subscription above.
-            _callControlService.ChangeSpeaker(SpeakerMode.Earpiece);
+            _callControlService.ChangeSpeaker(SpeakerMode.PhoneSpeaker);
             try
             {
                 // Already stopped or never started: nothing further to release.

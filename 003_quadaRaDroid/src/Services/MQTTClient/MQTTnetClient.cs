@@ -1,8 +1,4 @@
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
-using MQTTnet.Client.Subscribing;
-using MQTTnet.Client.Unsubscribing;
 using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Services.MQTT.Models;
 using quadaRa.Core.Services.MQTT.TransformationFactory;
@@ -24,7 +20,7 @@ namespace quadaRa.Droid.Services.MQTTClient
     /// </summary>
     public class MQTTnetClient : Disposer, IMqttClient
     {
-        private readonly MQTTnet.Client.IMqttClient _mqttClient;
+        private readonly MQTTnet.IMqttClient _mqttClient;
         private readonly ILogger _logger;
         private readonly Subject<bool> _connectionStatus = new Subject<bool>();
         /// <summary>
@@ -45,26 +41,26 @@ namespace quadaRa.Droid.Services.MQTTClient
             _logger = logger;
             Message = _message;
 
-            MqttFactory factory = new MqttFactory();
+            MqttClientFactory factory = new MqttClientFactory();
             _mqttClient = factory.CreateMqttClient();
 
             // Only a successful authentication pushes true; a connect that fails here emits
             // nothing, and Connect reports the failure by throwing instead.
-            _ = _mqttClient.UseConnectedHandler(args =>
+            _mqttClient.ConnectedAsync += async args =>
             {
-                _logger.Log($"MQTT client connectionhandler status: {args.AuthenticateResult}");
+                _logger.Log($"MQTT client connectionhandler status: {args.ConnectResult}");
 
-                if (args.AuthenticateResult.ResultCode == MqttClientConnectResultCode.Success)
+                if (args.ConnectResult.ResultCode == MqttClientConnectResultCode.Success)
                 {
                     _connectionStatus.OnNext(true);
                 }
-            });
+            };
 
             // Every disconnect pushes false, including ones requested through Disconnect.
-            _ = _mqttClient.UseDisconnectedHandler(args => _connectionStatus.OnNext(false));
+            _mqttClient.DisconnectedAsync += async args => _connectionStatus.OnNext(false);
 
-            _mqttClient.UseApplicationMessageReceivedHandler(args =>
-                _message.OnNext(MQTTnetClientTransformationFactory.MqttMessage(args.ApplicationMessage)));
+            _mqttClient.ApplicationMessageReceivedAsync += async args =>
+                _message.OnNext(MQTTnetClientTransformationFactory.MqttMessage(args.ApplicationMessage));
 
             // The MQTT client and the message subject are disposed together with this instance;
             // _connectionStatus is not part of this group.
@@ -88,13 +84,13 @@ namespace quadaRa.Droid.Services.MQTTClient
                     return;
                 }
 
-                IMqttClientOptions mqttClientOptions = new MqttClientOptionsBuilder()
+                MqttClientOptions mqttClientOptions = new MqttClientOptionsBuilder()
                     .WithTcpServer(options.Server, options.Port)
                     .WithCredentials(options.UserName, options.Password)
                     .WithClientId(options.ClientId)
                     .Build();
 
-                MqttClientAuthenticateResult result = await _mqttClient
+                MqttClientConnectResult result = await _mqttClient
                     .ConnectAsync(mqttClientOptions)
                     .ConfigureAwait(false);
 
@@ -131,11 +127,11 @@ namespace quadaRa.Droid.Services.MQTTClient
             ThrowWhenNoTopics(topics);
             ThrowWhenNotConnected();
 
-            TopicFilter[] topicFilters = MQTTnetClientTransformationFactory.TopicsFilters(topics);
+            var topicFilters = MQTTnetClientTransformationFactory.TopicsFilters(topics);
 
             _logger.Log("MQTT client subscribing to " + string.Join(",", topics));
 
-            MqttClientSubscribeResult result = await _mqttClient.SubscribeAsync(topicFilters)
+            MqttClientSubscribeResult result = await _mqttClient.SubscribeAsync(new MqttClientSubscribeOptions { TopicFilters = topicFilters.ToList() })
                 .ConfigureAwait(false);
 
             // All topics are sent in one request, so some topics may already be subscribed when
@@ -193,7 +189,7 @@ namespace quadaRa.Droid.Services.MQTTClient
 
             _logger.Log("MQTT client unsubscribing from " + string.Join(",", topics));
 
-            MqttClientUnsubscribeResult result = await _mqttClient.UnsubscribeAsync(topics)
+            MqttClientUnsubscribeResult result = await _mqttClient.UnsubscribeAsync(new MqttClientUnsubscribeOptions { TopicFilters = topics.ToList() })
                 .ConfigureAwait(false);
 
             ThrowWhenAnyUnsubscriptionFailed(result);
@@ -204,7 +200,7 @@ namespace quadaRa.Droid.Services.MQTTClient
             // Only Success counts as a result here; every other reason code lists that topic in
             // the exception.
             List<MqttClientUnsubscribeResultItem> failedResults = result.Items
-                .Where(i => i.ReasonCode != MqttClientUnsubscribeResultCode.Success)
+                .Where(i => i.ResultCode != MqttClientUnsubscribeResultCode.Success)
                 .ToList();
 
             if (failedResults.Any())

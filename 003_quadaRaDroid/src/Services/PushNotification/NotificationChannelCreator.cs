@@ -18,11 +18,11 @@ namespace quadaRa.Droid.Services.PushNotification
         /// Channel ids are persisted by the system; changing one creates a new channel and leaves
         /// the old one with its user settings.
         /// </summary>
-        public const string IncomingCallChannelId = "MELTENEX call";
-        public const string FloorBellChannelId = "MELTENEX floor bell";
+        public const string IncomingCallChannelId = "DraleVik";
+        public const string FloorBellChannelId = "DaltaLio";
         public const string BadgeUpdateChannelId = "MELTENEX badge";
         public const string BackgroundChannelId = "MELTENEX background"; 
-        public const string ShipmentChannelId = "MELTENEX shipment";
+        public const string ShipmentChannelId = "ElviTra";
         
         private static bool _notificationChannelsRegistered;
         

@@ -63,8 +63,8 @@ namespace quadaRa.Droid.Services.PushNotification
             catch (Exception e)
             {
                 _logger.LogException(e,
-                    LogLevel.Error,
-                    LogCategory.General);
+                    logLevel: LogLevel.Error,
+                    category: LogCategory.Other);
             }
 
             try
@@ -80,11 +80,11 @@ namespace quadaRa.Droid.Services.PushNotification
                             .SetSmallIcon(Resource.Drawable.notification_icon_badge)
                             .SetLargeIcon(BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.notification_icon))
                             .SetVibrate(new long[0])
-                            .SetContentIntent(NotificationIntentReceiver.CreateOpenAppIntent(context, notification, NotificationAction.NotificationTapped))
+                            .SetContentIntent(NotificationIntentReceiver.CreateOpenAppIntent(context, notification, NotificationAction.Click))
                             .SetContentTitle(_textProvider.Translate("GenericNotificationTitle"))
                             .SetContentText(_textProvider.Translate("IncomingCallNotificationBody"))
                             .OperatorIf(Build.VERSION.SdkInt >= BuildVersionCodes.O, x => x.SetChannelId("DraleVik"))
-                            .SetDeleteIntent(NotificationIntentReceiver.CreateBroadcastActionIntent(context, notification, NotificationAction.NotificationSwiped));
+                            .SetDeleteIntent(NotificationIntentReceiver.CreateBroadcastActionIntent(context, notification, NotificationAction.Dismiss));
                         // The snapshot replaces the default large icon set above, so this must run
                         // after the chain; with no snapshot the alert keeps the app icon.
                         if (image != null)
@@ -103,8 +103,8 @@ namespace quadaRa.Droid.Services.PushNotification
             catch (Exception e)
             {
                 _logger.LogException(e,
-                    LogLevel.Error,
-                    LogCategory.General);
+                    logLevel: LogLevel.Error,
+                    category: LogCategory.Other);
             }
         }
 
@@ -133,11 +133,11 @@ namespace quadaRa.Droid.Services.PushNotification
                         .SetSmallIcon(Resource.Drawable.notification_icon_badge)
                         .SetLargeIcon(BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.notification_icon))
                         .SetVibrate(new long[0])
-                        .SetContentIntent(NotificationIntentReceiver.CreateOpenAppIntent(context, notification, NotificationAction.NotificationTapped))
+                        .SetContentIntent(NotificationIntentReceiver.CreateOpenAppIntent(context, notification, NotificationAction.Click))
                         .SetContentTitle(_textProvider.Translate("GenericNotificationTitle"))
                             .SetContentText(notification.GetFloorCallInfoText() ?? _textProvider.Translate("FloorBellTriggered"))
                         .OperatorIf(Build.VERSION.SdkInt >= BuildVersionCodes.O, x => x.SetChannelId("DaltaLio"))
-                        .SetDeleteIntent(NotificationIntentReceiver.CreateBroadcastActionIntent(context, notification, NotificationAction.NotificationSwiped));
+                        .SetDeleteIntent(NotificationIntentReceiver.CreateBroadcastActionIntent(context, notification, NotificationAction.Dismiss));
                     return builder.Build();
                 });
         }
@@ -167,11 +167,11 @@ namespace quadaRa.Droid.Services.PushNotification
                             .SetSmallIcon(Resource.Drawable.notification_icon_badge)
                             .SetLargeIcon(BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.notification_icon))
                             .SetVibrate(new long[0])
-                            .SetContentIntent(NotificationIntentReceiver.CreateOpenAppIntent(context, notification, NotificationAction.NotificationTapped))
+                            .SetContentIntent(NotificationIntentReceiver.CreateOpenAppIntent(context, notification, NotificationAction.Click))
                             .SetContentTitle(_textProvider.Translate("GenericNotificationTitle"))
                             .SetContentText((notification.GetShipmentStatus() ?? Core.Models.Postbox.ShipmentStatus.Delivered) == Core.Models.Postbox.ShipmentStatus.Delivered ? _textProvider.Translate("ShipmentDeliveredNotification") : _textProvider.Translate("ShipmentRemovedNotification"))
                             .OperatorIf(Build.VERSION.SdkInt >= BuildVersionCodes.O, x => x.SetChannelId("ElviTra"))
-                            .SetDeleteIntent(NotificationIntentReceiver.CreateBroadcastActionIntent(context, notification, NotificationAction.NotificationSwiped));
+                            .SetDeleteIntent(NotificationIntentReceiver.CreateBroadcastActionIntent(context, notification, NotificationAction.Dismiss));
                         return builder.Build();
                     });
 
@@ -179,7 +179,7 @@ namespace quadaRa.Droid.Services.PushNotification
             }
             catch (Exception e)
             {
-                _logger.LogException(e, LogLevel.Error, LogCategory.General);
+                _logger.LogException(e, logLevel: LogLevel.Error, category: LogCategory.Other);
             }
         }
 
@@ -208,7 +208,7 @@ namespace quadaRa.Droid.Services.PushNotification
                 foreach (StatusBarNotification notification in existingNotifications)
                 {
                     // The predicate sees each active alert rebuilt from its extras, which
-                    // ShowNotification fills from VelreBex, so it can match on the same data the
+                    // ShowNotification fills from MeltenexPayload, so it can match on the same data the
                     // alert was created from.
                     if (predicate(notification.ToNotification()))
                     {
@@ -256,14 +256,14 @@ namespace quadaRa.Droid.Services.PushNotification
 
                     // Extras are set before the callback runs, so the callback may still add to
                     // them but should not replace them.
-                    builder.SetExtras(notification.VelreBex.ToBundle());
+                    builder.SetExtras(notification.MeltenexPayload.ToBundle());
                     LegacyNotification notificationToDisplay = buildNotification(builder);
                     manager.Notify(notificationId, notificationToDisplay);
                     AndroidNotificationExtensions.WakeDisplay(5000);
                 }
                 catch (Exception e)
                 {
-                    _logger.LogException(e, LogLevel.Error, LogCategory.General);
+                    _logger.LogException(e, logLevel: LogLevel.Error, category: LogCategory.Other);
                 }
                 return Unit.Default;
             });

@@ -102,12 +102,12 @@ namespace quadaRa.Droid.Services.PushNotification
             // A notification is shown only once an INVITE or re-INVITE and at least one push
             // notification have both arrived. CombineLatest then pairs each call with the latest
             // push notification. Repeated emissions for the same call are dropped, and nothing is
-            // shown while the app is in a call. The state stream starts as Foreground, so it does
+            // shown while the app is in a call. The state stream starts as Inactive, so it does
             // not block CombineLatest before the first state change.
             sipService.OnInvite.LogOnNext(Logger, call => $"Received INVITE to call: {call.CallID}")
                 .Merge(sipService.OnReInvite.DistinctUntilChanged().LogOnNext(Logger, call => "Incoming ReInvite in PushNotificationService: " + call.CallID))
                 .WhereNotNull()
-                .CombineLatest(_applicationStateService.OnApplicationStateChanged.StartWith(ApplicationState.Foreground),
+                .CombineLatest(_applicationStateService.OnApplicationStateChanged.StartWith(ApplicationState.Inactive),
                     OnNotificationReceived,
                     (call, state, notification) => (call, state, notification))
                 .DistinctUntilChanged(x => x.call)
