@@ -1,41 +1,16 @@
-// Stand-in for the MvvmCross core plumbing: the setup sequence (MvvmCross.Core), MvxException and the
-// exception/disposal extensions (MvvmCross, .Exceptions, .Base). Written from the calls in
+// Stand-in for the MvvmCross core plumbing: the setup sequence (MvvmCross.Core), MvxException
+// (MvvmCross.Exceptions) and the namespaces 002/003 only import. Written from the calls in
 // 002_quadaRaCore and 003_quadaRaDroid; the platform setup (Android) derives from MvxSetup.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
-
-namespace MvvmCross
-{
-    public static class MvxExceptionExtensions
-    {
-        /// <summary>Type, message and stack trace of the exception and of each inner exception.</summary>
-        public static string ToLongString(this Exception exception)
-        {
-            if (exception == null)
-                return string.Empty;
-
-            var text = new StringBuilder();
-            for (var e = exception; e != null; e = e.InnerException)
-            {
-                if (e != exception)
-                    text.AppendLine("---> inner exception:");
-                text.AppendLine($"{e.GetType().FullName}: {e.Message}");
-                if (e.StackTrace != null)
-                    text.AppendLine(e.StackTrace);
-            }
-            return text.ToString();
-        }
-    }
-}
 
 namespace MvvmCross.Exceptions
 {
@@ -49,12 +24,10 @@ namespace MvvmCross.Exceptions
 
 namespace MvvmCross.Base
 {
-    public static class MvxDisposableExtensions
+    // Kept only so that 002's `using MvvmCross.Base;` resolves; DisposeIfDisposable, which those files
+    // call, is 002's own (quadaRa.Core.Utils).
+    internal static class NamespacePlaceholder
     {
-        public static void DisposeIfDisposable(this object thing)
-        {
-            (thing as IDisposable)?.Dispose();
-        }
     }
 }
 
@@ -175,7 +148,7 @@ namespace MvvmCross.Core
         {
             var finder = Mvx.IoCProvider.Resolve<IMvxViewModelTypeFinder>();
             var lookup = new Dictionary<Type, Type>();
-            foreach (var viewType in GetViewAssemblies().SelectMany(a => a.GetTypes()))
+            foreach (var viewType in GetViewAssemblies().SelectMany(MvxViewModelViewTypeFinder.SafeTypes))
             {
                 var viewModelType = finder.FindTypeOrNull(viewType);
                 if (viewModelType != null && !lookup.ContainsKey(viewModelType))

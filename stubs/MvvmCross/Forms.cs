@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Presenters;
@@ -212,7 +213,16 @@ namespace MvvmCross.Forms.Presenters
             var viewModelType = viewModel.GetType();
             var pageType = GetPageType(viewModelType)
                            ?? throw new InvalidOperationException($"No page is known for {viewModelType.FullName}.");
-            var page = (Page)Activator.CreateInstance(pageType);
+            Page page;
+            try
+            {
+                page = (Page)Activator.CreateInstance(pageType);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
             if (page is IMvxView view)
                 view.DataContext = viewModel;
             else

@@ -1,10 +1,9 @@
 // Stand-in for MvvmCross.Logging, MvvmCross.Localization, MvvmCross.Converters and the binding
 // namespaces (MvvmCross.Binding, .Binding.BindingContext): the interfaces 002_quadaRaCore implements
 // or calls (IMvxLog, IMvxLogProvider, MvxLogLevel, IMvxTextProvider, IMvxValueConverter,
-// IMvxBindingContextOwner) and the small helpers it calls. Written from those callers.
+// IMvxBindingContextOwner). Written from those callers.
 using System;
 using System.Globalization;
-using System.Text.RegularExpressions;
 
 namespace MvvmCross.Logging
 {
@@ -58,42 +57,14 @@ namespace MvvmCross.Logging
             {
                 if (messageFunc == null)
                     return true;
-                var message = LogMessageFormatter.SimulateStructuredLogging(messageFunc, formatParameters)();
+                var message = messageFunc();
+                if (formatParameters != null && formatParameters.Length > 0)
+                    message += " [" + string.Join(", ", formatParameters) + "]";
                 Console.Error.WriteLine($"[{logLevel}] {_name}: {message}{(exception == null ? "" : Environment.NewLine + exception)}");
                 return true;
             }
 
             public bool IsLogLevelEnabled(MvxLogLevel logLevel) => true;
-        }
-    }
-
-    public static class MvxLogExtensions
-    {
-        public static bool Info(this IMvxLog logger, string message)
-        {
-            return logger.Log(MvxLogLevel.Info, () => message);
-        }
-    }
-
-    public static class LogMessageFormatter
-    {
-        private static readonly Regex Placeholder = new Regex(@"\{[^{}]*\}");
-
-        /// <summary>
-        /// Fills the message's placeholders ({0}, {name} ...) with the parameters in the order they
-        /// appear; a message with no parameters is returned as it is.
-        /// </summary>
-        public static Func<string> SimulateStructuredLogging(Func<string> messageBuilder, object[] formatParameters)
-        {
-            if (formatParameters == null || formatParameters.Length == 0)
-                return messageBuilder;
-
-            return () =>
-            {
-                var index = 0;
-                return Placeholder.Replace(messageBuilder(), match =>
-                    index < formatParameters.Length ? Convert.ToString(formatParameters[index++], CultureInfo.InvariantCulture) : match.Value);
-            };
         }
     }
 }

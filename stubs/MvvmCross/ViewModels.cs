@@ -297,6 +297,7 @@ namespace MvvmCross.ViewModels
             return null;
         }
 
+        /// <summary>The assembly's types, leaving out those that fail to load.</summary>
         internal static IEnumerable<Type> SafeTypes(Assembly assembly)
         {
             try
