@@ -10,16 +10,22 @@ namespace Android
     /// </summary>
     public static class AndroidHost
     {
-        static string _dataFolder = Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
-
         /// <summary>
-        /// The app's data folder (files/, shared_prefs/, sound/, logcat.txt). ANDROID_DATA_DIR, else
-        /// quadaRa-android under the temp folder, kept between runs like a phone's storage.
+        /// The app's data folder (files/, cache/, shared_prefs/, sound/, logcat.txt), shared with
+        /// Xamarin.Essentials' stand-in: QUADARA_DATA_DIR, else quadaRa in the user's local
+        /// application data, kept between runs like a phone's storage. Setting it sets
+        /// QUADARA_DATA_DIR for this process.
         /// </summary>
         public static string DataFolder
         {
-            get => _dataFolder ??= Path.Combine(Path.GetTempPath(), "quadaRa-android");
-            set => _dataFolder = value;
+            get
+            {
+                var folder = Environment.GetEnvironmentVariable("QUADARA_DATA_DIR");
+                return string.IsNullOrEmpty(folder)
+                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "quadaRa")
+                    : folder;
+            }
+            set => Environment.SetEnvironmentVariable("QUADARA_DATA_DIR", value);
         }
 
         /// <summary>
