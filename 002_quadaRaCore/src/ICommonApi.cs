@@ -21,5 +21,5 @@ public interface ICommonApi
     /// Yields a nullable bool, so callers must handle null as well as true and false.
     /// </summary>
     IObservable<bool?> ResetPassword(string email, IAccount account);
-    IObservable<(string Password, string LoginName, string Status)> RequestDemoModeLogin(string guid);
+    IObservable<(string domain, string user, string pass)> RequestDemoModeLogin(string guid);
 }

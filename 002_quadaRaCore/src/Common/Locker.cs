@@ -112,12 +112,12 @@ namespace quadaRa.Core.Common
 			return new LockHandle<object>(mutex);
 		}
 
-		public static IDisposable Lock<T>(T lockObject, bool throwExceptionIfCannotGetLock = true) where T : class
+		public static IDisposable Lock<T>(this T lockObject, bool throwExceptionIfCannotGetLock = true) where T : class
 		{
 			return Lock(lockObject, TimeSpan.FromMilliseconds(DefaultTimeoutMS), throwExceptionIfCannotGetLock);
 		}
 
-		public static IDisposable Lock<T>(T lockObject, TimeSpan timeout, bool throwExceptionIfCannotGetLock = true) where T : class
+		public static IDisposable Lock<T>(this T lockObject, TimeSpan timeout, bool throwExceptionIfCannotGetLock = true) where T : class
 		{
 			// Monitor re-enters on the owning thread, unlike the semaphore tokens, and the handle
 			// must be disposed on that same thread.

@@ -9,6 +9,7 @@ namespace quadaRa.Core.Services
     [Flags]
     public enum UIType
     {
+        Undefined = 0,
         Phone = 1 << 0,
         Tablet = 1 << 1,
         Portrait = 1 << 2,
@@ -24,7 +25,8 @@ namespace quadaRa.Core.Services
         /// <summary>
         /// All = 1 + 2 + 4 + 8 = 15, which sets every device bit and every orientation bit.
         /// </summary>
-        All = Phone + Tablet + Portrait + Landscape
+        All = Phone + Tablet + Portrait + Landscape,
+        LandscapeLeft = Landscape
     }
 
     /// <summary>

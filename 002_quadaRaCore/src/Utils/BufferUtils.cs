@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace quadaRa.Core.Utils
 {
@@ -46,6 +47,18 @@ namespace quadaRa.Core.Utils
             Array.Copy(toAdd, result, toAdd.Length);
             Array.Copy(arr, 0, result, toAdd.Length, arr.Length);
             return result;
+        }
+
+        /// <summary>
+        /// Reads the rest of the stream.
+        /// </summary>
+        public static byte[] ToByteArray(this Stream stream)
+        {
+            using (var memoryStream = new MemoryStream())
+            {
+                stream.CopyTo(memoryStream);
+                return memoryStream.ToArray();
+            }
         }
 
         public static byte[] ExtendStart(this byte[] arr, params byte[] toAdd)

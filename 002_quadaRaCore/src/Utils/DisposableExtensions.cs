@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Disposables;
+using System.Threading;
 
 namespace quadaRa.Core.Utils
 {
@@ -30,6 +31,15 @@ namespace quadaRa.Core.Utils
         public static T DependsOn<T>(this T disposable, IAdvancedDisposer target, object key) where T : IDisposable
         {
             target.KeepOnlyOne(disposable, key);
+            return disposable;
+        }
+
+        /// <summary>
+        /// Disposes the disposable when the token is cancelled.
+        /// </summary>
+        public static T DependsOn<T>(this T disposable, CancellationToken target) where T : IDisposable
+        {
+            target.Register(disposable.Dispose);
             return disposable;
         }
 

@@ -8,7 +8,7 @@ namespace quadaRa.Core.Utils
         /// Only ids starting with "#" are expanded; anything else is returned unchanged as a full
         /// host name.
         /// </summary>
-        public static string ConvertToDomain(string shortGatewayId)
+        public static string ConvertToDomain(this string shortGatewayId)
         {
             if (shortGatewayId.StartsWith("#", StringComparison.Ordinal))
             {
@@ -20,7 +20,7 @@ namespace quadaRa.Core.Utils
             }
         }
 
-        public static string ConvertFromDomain(string fullDomainName)
+        public static string ConvertFromDomain(this string fullDomainName)
         {
             if (fullDomainName.EndsWith(".devices.gateway-cloud.example", StringComparison.Ordinal))
             {
@@ -33,7 +33,7 @@ namespace quadaRa.Core.Utils
             }
         }
 
-        public static bool DomainsEqual(string domain1, string domain2)
+        public static bool DomainsEqual(this string domain1, string domain2)
         {
             if(domain1 == null || domain2 == null)
             {

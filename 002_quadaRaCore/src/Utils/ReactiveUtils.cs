@@ -59,9 +59,10 @@ namespace quadaRa.Core.Utils
         /// <summary>
         /// Awaits the action on each subscription, then subscribes the source.
         /// </summary>
-        public static IObservable<T> PrepareAsync<T>(this IObservable<T> observable, Func<Task> prepare)
+        public static IObservable<T> PrepareAsync<T>(this IObservable<T> observable, Func<Task> prepare,
+            IScheduler scheduler = null)
         {
-            return Observable.FromAsync(prepare).SelectMany(_ => observable);
+            return Observable.FromAsync(prepare, scheduler ?? Scheduler.Default).SelectMany(_ => observable);
         }
 
         public static IObservable<T> DoError<T>(this IObservable<T> observable, Action<Exception> onError)
@@ -83,11 +84,11 @@ namespace quadaRa.Core.Utils
         }
 
         /// <summary>
-        /// Subscribes and drops the values and the error.
+        /// Subscribes and drops the values and the error; disposing the result stops it.
         /// </summary>
-        public static void FireAndForget<T>(this IObservable<T> observable)
+        public static IDisposable FireAndForget<T>(this IObservable<T> observable)
         {
-            observable.Subscribe(_ => { }, _ => { });
+            return observable.Subscribe(_ => { }, _ => { });
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace quadaRa
             // This is the live store, so writes through it raise no change event.
             return _properties;
         }
-        protected object Get([CallerMemberName]string propertyName = "")
+        protected dynamic Get([CallerMemberName]string propertyName = "")
         {
             // The caller's property name is used as the key, so it matches one added in the
             // constructor; any other name throws.

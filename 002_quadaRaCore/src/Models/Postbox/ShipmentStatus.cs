@@ -6,6 +6,7 @@ namespace quadaRa.Core.Models.Postbox
     public enum ShipmentStatus
     {
         Delivered = 1,
-        Removed = 2
+        Removed = 2,
+        Open = 3
     }
 }

@@ -14,9 +14,9 @@ namespace quadaRa.Core.Services.Api
     {
         public IReadOnlyReactiveProperty<IReadOnlyList<IAccount>> ActiveAccounts { get; }
         /// <summary>
-        /// Results come in a tuple; errorMessage is filled when the check fails.
+        /// Results come in a tuple: the gateway's id, name, type and software version.
         /// </summary>
-        public IObservable<(string? domainExtensionUrl, string? errorMessage, string? domain, Version? version)> CheckGateway(string domain);
+        public IObservable<(string deviceId, string deviceName, string deviceType, Version version)> CheckGateway(string domain);
         public IObservable<IAccount> Verify(string domain, string username, SecureString password);
         public IObservable<IAccount> Login(IAccount account);
         /// <summary>

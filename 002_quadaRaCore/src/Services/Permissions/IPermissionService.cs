@@ -19,12 +19,12 @@ namespace quadaRa.Core.Services.Permissions
         /// <summary>
         /// Requests microphone, file system and push notification permission in one call
         /// </summary>
-        Task<(PermissionType P, bool isGranted)[]> RequestBasicPermissions();
+        Task<(PermissionType permission, bool isAllowed)[]> RequestBasicPermissions();
 
         /// <summary>
         /// Requests all permissions (basic & others) for sip (microphone, notification, boot complete)
         /// This will also open a settings page which has to be opened manually for ReceiveBootCompleted and Notification
         /// </summary>
-        Task<(PermissionType P, bool isGranted)[]> RequestSipPermissions();
+        Task<(PermissionType permission, bool isAllowed)[]> RequestSipPermissions();
     }
 }

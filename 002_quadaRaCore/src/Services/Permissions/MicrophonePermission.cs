@@ -3,6 +3,8 @@ using Xamarin.Essentials;
 
 namespace quadaRa.Core.Services.Permissions
 {
+    using Permissions = Xamarin.Essentials.Permissions;
+
     /// <summary>
     /// Thin wrapper over the Xamarin.Essentials microphone permission so it can be swapped behind
     /// IMicrophonePermission.

@@ -16,6 +16,8 @@ using IPClient.Interfaces;
 
 namespace quadaRa.Core.Services.Settings;
 
+using Settings = quadaRa.Core.Models.Settings.Settings;
+
 /// <summary>
 /// Reads the old app's JSON blob under one key and builds new Settings from it. Clearing writes an
 /// empty string, which IsMigrationNeeded treats as nothing to migrate.

@@ -16,6 +16,8 @@ namespace quadaRa.Core.Services.Sip
         EndByGateway,
         CallAlreadyTaken,
         LostConnection,
+        RemoteHangup,
+        FailedToAnswer,
     }
     /// <summary>
     /// A registered SIP client; it disposes its dependents together with itself.

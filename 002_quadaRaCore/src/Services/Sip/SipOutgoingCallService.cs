@@ -46,7 +46,7 @@ namespace quadaRa.Core.Services.Sip
                     var rtpSession = Mvx.IoCProvider.Resolve<IRtpSession>();
                     // The INVITE offers this session's ports, so the session must be resolved
                     // before the call is placed.
-                    var outgoingCall = _sipService.Invite(account.SipClient, camera, account.Username, rtpSession.AudioPort, rtpSession.VideoPort, withVideo: true);
+                    var outgoingCall = _sipService.Invite(account.SipClient, camera, account.Username, rtpSession.AudioPort, rtpSession.VideoPort, deleteAudio: true);
                     // The accept must arrive within WatchDoorVideoTimeout, otherwise the Timeout
                     // operator fails the observable.
                     _sipService.OnAccept

@@ -45,7 +45,7 @@ namespace quadaRa.Core.Services.SmartHome
                 : _api.GetString(ip).Select(apiAnswer => JsonConvert.DeserializeObject<SmartHomeStructure>(apiAnswer));
 
             // Topic paths are set on every result, whichever source it came from.
-            return structures.Do(structure => structure.Compartments.SetTopicPaths());
+            return structures.Do(structure => structure.Compartments.SetTopicPaths(new string[0]));
         }
     }
 }

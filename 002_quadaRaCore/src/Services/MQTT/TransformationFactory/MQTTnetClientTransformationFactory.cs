@@ -4,7 +4,8 @@ using MQTTnet.Exceptions;
 using MQTTnet.Protocol;
 using System.Collections.Generic;
 using System.Linq;
-using MQTTnet.Client;
+using MQTTnet.Packets;
+using System.Buffers;
 using quadaRa.Core.Extensions;
 
 namespace quadaRa.Core.Services.MQTT.TransformationFactory
@@ -46,7 +47,7 @@ namespace quadaRa.Core.Services.MQTT.TransformationFactory
         {
             return new MqttApplicationMessage
             {
-                Payload = message.Payload,
+                Payload = new ReadOnlySequence<byte>(message.Payload ?? new byte[0]),
                 Topic = message.Topic,
                 Retain = message.Retain,
                 QualityOfServiceLevel = QosLevel(message.QualityOfServiceLevel)
@@ -60,7 +61,7 @@ namespace quadaRa.Core.Services.MQTT.TransformationFactory
         {
             return new MQTTMessage
             {
-                Payload = message.Payload,
+                Payload = message.Payload.ToArray(),
                 Retain = message.Retain,
                 Topic = message.Topic,
                 QualityOfServiceLevel = QosLevel(message.QualityOfServiceLevel)
@@ -68,12 +69,12 @@ namespace quadaRa.Core.Services.MQTT.TransformationFactory
         }
 
         /// <summary>
-        /// Only Topic is set, so each filter keeps TopicFilter's default QoS. An empty input gives
+        /// Only Topic is set, so each filter keeps MqttTopicFilter's default QoS. An empty input gives
         /// an empty array.
         /// </summary>
-        public static TopicFilter[] TopicsFilters(IEnumerable<string> topics)
+        public static MqttTopicFilter[] TopicsFilters(IEnumerable<string> topics)
         {
-            return topics.Select(t => new TopicFilter() { Topic = t }).ToArray();
+            return topics.Select(t => new MqttTopicFilter() { Topic = t }).ToArray();
         }
     }
 }

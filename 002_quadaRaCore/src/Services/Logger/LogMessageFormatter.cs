@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace quadaRa.Core.Services.Logger
+{
+    /// <summary>
+    /// Turns an MvvmCross log message with named placeholders ("{Name}") and its parameters into
+    /// the finished text.
+    /// </summary>
+    public static class LogMessageFormatter
+    {
+        private static readonly Regex Placeholder = new Regex(@"(?<!\{)\{(?<name>[^{}:,]+)(?<format>[^{}]*)\}(?!\})");
+
+        public static Func<string> SimulateStructuredLogging(Func<string> messageFunc, object[] formatParameters)
+        {
+            if (formatParameters == null || formatParameters.Length == 0)
+                return messageFunc;
+
+            return () =>
+            {
+                // Each distinct name takes the next parameter, in the order the names appear.
+                var names = new List<string>();
+                var template = Placeholder.Replace(messageFunc(), match =>
+                {
+                    var name = match.Groups["name"].Value;
+                    if (!int.TryParse(name, out var index))
+                    {
+                        index = names.IndexOf(name);
+                        if (index < 0)
+                        {
+                            names.Add(name);
+                            index = names.Count - 1;
+                        }
+                    }
+
+                    return "{" + index + match.Groups["format"].Value + "}";
+                });
+
+                try
+                {
+                    return string.Format(template, formatParameters);
+                }
+                catch (FormatException)
+                {
+                    return template;
+                }
+            };
+        }
+    }
+
+    public static class LoggerExtensions
+    {
+        public static void Info(this ILogger logger, string message,
+            [System.Runtime.CompilerServices.CallerMemberName] string caller = null)
+        {
+            logger.Log(message, Models.Logger.LogLevel.Info, caller);
+        }
+    }
+}
