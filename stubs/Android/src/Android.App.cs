@@ -155,9 +155,9 @@ namespace Android.App
         protected Service() { }
 
         /// <summary>
-        /// Stand-in: the id of the foreground notification, or null when not in the foreground.
+        /// The id of the foreground notification, or null when not in the foreground.
         /// </summary>
-        public int? ForegroundNotificationId { get; private set; }
+        internal int? ForegroundNotificationId { get; private set; }
 
         public virtual void OnCreate() { }
 
@@ -282,24 +282,10 @@ namespace Android.App
         /// <summary>Stand-in: raised when a notification is removed.</summary>
         public event EventHandler<StatusBarNotification> NotificationRemoved;
 
-        public IList<NotificationChannel> NotificationChannels
-        {
-            get { lock (_active) return _channels.Values.ToList(); }
-        }
-
-        public void CreateNotificationChannel(NotificationChannel channel)
-        {
-            lock (_active) _channels[channel.Id] = channel;
-        }
-
         public void CreateNotificationChannels(IList<NotificationChannel> channels)
         {
-            foreach (var channel in channels) CreateNotificationChannel(channel);
-        }
-
-        public NotificationChannel GetNotificationChannel(string channelId)
-        {
-            lock (_active) return _channels.TryGetValue(channelId, out var channel) ? channel : null;
+            lock (_active)
+                foreach (var channel in channels) _channels[channel.Id] = channel;
         }
 
         public void Notify(int id, Notification notification)

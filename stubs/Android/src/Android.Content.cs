@@ -97,7 +97,6 @@ namespace Android.Content
 
         public virtual void UnbindService(IServiceConnection conn) => ActivityManagerService.UnbindService(conn);
 
-        public virtual void SendBroadcast(Intent intent) => ActivityManagerService.SendBroadcast(intent);
     }
 
     /// <summary>
@@ -170,13 +169,10 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
-        public const string ActionMain = "android.intent.action.MAIN";
 
         Bundle _extras;
 
         public Intent() { }
-
-        public Intent(string action) { Action = action; }
 
         public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
 
@@ -239,8 +235,6 @@ namespace Android.Content
 
         public string GetStringExtra(string name) => _extras?.GetString(name);
 
-        public bool GetBooleanExtra(string name, bool defaultValue) => _extras?.GetBoolean(name, defaultValue) ?? defaultValue;
-
         public override string ToString() => $"Intent {{ act={Action} cmp={Component?.ClassName} flg={Flags} }}";
     }
 
@@ -273,26 +267,12 @@ namespace Android.Content
     {
         string GetString(string key, string defValue);
 
-        bool GetBoolean(string key, bool defValue);
-
-        int GetInt(string key, int defValue);
-
-        bool Contains(string key);
-
         ISharedPreferencesEditor Edit();
     }
 
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutString(string key, string value);
-
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
-
-        ISharedPreferencesEditor PutInt(string key, int value);
-
-        ISharedPreferencesEditor Remove(string key);
-
-        ISharedPreferencesEditor Clear();
 
         bool Commit();
 
@@ -331,22 +311,15 @@ namespace Android.Content
 
         public string GetString(string key, string defValue) => Get(key, defValue);
 
-        public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-
-        public int GetInt(string key, int defValue) => Get(key, defValue);
-
-        public bool Contains(string key)
-        {
-            lock (_values) return _values.ContainsKey(key);
-        }
-
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
-        void Write(bool clear, Dictionary<string, object> changes)
+        /// <summary>
+        /// Applies the changes (a null value removes the key) and writes the file.
+        /// </summary>
+        void Write(Dictionary<string, object> changes)
         {
             lock (_values)
             {
-                if (clear) _values.Clear();
                 foreach (var change in changes)
                 {
                     if (change.Value == null) _values.Remove(change.Key);
@@ -366,7 +339,6 @@ namespace Android.Content
         {
             readonly SharedPreferences _preferences;
             readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
-            bool _clear;
 
             internal Editor(SharedPreferences preferences) { _preferences = preferences; }
 
@@ -378,21 +350,9 @@ namespace Android.Content
 
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
 
-            public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-
-            public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-
-            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-
-            public ISharedPreferencesEditor Clear()
-            {
-                _clear = true;
-                return this;
-            }
-
             public bool Commit()
             {
-                _preferences.Write(_clear, _changes);
+                _preferences.Write(_changes);
                 return true;
             }
 
@@ -524,7 +484,5 @@ namespace Android.Content.Res
         public long StartOffset { get; }
 
         public long Length { get; }
-
-        public void Close() => Dispose();
     }
 }

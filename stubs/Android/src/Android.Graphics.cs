@@ -63,13 +63,7 @@ namespace Android.Graphics
 
         internal int[] Pixels { get; }
 
-        public bool IsRecycled { get; private set; }
-
-        public void Recycle() => IsRecycled = true;
-
         public int GetPixel(int x, int y) => Pixels[y * Width + x];
-
-        public void SetPixel(int x, int y, int color) => Pixels[y * Width + x] = color;
 
         public void EraseColor(int color) => Array.Fill(Pixels, color);
 
@@ -219,24 +213,12 @@ namespace Android.Graphics
 
         public Canvas(Bitmap bitmap) { Bitmap = bitmap; }
 
-        internal Bitmap Bitmap { get; private set; }
-
-        public void SetBitmap(Bitmap bitmap) => Bitmap = bitmap;
-
-        public int Width => Bitmap?.Width ?? 0;
-
-        public int Height => Bitmap?.Height ?? 0;
+        internal Bitmap Bitmap { get; }
 
         public void Scale(float sx, float sy)
         {
             _scaleX *= sx;
             _scaleY *= sy;
-        }
-
-        public void Translate(float dx, float dy)
-        {
-            _dx += dx * _scaleX;
-            _dy += dy * _scaleY;
         }
 
         public int Save()

@@ -419,15 +419,6 @@ namespace Android.Media
             }
         }
 
-        public void Pause()
-        {
-            lock (this)
-            {
-                _framesAtStart = PlaybackHeadPosition;
-                PlayState = PlayState.Paused;
-            }
-        }
-
         public void Stop()
         {
             lock (this)
@@ -575,15 +566,6 @@ namespace Android.Media
             return sizeInShorts;
         }
 
-        public int Read(byte[] audioData, int offsetInBytes, int sizeInBytes)
-        {
-            var samples = new short[sizeInBytes / 2];
-            var read = Read(samples, 0, samples.Length);
-            if (read < 0) return read;
-            Buffer.BlockCopy(samples, 0, audioData, offsetInBytes, read * 2);
-            return read * 2;
-        }
-
         public void Stop()
         {
             if (State != State.Initialized) throw new Java.Lang.IllegalStateException("stop() called on an uninitialized AudioRecord.");
@@ -622,8 +604,6 @@ namespace Android.Media
 
         public event EventHandler Completion;
 
-        public event EventHandler Prepared;
-
         public bool Looping { get; set; }
 
         public bool IsPlaying { get; private set; }
@@ -650,10 +630,6 @@ namespace Android.Media
 
         public void SetDataSource(string path) => _data = File.ReadAllBytes(path);
 
-        public void SetAudioStreamType(Stream streamType) { }
-
-        public void SetAudioAttributes(AudioAttributes attributes) { }
-
         public void SetVolume(float leftVolume, float rightVolume) => _volume = Math.Clamp(Math.Max(leftVolume, rightVolume), 0, 1);
 
         public void Prepare()
@@ -663,12 +639,6 @@ namespace Android.Media
             _frame = 0;
             _prepared = true;
         }
-
-        public void PrepareAsync() => new Thread(() =>
-        {
-            Prepare();
-            _handler.Post(() => Prepared?.Invoke(this, EventArgs.Empty));
-        }) { IsBackground = true }.Start();
 
         public void Start()
         {
@@ -737,15 +707,6 @@ namespace Android.Media
                 _frame = Frame();
                 IsPlaying = false;
                 _run++;
-            }
-        }
-
-        public void SeekTo(int msec)
-        {
-            lock (this)
-            {
-                _frameAtStart = _frame = (long)msec * _sampleRate / 1000;
-                _startedAt = Environment.TickCount64;
             }
         }
 

@@ -79,8 +79,6 @@ namespace Android.Util
         public int HeightPixels { get; set; } = 2160;
 
         public float Density { get; set; } = 2.75f;
-
-        public int DensityDpi => (int)(Density * 160);
     }
 }
 
@@ -95,8 +93,6 @@ namespace Android.Net.Wifi
         /// stand-in phone's Wi-Fi is this machine's loopback, 127.0.0.1.
         /// </summary>
         public int IpAddress => 127 | (0 << 8) | (0 << 16) | (1 << 24);
-
-        public string SSID => "\"quadaRa\"";
     }
 
     /// <summary>
@@ -107,8 +103,6 @@ namespace Android.Net.Wifi
         readonly List<MulticastLock> _locks = new List<MulticastLock>();
 
         internal WifiManager() { }
-
-        public bool IsWifiEnabled => true;
 
         public WifiInfo ConnectionInfo { get; } = new WifiInfo();
 
@@ -188,9 +182,7 @@ namespace Android.Animation
 
         public static ObjectAnimator OfInt(Java.Lang.Object target, string propertyName, params int[] values) => new ObjectAnimator(target, propertyName, values);
 
-        public long Duration { get; private set; } = 300;
-
-        public bool IsRunning { get; private set; }
+        long Duration { get; set; } = 300;
 
         public ObjectAnimator SetDuration(long duration)
         {
@@ -203,16 +195,9 @@ namespace Android.Animation
             var run = ++_run;
             new Handler(Looper.MainLooper).Post(() =>
             {
-                IsRunning = true;
                 _startedAt = Environment.TickCount64;
                 Frame(run);
             });
-        }
-
-        public void Cancel()
-        {
-            _run++;
-            IsRunning = false;
         }
 
         void Frame(int run)
@@ -225,7 +210,6 @@ namespace Android.Animation
             var value = _values.Length == 1 ? _values[0] : (int)Math.Round(_values[index] + (_values[index + 1] - _values[index]) * (position - index));
             _property?.SetValue(_target, value);
             if (fraction < 1) new Handler(Looper.MainLooper).PostDelayed(() => Frame(run), FrameMillis);
-            else IsRunning = false;
         }
     }
 }

@@ -145,7 +145,7 @@ namespace Android.OS
             Looper = looper ?? throw new ArgumentNullException(nameof(looper));
         }
 
-        public Looper Looper { get; }
+        Looper Looper { get; }
 
         public bool Post(Action action) => Looper.Enqueue(action, 0);
 
@@ -176,13 +176,7 @@ namespace Android.OS
             foreach (var pair in bundle._map) _map[pair.Key] = pair.Value;
         }
 
-        public bool ContainsKey(string key) => _map.ContainsKey(key);
-
         public ICollection<string> KeySet() => _map.Keys.ToList();
-
-        public int Size() => _map.Count;
-
-        public bool IsEmpty => _map.Count == 0;
     }
 
     public enum BuildVersionCodes
@@ -200,13 +194,7 @@ namespace Android.OS
             /// The stand-in device runs Android 10 (API 29).
             /// </summary>
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
-
-            public static string Release => "10";
         }
-
-        public static string Manufacturer => "quadaRa";
-
-        public static string Model => "stand-in phone";
     }
 
     public interface IBinder

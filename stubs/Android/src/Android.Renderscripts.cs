@@ -70,8 +70,6 @@ namespace Android.Renderscripts
 
         internal int[] Pixels { get; }
 
-        public static Allocation CreateFromBitmap(RenderScript rs, Bitmap b) => CreateFromBitmap(rs, b, MipmapControl.MipmapNone, AllocationUsage.Script);
-
         public static Allocation CreateFromBitmap(RenderScript rs, Bitmap b, MipmapControl mips, AllocationUsage usage)
         {
             var allocation = new Allocation(new Type(b.Width, b.Height));

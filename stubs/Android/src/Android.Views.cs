@@ -11,13 +11,6 @@ using Android.OS;
 
 namespace Android.Views
 {
-    public enum ViewStates
-    {
-        Visible = 0,
-        Invisible = 4,
-        Gone = 8
-    }
-
     public enum LayerType
     {
         None = 0,
@@ -59,20 +52,14 @@ namespace Android.Views
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        float _x, _y;
-
         MotionEvent() { }
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { Action = action, _x = x, _y = y };
+            new MotionEvent { Action = action };
 
         public MotionEventActions Action { get; private set; }
 
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
-
-        public float GetX() => _x;
-
-        public float GetY() => _y;
     }
 
     /// <summary>
@@ -88,10 +75,6 @@ namespace Android.Views
         public Context Context { get; }
 
         public ViewGroup Parent { get; internal set; }
-
-        public int Id { get; set; }
-
-        public ViewStates Visibility { get; set; }
 
         public Drawable Background { get; set; }
 
@@ -373,8 +356,6 @@ namespace Android.Views
         public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
 
         public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
-
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Attributes.Flags = (Attributes.Flags & ~mask) | (flags & mask);
 
         /// <summary>
         /// Shows the view as the window's content, attached to the window.

@@ -11,8 +11,6 @@ namespace Android.Widget
     {
         public TextView(Context context) : base(context) { }
 
-        public string Text { get; set; } = "";
-
         public float LetterSpacing { get; set; }
     }
 

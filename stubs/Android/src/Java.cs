@@ -160,10 +160,6 @@ namespace Java.Util
         public static Locale Default => new Locale(CultureInfo.CurrentUICulture);
 
         public string Language => _culture.TwoLetterISOLanguageName == "iv" ? "en" : _culture.TwoLetterISOLanguageName;
-
-        public string Country => _culture.Name.Contains('-') ? _culture.Name.Substring(_culture.Name.IndexOf('-') + 1) : "";
-
-        public override string ToString() => Country.Length > 0 ? Language + "_" + Country : Language;
     }
 
     public sealed class UUID : Java.Lang.Object
@@ -173,8 +169,6 @@ namespace Java.Util
         UUID(Guid value) { _value = value; }
 
         public static UUID FromString(string name) => new UUID(Guid.Parse(name));
-
-        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
 
         /// <summary>
         /// A type 3 (name based, MD5) UUID of the given bytes.
@@ -217,30 +211,9 @@ namespace Java.Nio
 
         public static ByteBuffer Allocate(int capacity) => new ByteBuffer(new byte[capacity]);
 
-        public static ByteBuffer AllocateDirect(int capacity) => Allocate(capacity);
-
         internal byte[] Array => _array;
 
-        public int Capacity() => _array.Length;
-
-        public int Position() => _position;
-
-        public ByteBuffer Position(int newPosition)
-        {
-            if (newPosition < 0 || newPosition > _limit) throw new Java.Lang.IllegalArgumentException("position " + newPosition);
-            _position = newPosition;
-            return this;
-        }
-
         public int Limit() => _limit;
-
-        public ByteBuffer Limit(int newLimit)
-        {
-            if (newLimit < 0 || newLimit > _array.Length) throw new Java.Lang.IllegalArgumentException("limit " + newLimit);
-            _limit = newLimit;
-            _position = Math.Min(_position, newLimit);
-            return this;
-        }
 
         public int Remaining() => _limit - _position;
 
@@ -248,19 +221,6 @@ namespace Java.Nio
         {
             _position = 0;
             _limit = _array.Length;
-            return this;
-        }
-
-        public ByteBuffer Flip()
-        {
-            _limit = _position;
-            _position = 0;
-            return this;
-        }
-
-        public ByteBuffer Rewind()
-        {
-            _position = 0;
             return this;
         }
 
@@ -273,23 +233,9 @@ namespace Java.Nio
             _position += length;
             return this;
         }
-
-        public ByteBuffer Get(byte[] dst) => Get(dst, 0, dst.Length);
-
-        public ByteBuffer Get(byte[] dst, int offset, int length)
-        {
-            if (length > Remaining()) throw new BufferUnderflowException();
-            System.Array.Copy(_array, _position, dst, offset, length);
-            _position += length;
-            return this;
-        }
     }
 
     public class BufferOverflowException : Java.Lang.RuntimeException
-    {
-    }
-
-    public class BufferUnderflowException : Java.Lang.RuntimeException
     {
     }
 }
@@ -311,10 +257,6 @@ namespace Java.IO
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
 
         public string AbsolutePath { get; }
-
-        public string Path => AbsolutePath;
-
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
     }
 
     /// <summary>
@@ -325,8 +267,6 @@ namespace Java.IO
         internal FileDescriptor(string path) { Path = path; }
 
         internal string Path { get; }
-
-        public bool Valid() => System.IO.File.Exists(Path);
     }
 }
 

@@ -65,10 +65,6 @@ namespace Android.Media
         internal MediaCodecInfo(string name) { Name = name; }
 
         public string Name { get; }
-
-        public bool IsEncoder => false;
-
-        public string[] GetSupportedTypes() => new[] { MediaCodec.AvcMime };
     }
 
     public sealed class MediaCodecList : Java.Lang.Object
