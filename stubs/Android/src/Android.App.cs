@@ -451,7 +451,15 @@ namespace Android.App
 
         static void Post(Action action) => new Handler(Looper.MainLooper).Post(action);
 
-        internal static Activity Top => Activities.LastOrDefault();
+        internal static Activity Top
+        {
+            get { lock (Activities) return Activities.LastOrDefault(); }
+        }
+
+        static void RemoveActivity(Activity activity)
+        {
+            lock (Activities) Activities.Remove(activity);
+        }
 
         static void Pause(Activity activity)
         {
@@ -488,11 +496,12 @@ namespace Android.App
         static void Destroy(Activity activity)
         {
             Stop(activity);
-            Activities.Remove(activity);
+            RemoveActivity(activity);
             if (activity.LifecycleState == Activity.State.Destroyed) return;
             activity.IsFinishing = true;
             activity.PerformDestroy();
             activity.LifecycleState = Activity.State.Destroyed;
+            activity.Window?.Remove();
         }
 
         internal static void StartActivity(Intent intent) => Post(() =>
@@ -516,7 +525,7 @@ namespace Android.App
             Pause(previous);
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Attach(intent);
-            Activities.Add(activity);
+            lock (Activities) Activities.Add(activity);
             activity.PerformCreate(null);
             activity.LifecycleState = Activity.State.Created;
             if (activity.IsFinishing) { Destroy(activity); Resume(previous); return; }
@@ -532,7 +541,7 @@ namespace Android.App
             if (!Activities.Contains(activity) || activity.LifecycleState == Activity.State.Initialized) return;
             var wasTop = activity == Top;
             Pause(activity);
-            Activities.Remove(activity);
+            RemoveActivity(activity);
             if (wasTop) Resume(Top);
             Destroy(activity);
         });

@@ -358,6 +358,14 @@ namespace Android.Views
         public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
 
         /// <summary>
+        /// The window goes away with its activity: its views are detached.
+        /// </summary>
+        internal void Remove()
+        {
+            if (DecorView.IsAttachedToWindow) DecorView.DispatchDetachedFromWindow();
+        }
+
+        /// <summary>
         /// Shows the view as the window's content, attached to the window.
         /// </summary>
         public void SetContentView(View view)

@@ -1,7 +1,13 @@
 // Stand-in only (no Android counterpart): the settings of the stand-in device that the phone program
-// (or a test) fills before the app starts. Each defaults to an environment variable.
+// (or a test) fills before the app starts, each defaulting to an environment variable, and the
+// phone's buttons: launch, home, return, back, and switching it on (boot).
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.OS;
 
 namespace Android
 {
@@ -45,6 +51,40 @@ namespace Android
         /// them to /push): ANDROID_PUSH_PORT, else 8091. The push token names it after its last ':'.
         /// </summary>
         public static int PushPort { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("ANDROID_PUSH_PORT"), out var port) ? port : 8091;
+
+        /// <summary>
+        /// The activity on top of the app's stack (null when none is open).
+        /// </summary>
+        public static Activity TopActivity => ActivityManagerService.Top;
+
+        /// <summary>
+        /// Starts the app as the launcher does: its activity marked MainLauncher, on the main looper.
+        /// </summary>
+        public static void Launch(Assembly app)
+        {
+            var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new ActivityNotFoundException("no MainLauncher activity in " + app.GetName().Name);
+            Application.Context.StartActivity(new Intent(Application.Context, launcher).SetAction("android.intent.action.MAIN").AddFlags(ActivityFlags.NewTask));
+        }
+
+        /// <summary>The home button: the app goes to the background.</summary>
+        public static void Home() => ActivityManagerService.Home();
+
+        /// <summary>Back to the app from the launcher.</summary>
+        public static void Return() => ActivityManagerService.Return();
+
+        /// <summary>The back button, handed to the top activity on the main looper.</summary>
+        public static void Back() => new Handler(Looper.MainLooper).Post(() => ActivityManagerService.Top?.OnBackPressed());
+
+        /// <summary>
+        /// Switching the phone on: the boot-completed broadcast goes to the app's receivers for it.
+        /// </summary>
+        public static void Boot(Assembly app)
+        {
+            foreach (var receiver in app.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) &&
+                         t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Intent.ActionBootCompleted))))
+                ActivityManagerService.SendBroadcast(new Intent(Application.Context, receiver).SetAction(Intent.ActionBootCompleted));
+        }
 
         /// <summary>
         /// Returns the named folder under DataFolder, created when missing.

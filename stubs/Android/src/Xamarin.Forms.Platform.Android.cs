@@ -1,8 +1,9 @@
 // Stand-in for Xamarin.Forms.Platform.Android (the Android platform of Xamarin.Forms, not served for
-// net10.0): Forms.Init, ExportRendererAttribute, the renderer bases (VisualElementRenderer,
-// ViewRenderer, SliderRenderer, ListViewRenderer) that hand a Forms element to a native view and
-// attach its platform effects, PlatformEffect, ElementChangedEventArgs, ColorExtensions.ToAndroid and
-// FormsEditText.
+// net10.0): Forms.Init (the Forms platform on the main looper), ExportRendererAttribute,
+// Platform.CreateRendererWithContext, the renderer bases (VisualElementRenderer, ViewRenderer,
+// SliderRenderer, ListViewRenderer) that hand a Forms element to a native view and attach its platform
+// effects, PlatformEffect, ElementChangedEventArgs, ColorExtensions.ToAndroid, FormsEditText and
+// FormsAppCompatActivity.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -84,7 +85,7 @@ namespace Xamarin.Forms.Platform.Android
         public VisualElementChangedEventArgs(VisualElement oldElement, VisualElement newElement) : base(oldElement, newElement) { }
     }
 
-    public interface IVisualElementRenderer : IDisposable
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
     {
         VisualElement Element { get; }
 
@@ -93,6 +94,20 @@ namespace Xamarin.Forms.Platform.Android
         event EventHandler<VisualElementChangedEventArgs> ElementChanged;
 
         void SetElement(VisualElement element);
+    }
+
+    public static class Platform
+    {
+        /// <summary>
+        /// The exported renderer of the element's type, made with the context and handed the
+        /// element; null when the app exports none for it.
+        /// </summary>
+        public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
+        {
+            var renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context);
+            renderer?.SetElement(element);
+            return renderer;
+        }
     }
 
     /// <summary>
