@@ -71,14 +71,43 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Runs the current thread's queue until Quit. An exception in a message ends the loop (and,
+        /// Runs the current thread's queue until Quit. The thread's synchronization context posts to
+        /// the queue, so awaits on it come back to it. An exception in a message ends the loop (and,
         /// on the main thread, the app) as on Android.
         /// </summary>
         public static void Loop()
         {
             var looper = _myLooper ?? throw new Java.Lang.RuntimeException("No Looper; Looper.prepare() wasn't called on this thread.");
+            SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(looper));
             while (looper.Next() is Action action)
                 action();
+        }
+
+        sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            readonly Looper _looper;
+
+            internal LooperSynchronizationContext(Looper looper) { _looper = looper; }
+
+            public override void Post(SendOrPostCallback d, object state) => _looper.Enqueue(() => d(state), 0);
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (_looper.IsCurrentThread)
+                {
+                    d(state);
+                    return;
+                }
+                using var done = new ManualResetEventSlim();
+                _looper.Enqueue(() =>
+                {
+                    try { d(state); }
+                    finally { done.Set(); }
+                }, 0);
+                done.Wait();
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         public void Quit()
