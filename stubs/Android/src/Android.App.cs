@@ -115,7 +115,11 @@ namespace Android.App
         internal void PerformDestroy() => OnDestroy();
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
-        public void Finish() => ActivityManagerService.Finish(this);
+        public void Finish()
+        {
+            IsFinishing = true;
+            ActivityManagerService.Finish(this);
+        }
 
         public void FinishAffinity() => ActivityManagerService.FinishAll();
 

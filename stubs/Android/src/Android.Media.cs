@@ -535,8 +535,15 @@ namespace Android.Media
             var wav = AndroidHost.MicrophoneWav;
             if (!string.IsNullOrEmpty(wav))
             {
-                var (rate, channels, samples) = WavReader.Read(File.ReadAllBytes(wav));
-                _source = WavReader.ToMono(samples, channels, rate, SampleRate);
+                try
+                {
+                    var (rate, channels, samples) = WavReader.Read(File.ReadAllBytes(wav));
+                    _source = WavReader.ToMono(samples, channels, rate, SampleRate);
+                }
+                catch (Exception e) when (e is IOException || e is Java.IO.IOException || e is UnauthorizedAccessException)
+                {
+                    Android.Util.Log.Error("AudioRecord", $"microphone file {wav}: {e.Message}; recording silence");
+                }
             }
             lock (this)
             {
