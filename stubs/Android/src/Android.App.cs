@@ -595,10 +595,8 @@ namespace Android.App
         internal static bool StopService(Type type)
         {
             if (type == null) return false;
-            lock (Services)
-            {
-                if (!Services.ContainsKey(type)) return false;
-            }
+            bool running;
+            lock (Services) running = Services.ContainsKey(type);
             Post(() =>
             {
                 var record = Record(type, false);
@@ -606,7 +604,7 @@ namespace Android.App
                 record.Started = false;
                 DestroyIfUnused(type, record);
             });
-            return true;
+            return running;
         }
 
         static void DestroyIfUnused(Type type, ServiceRecord record)
