@@ -160,7 +160,7 @@ namespace quadaRa.Core
                 Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ISettingsService, SettingsService>();
                 Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ISmartHomeItemFactory, SmartHomeItemFactory>();
                 Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ISmartHomeService, SmartHomeService>();
-                Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IUriParser, UriParser>();
+                Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IUriParser, Services.MQTT.Parser.UriParser>();
                 Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IMQTTConnectionManager, MQTTConnectionManager>();
 
                 Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IPermissionService, PermissionService>();
@@ -235,7 +235,7 @@ namespace quadaRa.Core
                     {
                         if (ex is ReflectionTypeLoadException typeLoadException && Mvx.IoCProvider.TryResolve<ILogger>(out var logger))
                             logger.LogException(typeLoadException.LoaderExceptions.First(), "GetViewModelMapping");
-                        return new List<System.Type>();
+                        return new System.Type[0];
                     }
                 })
                 .Where(x => x != null && x.Namespace != null)

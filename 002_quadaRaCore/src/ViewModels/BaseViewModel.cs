@@ -9,6 +9,7 @@ namespace quadaRa.Core.ViewModels
     using System.Threading.Tasks;
     using MvvmCross.ViewModels;
     using Common;
+    using Models.Logger;
     using MvvmCross;
     using MvvmCross.Localization;
     using MvvmCross.Logging;

@@ -20,6 +20,7 @@ using quadaRa.Core.Services.DoorCall;
 using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Services.Settings;
 using quadaRa.Core.Common;
+using quadaRa.Core.Models.Logger;
 using quadaRa.Core.Utils;
 using quadaRa.Core.Services;
 using Async = quadaRa.Core.Utils.Async;
@@ -143,17 +144,17 @@ namespace quadaRa.Core.ViewModels
 
                 // None is filtered out, so clearing the error never resets the playback state.
                 MailboxLoadingError
-                    .Where(x => x != MailboxLoadingError.None)
+                    .Where(x => x != ViewModels.MailboxLoadingError.None)
                     .Subscribe(err =>
                     {
                         // Setting Error also makes HasVideo false. HasVideo is raised below so the
                         // video player hides and the error icon and text take its place.
                         MailboxPlaybackState.Value = MailboxStatus.Error;
-                        MailboxLoadingErrorImage.Value = err == MailboxLoadingError.FailedLoadingAudio
+                        MailboxLoadingErrorImage.Value = err == ViewModels.MailboxLoadingError.FailedLoadingAudio
                             ? "ic_mailbox_audio.png"
                             : "ic_mailbox_video.png";
                         MailboxLoadingErrorText.Value = Translate(
-                            err == MailboxLoadingError.FailedLoadingAudio
+                            err == ViewModels.MailboxLoadingError.FailedLoadingAudio
                                 ? "MailboxAudioFailedMessage"
                                 : "MailboxVideoFailedMessage");
                         RaisePropertyChanged(() => HasVideo);

@@ -519,8 +519,8 @@ namespace quadaRa.Core.ViewModels
 
                     // A denial and a missing microphone entry in the result are treated the same
                     // way.
-                    if (!hasPermissions.Any(x => x.PermissionType == PermissionType.Microphone)
-                        || !hasPermissions.FirstOrDefault(x => x.PermissionType == PermissionType.Microphone).granted)
+                    if (!hasPermissions.Any(x => x.permission == PermissionType.Microphone)
+                        || !hasPermissions.FirstOrDefault(x => x.permission == PermissionType.Microphone).isAllowed)
                     {
                         ShowToast(MicrophoneMutedIcon
                             , Translate("MicrophoneMutedWarning"), TimeSpan.FromSeconds(7));
@@ -597,7 +597,7 @@ namespace quadaRa.Core.ViewModels
             // on whether the call was accepted by then.
             Disposable
                 .Create(() => _logger.Log("CALL " + (HasAcceptedCall ? "HANGUP" : "DECLINED"), category: LogCategory.SipCall))
-                .DependsOn(_declineDisposable);
+                .DependsOn(_declineDisposable.Token);
         }
 
         public ReactiveProperty<CallSignalState> SignalState { get; }

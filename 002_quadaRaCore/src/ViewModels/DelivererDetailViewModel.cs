@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Acr.UserDialogs;
 using MvvmCross.Localization;
 using MvvmCross.Logging;

@@ -53,7 +53,7 @@ namespace quadaRa.Core.ViewModels
             }
             catch (Exception e)
             {
-                _logger.LogException(e, nameof(Initialize), logCategory: LogCategory.Video);
+                _logger.LogException(e, nameof(Initialize), category: LogCategory.Video);
             }
         }
 

@@ -85,7 +85,7 @@ namespace quadaRa.Core.ViewModels
             }
             catch (Exception e)
             {
-                _logger.LogException(e, nameof(Initialize), logCategory: LogCategory.PacketBox);
+                _logger.LogException(e, nameof(Initialize), category: LogCategory.PacketBox);
             }
         }
 

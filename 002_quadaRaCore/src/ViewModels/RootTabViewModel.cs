@@ -215,7 +215,7 @@ namespace quadaRa.Core.ViewModels
                     {
                         // Only a denied notification permission produces an alert, and that alert
                         // is not awaited.
-                        if (!item.Granted && item.Type==PermissionType.Notifications)
+                        if (!item.isAllowed && item.permission==PermissionType.Notifications)
                             _userDialogs.AlertAsync(Translate("NotificationsDeniedText"), Translate("NotificationsDeniedTitle"));
                     }
                 },

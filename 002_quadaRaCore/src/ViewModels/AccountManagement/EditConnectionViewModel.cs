@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
-using quadaRa.Api;
 using quadaRa.Http;
 using quadaRa.Core.Common;
 using quadaRa.Core.Models.Config;

@@ -88,7 +88,7 @@ namespace quadaRa.Core.ViewModels.Config
 
             // Seeded from the stored settings. Each change is written into GeneralSettings at once
             // and persisted when the page closes. The subscription ends with ViewModelLifeTime.
-            DoorCallFetchCount = new ReactiveProperty<ushort>(this, nameof(DoorCallFetchCount), GeneralSettings.DoorCallFetchCount);
+            DoorCallFetchCount = new ReactiveProperty<ushort>(this, nameof(DoorCallFetchCount), (ushort)GeneralSettings.DoorCallFetchCount);
 
             DoorCallFetchCount
                .Subscribe(doorCallFetchCount => GeneralSettings.DoorCallFetchCount = doorCallFetchCount)
