@@ -47,7 +47,7 @@ namespace quadaRa
         {
             dynamic currentValue = _properties[propertyName];
 
-            if (currentValue != value)
+            if (!Equals(currentValue, value))
             {
                 // Stored before raising, so handlers reading the property see the new value.
                 _properties[propertyName] = value;

@@ -8,6 +8,10 @@ namespace quadaRa.Core.Models.Settings
         Original = 0,
         FactorTwo = 1,
         FactorThree = 2,
-        Fit = 3
+        Fit = 3,
+        None = Original,
+        NoScale = Original,
+        NoScaling = Original,
+        FactorMax = Fit
     }
 }

@@ -1,4 +1,3 @@
-using IPClient.Enums;
 using IPClient.Interfaces;
 using System;
 using System.Reactive;

@@ -8,7 +8,8 @@ namespace quadaRa.Core.Services.Permissions
         ReceiveBootCompleted,
         Microphone,
         FileSystem,
-        Tracking
+        Tracking,
+        Notifications = Notification
     }
 
     /// <summary>

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using LanteVio.Protocols.RTP;
-using LanteVio.SIP.Codecs.AAC;
-using LanteVio.SIP.Codecs.GSM;
 using LanteVio.SIP.Codecs.H264;
-using LanteVio.SIP.Codecs.iLBC;
-using LanteVio.SIP.Codecs.PCM;
-using LanteVio.SIP.Codecs.Speex;
 
 namespace quadaRa.Core.Services.Video
 {

@@ -6,7 +6,6 @@ using MvvmCross;
 using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Services.Settings;
 using LanteVio.Media;
-using LanteVio.Media.Recording;
 using LanteVio.Protocols.RTP;
 using quadaRa.Core.Utils;
 using System.Reactive.Linq;

@@ -1,0 +1,34 @@
+using System;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using quadaRa.Core.Services.Caching;
+using Xunit;
+
+namespace quadaRa.Tests.Core
+{
+    [Collection("Core")]
+    public class CachingServiceTests
+    {
+        [Fact]
+        public void CachedObjectIsServedUntilItExpiresOrItsKeyIsCleared()
+        {
+            CoreTestSetup.Register();
+            var cache = new CachingService();
+            var fetches = 0;
+            Func<Task<string>> fetch = () => Task.FromResult("value " + Interlocked.Increment(ref fetches));
+
+            Assert.Equal("value 1", cache.GetOrFetchObject("key", fetch, DateTimeOffset.Now.AddHours(1)).Wait());
+            Assert.Equal("value 1", cache.GetOrFetchObject("key", fetch, DateTimeOffset.Now.AddHours(1)).Wait());
+
+            cache.ClearWithKey("key");
+            Assert.Equal("value 2", cache.GetOrFetchObject("key", fetch, DateTimeOffset.Now.AddMilliseconds(50)).Wait());
+            Thread.Sleep(100);
+            Assert.Equal("value 3", cache.GetOrFetchObject("key", fetch, DateTimeOffset.Now.AddHours(1)).Wait());
+
+            // The observable form fetches only for a missing or expired entry.
+            Assert.Equal("value 3", cache.GetOrFetchObject("key", Observable.Return("other"), null).Wait());
+            Assert.Equal("other", cache.GetOrFetchObject("fresh", Observable.Return("other"), null).Wait());
+        }
+    }
+}
