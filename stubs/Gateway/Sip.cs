@@ -346,7 +346,7 @@ namespace Gateway
                 var entry = _state.AddCall(cameraId ?? _state.ActiveCameraId);
                 var call = new DoorCall { Entry = entry, Guid = Guid.NewGuid().ToString(), Media = new MediaSession() };
                 _call = call;
-                var targets = _bindings.Where(b => user == null || b.User == user).ToList();
+                var targets = _bindings.Where(b => (user == null || b.User == user) && b.Expires > DateTime.Now).ToList();
                 Program.Log($"door call {entry.Id} from {entry.Name}: ringing {targets.Count} registered app(s)");
                 foreach (var binding in targets)
                     AddLeg(call, binding);
@@ -418,7 +418,11 @@ namespace Gateway
 
                 call.Accepted = leg;
                 call.Timeout.Dispose();
-                call.Entry.AcceptedBy = leg.Binding.User;
+                lock (_state.Lock)
+                {
+                    call.Entry.AcceptedBy = leg.Binding.User;
+                    call.Entry.Status = CallLogResponseInner.StatusEnum.VIEWED;
+                }
                 Program.Log($"door call {call.Entry.Id}: accepted by {leg.Binding.User}");
                 foreach (var other in call.Legs.Where(l => l != leg && !l.Failed))
                     other.Binding.Connection.Send(Request("CANCEL", other, 1, other.Branch));
