@@ -343,7 +343,7 @@ namespace Gateway
                     return;
                 }
 
-                var entry = _state.AddCall(cameraId ?? _state.ActiveCameraId);
+                var entry = _state.AddCall(cameraId ?? _state.Cameras[0].Id);
                 var call = new DoorCall { Entry = entry, Guid = Guid.NewGuid().ToString(), Media = new MediaSession() };
                 _call = call;
                 var targets = _bindings.Where(b => (user == null || b.User == user) && b.Expires > DateTime.Now).ToList();
