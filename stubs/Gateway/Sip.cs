@@ -122,7 +122,14 @@ namespace Gateway
             public void Send(SipMessage message)
             {
                 var data = Encoding.UTF8.GetBytes(message.ToString());
-                lock (this) Stream.Write(data, 0, data.Length);
+                try
+                {
+                    lock (this) Stream.Write(data, 0, data.Length);
+                }
+                catch (Exception e) when (e is IOException or ObjectDisposedException)
+                {
+                    Program.Log($"SIP: {message.StartLine} not sent, the connection is gone");
+                }
             }
         }
 
@@ -212,7 +219,13 @@ namespace Gateway
             finally
             {
                 lock (_lock)
+                {
                     _bindings.RemoveAll(b => b.Connection == connection);
+                    foreach (var id in _cameraCalls.Where(c => c.Value.Connection == connection).Select(c => c.Key).ToList())
+                        OnBye(id);
+                    if (_call?.Accepted?.Binding.Connection == connection)
+                        End(_call, "the app's connection closed");
+                }
                 client.Close();
                 Program.Log("SIP: connection closed" + (connection.User != null ? $" ({connection.User})" : ""));
             }
