@@ -44,7 +44,7 @@ namespace Gateway
             ssdp.Start();
             Log($"gateway on 127.0.0.1: REST http://127.0.0.1:{settings.HttpPort}/api/v1 and https port {settings.HttpsPort}, SIP tcp {settings.SipPort}, " +
                 $"MQTT {settings.MqttPort}, SSDP udp {settings.SsdpPort}, data {settings.DataDir}");
-            Log($"users: {string.Join(", ", settings.UserPasswords.Keys)}");
+            Console.WriteLine("settings (options, or GATEWAY_* variables): " + settings.Describe());
             Console.WriteLine(Help);
 
             string line;

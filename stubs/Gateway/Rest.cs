@@ -1,9 +1,9 @@
 // Stand-in for the gateway device's REST API (and the vendor cloud's demo-account call), served
 // by the framework's Kestrel on 127.0.0.1, HTTP on <HttpPort> and HTTPS (self-signed) on
 // <HttpsPort>, under /api/v1 (a gateway) and /v1 (the demo host), with the JSON of the IPClient
-// models. Credentials are checked with Basic: a request
-// without them is challenged, a wrong user or password gets 401. /status, password reset and the
-// demo account work without credentials, as before a login.
+// models. Credentials are checked with Basic: a request without them is challenged, a wrong user
+// or password gets 401. /status, password reset and the demo account work without credentials,
+// as before a login.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
