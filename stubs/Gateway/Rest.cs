@@ -153,7 +153,7 @@ namespace Gateway
             response.ContentType = raw.ContentType;
             response.ContentLength = raw.Bytes.Length;
             await response.Body.WriteAsync(raw.Bytes);
-            if (route != "GET /status")
+            if (request.Method != "GET" || status >= 400)
                 Program.Log($"REST {request.Method} {request.Path}{request.QueryString} -> {status}");
         }
 
