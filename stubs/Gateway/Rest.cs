@@ -116,6 +116,7 @@ namespace Gateway
 
             var route = $"{request.Method} {path.ToLowerInvariant()}";
             var status = 200;
+            var authorization = request.Headers.Authorization.ToString();
             object result;
             try
             {
@@ -123,7 +124,6 @@ namespace Gateway
                 using (var reader = new StreamReader(request.Body, Encoding.UTF8))
                     body = await reader.ReadToEndAsync();
 
-                var authorization = request.Headers.Authorization.ToString();
                 var user = User(authorization);
                 var anonymous = route is "GET /status" or "POST /ipclient/account/resetpassword"
                     or "POST /ipclient/demo/createaccount" or "GET /description.xml";
@@ -153,7 +153,7 @@ namespace Gateway
             response.ContentType = raw.ContentType;
             response.ContentLength = raw.Bytes.Length;
             await response.Body.WriteAsync(raw.Bytes);
-            if (request.Method != "GET" || status >= 400)
+            if ((request.Method != "GET" || status >= 400) && !(status == 401 && authorization.Length == 0))
                 Program.Log($"REST {request.Method} {request.Path}{request.QueryString} -> {status}");
         }
 
