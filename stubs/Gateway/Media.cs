@@ -259,8 +259,8 @@ namespace Gateway
             return Nal(3, 8, w.ToArray());
         }
 
-        /// <summary>An IDR slice of I_PCM macroblocks: a lit wall with a bar that moves with the frame number.</summary>
-        public static byte[] IdrSlice(int frame)
+        /// <summary>An IDR slice of I_PCM macroblocks: a lit wall with a bar that moves with the frame number; each camera has its own tint.</summary>
+        public static byte[] IdrSlice(int frame, int camera)
         {
             var w = new BitWriter();
             w.Ue(0); w.Ue(7); w.Ue(0); w.Bits(0, 4); w.Ue((uint)(frame & 0xFFFF));
@@ -279,7 +279,7 @@ namespace Gateway
                             w.Bits((uint)(Math.Abs(px - bar) < 8 ? 220 : 40 + (px + py) / 3), 8);
                         }
                     for (var i = 0; i < 128; i++)
-                        w.Bits((uint)(i < 64 ? 110 + my * 2 : 140 + mx), 8);
+                        w.Bits((uint)(i < 64 ? 110 + my * 2 + camera * 30 : 140 + mx - camera * 30), 8);
                 }
             w.Trailing();
             return Nal(3, 5, w.ToArray());
@@ -353,6 +353,9 @@ namespace Gateway
 
         public int AudioPort => ((IPEndPoint)_audio.Client.LocalEndPoint).Port;
         public int VideoPort => ((IPEndPoint)_video.Client.LocalEndPoint).Port;
+        /// <summary>Which camera the video shows (its index); the app can switch it during a call.</summary>
+        public int Camera { get; set; }
+
         public uint AudioSsrc { get; } = (uint)Random.Shared.Next();
         public uint VideoSsrc { get; } = (uint)Random.Shared.Next();
 
@@ -381,7 +384,7 @@ namespace Gateway
                 var timestamp = (uint)(frame * 18000);
                 stream.Send(Media.Sps(), timestamp, false);
                 stream.Send(Media.Pps(), timestamp, false);
-                var fragments = new List<byte[]>(Media.Packetize(Media.IdrSlice(frame)));
+                var fragments = new List<byte[]>(Media.Packetize(Media.IdrSlice(frame, Camera)));
                 for (var i = 0; i < fragments.Count; i++)
                     stream.Send(fragments[i], timestamp, i == fragments.Count - 1);
             });

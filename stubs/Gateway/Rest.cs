@@ -264,6 +264,7 @@ namespace Gateway
                             throw new HttpError(404, $"no camera {id}");
                         _state.ActiveCameraId = id;
                     }
+                    _sip.ActivateCamera(id);
                     Program.Log($"camera {id} activated");
                     return null;
                 }

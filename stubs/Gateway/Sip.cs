@@ -357,7 +357,7 @@ namespace Gateway
                 }
 
                 var entry = _state.AddCall(cameraId ?? _state.Cameras[0].Id);
-                var call = new DoorCall { Entry = entry, Guid = Guid.NewGuid().ToString(), Media = new MediaSession() };
+                var call = new DoorCall { Entry = entry, Guid = Guid.NewGuid().ToString(), Media = new MediaSession { Camera = CameraIndex(entry.Address) } };
                 _call = call;
                 var targets = _bindings.Where(b => (user == null || b.User == user) && b.Expires > DateTime.Now).ToList();
                 Program.Log($"door call {entry.Id} from {entry.Name}: ringing {targets.Count} registered app(s)");
@@ -473,6 +473,20 @@ namespace Gateway
             }
         }
 
+        /// <summary>The door call's video shows the activated camera from now on.</summary>
+        public void ActivateCamera(string cameraId)
+        {
+            lock (_lock)
+                if (_call != null)
+                    _call.Media.Camera = CameraIndex(cameraId);
+        }
+
+        private int CameraIndex(string cameraId)
+        {
+            lock (_state.Lock)
+                return Math.Max(0, _state.Cameras.FindIndex(c => c.Id == cameraId));
+        }
+
         public void Hangup()
         {
             lock (_lock)
@@ -548,7 +562,7 @@ namespace Gateway
                 }
 
             connection.Send(Response(invite, 100, "Trying"));
-            var media = new MediaSession();
+            var media = new MediaSession { Camera = CameraIndex(cameraId) };
             var (_, audioPort, _, audioInactive) = ParseSdp(invite.Body);
             var ok = Response(invite, 200, "OK");
             ok["To"] = invite["To"] + ";tag=" + Guid.NewGuid().ToString("N").Substring(0, 8);
