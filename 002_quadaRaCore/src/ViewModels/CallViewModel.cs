@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using IPClient.Enums;
 using IPClient.Interfaces;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

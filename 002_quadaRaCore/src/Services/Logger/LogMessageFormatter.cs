@@ -56,5 +56,33 @@ namespace quadaRa.Core.Services.Logger
         {
             logger.Log(message, Models.Logger.LogLevel.Info, caller);
         }
+
+        /// <summary>
+        /// The short forms the view models and pages call: level and category right after the
+        /// message or exception.
+        /// </summary>
+        public static void Log(this ILogger logger, string message, Models.Logger.LogLevel level, Models.Logger.LogCategory category,
+            [System.Runtime.CompilerServices.CallerMemberName] string caller = null,
+            [System.Runtime.CompilerServices.CallerFilePath] string filePath = null,
+            [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            logger.Log(message, level, caller, filePath, line, category);
+        }
+
+        public static void LogException(this ILogger logger, Exception ex, Models.Logger.LogLevel level, Models.Logger.LogCategory category,
+            [System.Runtime.CompilerServices.CallerMemberName] string caller = null,
+            [System.Runtime.CompilerServices.CallerFilePath] string filePath = null,
+            [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            logger.LogException(ex, caller, filePath, line, level, category);
+        }
+
+        public static void LogException(this ILogger logger, Exception ex, Models.Logger.LogCategory category,
+            [System.Runtime.CompilerServices.CallerMemberName] string caller = null,
+            [System.Runtime.CompilerServices.CallerFilePath] string filePath = null,
+            [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            logger.LogException(ex, caller, filePath, line, Models.Logger.LogLevel.Error, category);
+        }
     }
 }
