@@ -212,6 +212,23 @@ namespace quadaRa.Tests.Core.ViewModels
             Assert.Equal(new[] { typeof(DeliveryViewModel) }, tabs.Value.Select(t => t.GetType()));
         }
 
+        private class Texts : ILanguageService
+        {
+            public SupportedLanguage GetSystemLanguage() => SupportedLanguage.German;
+            public string GetLanguageJson(SupportedLanguage lang) =>
+                lang == SupportedLanguage.German ? "{\"TestCallExpectedInX\":\"Anruf in {0}\",\"OK\":\"{OK}\"}" : null;
+        }
+
+        [Fact]
+        public void Texts_AreThoseOfTheSystemLanguage_FormattedWithTheArguments()
+        {
+            var texts = new JsonTextProvider(new Texts());
+
+            Assert.Equal("Anruf in 10 s", texts.Translate("TestCallExpectedInX", "10 s"));
+            Assert.Equal("{OK}", texts.Translate("OK"));
+            Assert.Equal("Missing", texts.Translate("Missing"));
+        }
+
         /// <summary>A gateway on 127.0.0.1: its status, the given features, and an empty list for anything else.</summary>
         private sealed class Gateway : IDisposable
         {
