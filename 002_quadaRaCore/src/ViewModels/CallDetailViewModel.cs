@@ -206,8 +206,8 @@ namespace quadaRa.Core.ViewModels
         {
             _call = parameter;
             State.Value = _call.State;
-            // Without recorded media the player starts as Unavailable instead of Idle.
-            MailboxPlaybackState.Value = (_call.HasMedia ? MailboxStatus.Idle : MailboxStatus.Unavailable);
+            // Without recorded media the player starts as NoMedia instead of Idle.
+            MailboxPlaybackState.Value = (_call.HasMedia ? MailboxStatus.Idle : MailboxStatus.NoMedia);
 
             // The continuation runs whether the load succeeded or failed, because failures are
             // caught inside LoadThumbnail.
@@ -219,7 +219,7 @@ namespace quadaRa.Core.ViewModels
         {
             _call = callItem.Item;
             State.Value = _call.State;
-            MailboxPlaybackState.Value = (_call.HasMedia ? MailboxStatus.Idle : MailboxStatus.Unavailable);
+            MailboxPlaybackState.Value = (_call.HasMedia ? MailboxStatus.Idle : MailboxStatus.NoMedia);
 
             // Reuses the preview the list item already holds, which avoids a second download of
             // the same image.

@@ -11,6 +11,6 @@ namespace quadaRa.Core.ViewModels
         Paused,
         Finished,
         Error,
-        Unavailable
+        NoMedia
     }
 }
