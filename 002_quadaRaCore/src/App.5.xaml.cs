@@ -8,6 +8,8 @@ namespace quadaRa.Core
     {
         private sealed partial class ThreeStateSwitchCellTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one shutter row and binds it to the item's Title, Icon, Value and the three
             /// commands; the cell is returned as object, so the caller must cast it.

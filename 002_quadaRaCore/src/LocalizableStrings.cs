@@ -1,3 +1,6 @@
+using MvvmCross;
+using MvvmCross.Localization;
+
 namespace quadaRa.Core
 {
     /// <summary>
@@ -16,5 +19,13 @@ namespace quadaRa.Core
         public const string ShipmentRemovalPinCopied = nameof(ShipmentRemovalPinCopied);
         public const string ShipmentRemovalPinCopyFailed = nameof(ShipmentRemovalPinCopyFailed);
         public const string SmartHomeButtonToastText = nameof(SmartHomeButtonToastText);
+    }
+
+    /// <summary>
+    /// Texts that the pages built in code set directly, read through the text provider.
+    /// </summary>
+    public static class Trans
+    {
+        public static string Edit_Connect => Mvx.IoCProvider.Resolve<IMvxTextProvider>().GetText(null, null, nameof(Edit_Connect));
     }
 }

@@ -210,28 +210,28 @@ namespace quadaRa.Core.Pages
                 _disposer.Dispose();
                 if (byGC)
                 {
-                    Mvx.IoCProvider.Resolve<ILogger>().Log(GetType().Name + " disposing (caused by GC)", Models.Logger.LogLevel.Debug, LogCategory: Models.Logger.LogCategory.LifeCycle);
+                    Mvx.IoCProvider.Resolve<ILogger>().Log(GetType().Name + " disposing (caused by GC)", Models.Logger.LogLevel.Debug, category: Models.Logger.LogCategory.LifeCycle);
                 }
                 else
                 {
-                    Mvx.IoCProvider.Resolve<ILogger>().Log($"{GetType().Name} disposing", Models.Logger.LogLevel.Debug, LogCategory: Models.Logger.LogCategory.LifeCycle);
+                    Mvx.IoCProvider.Resolve<ILogger>().Log($"{GetType().Name} disposing", Models.Logger.LogLevel.Debug, category: Models.Logger.LogCategory.LifeCycle);
                 }
             }
             catch (Exception ex)
             {
-                Mvx.IoCProvider.Resolve<ILogger>().LogException(ex, LogLevel: Models.Logger.LogLevel.Error, LogCategory: Models.Logger.LogCategory.LifeCycle);
+                Mvx.IoCProvider.Resolve<ILogger>().LogException(ex, logLevel: Models.Logger.LogLevel.Error, category: Models.Logger.LogCategory.LifeCycle);
             }
         }
 
         protected override void OnAppearing()
         {
-            Mvx.IoCProvider.Resolve<ILogger>().Log($"{GetType().Name} appearing", Models.Logger.LogLevel.Debug, LogCategory: Models.Logger.LogCategory.LifeCycle);
+            Mvx.IoCProvider.Resolve<ILogger>().Log($"{GetType().Name} appearing", Models.Logger.LogLevel.Debug, category: Models.Logger.LogCategory.LifeCycle);
             base.OnAppearing();
         }
 
         protected override void OnDisappearing()
         {
-            Mvx.IoCProvider.Resolve<ILogger>().Log($"{GetType().Name} disappearing", Models.Logger.LogLevel.Debug, LogCategory: Models.Logger.LogCategory.LifeCycle);
+            Mvx.IoCProvider.Resolve<ILogger>().Log($"{GetType().Name} disappearing", Models.Logger.LogLevel.Debug, category: Models.Logger.LogCategory.LifeCycle);
             base.OnDisappearing();
         }
 

@@ -4,8 +4,6 @@ using Acr.UserDialogs;
 using MvvmCross.Forms.Views;
 using MvvmCross.Plugin.Messenger;
 using quadaRa.Core.Events;
-using quadaRa.Core.Events.Messages;
-using quadaRa.Core.Helpers;
 using quadaRa.Core.ViewModels;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using quadaRa.Core.ViewModels;
 
 namespace quadaRa.Core.Pages
 {
-    [XamlFilePath("Pages/DemoModeStartPage.xaml")]
     public partial class DemoModeStartPage : BaseContentPage<DemoModeStartPage, DemoModeStartViewModel>
     {
         public DemoModeStartPage()

@@ -10,13 +10,6 @@ using System.Collections.Concurrent;
 
 namespace quadaRa.Core.Pages
 {
-	public enum PacketBoxTutorialPageStep
-	{
-		One,
-		Two,
-		Three
-	}
-
 	/// <summary>
 	/// Each step template must be set before use, since an unset property returns null rather than
 	/// failing.

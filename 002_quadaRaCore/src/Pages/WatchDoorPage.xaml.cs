@@ -10,7 +10,6 @@ using quadaRa.Core.ViewModels;
 namespace quadaRa.Core.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/WatchDoorPage.xaml")]
     public partial class WatchDoorPage : BaseContentPage<WatchDoorPage, WatchDoorViewModel>
     {
         private readonly ISettingsService _settings;

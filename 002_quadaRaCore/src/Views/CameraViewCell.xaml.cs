@@ -1,7 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
 using MvvmCross;
-using quadaRa.Core.Constants;
 using quadaRa.Core.Models.Logger;
 using quadaRa.Core.ViewModels;
 using Xamarin.Forms;
@@ -21,7 +20,7 @@ namespace quadaRa.Core.Views
 			catch (Exception ex)
             {
                 // Log before rethrowing, since the cell is never built.
-                Mvx.IoCProvider.Resolve<Services.Logger.ILogger>().LogException(ex, logLevel: LogLevel.Error, logCategory: LogCategory.Other);
+                Mvx.IoCProvider.Resolve<Services.Logger.ILogger>().LogException(ex, logLevel: LogLevel.Error, category: LogCategory.Other);
                 // Bare throw keeps the original stack trace, so the layout failure still reaches
                 // the caller.
                 throw;

@@ -27,7 +27,7 @@ namespace quadaRa.Core.Views {
 			switch (value) {
 				// Only an exact value matches these cases; any combined value falls through to the
 				// flag checks below.
-				case AccountStatus status when status == AccountStatus.Registered:
+				case AccountStatus status when status == AccountStatus.Online:
 					return new SolidColorBrush(Color.FromRgb(76, 217, 100));
 				case AccountStatus status when status == AccountStatus.Inactive:
 					return new SolidColorBrush(Color.FromRgb(126, 164, 191));

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Markup;
-using quadaRa.Core.Domain.Models;
 
 namespace quadaRa.Core.Views
 {

@@ -1,14 +1,10 @@
 using Octane.Xamarin.Forms.VideoPlayer;
-using quadaRa.Api;
 using quadaRa.Core.Effects;
-using quadaRa.Core.Pages.Base.Abstract;
-using quadaRa.Core.Pages.Base.Template;
 using quadaRa.Core.Services;
 using quadaRa.Core.ViewModels.AccountManagement;
 using quadaRa.Core.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace quadaRa.Core.Pages.AccountManagement
 {

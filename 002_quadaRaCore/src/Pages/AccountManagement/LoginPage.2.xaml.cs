@@ -15,14 +15,12 @@ using quadaRa.Core.ViewModels;
 using quadaRa.Core.Views;
 using quadaRa.Core.Effects;
 
-using quadaRa.Sip.Pages;
-using quadaRa.Sip.Models;
-using quadaRa.Core.Models.Extra;
 using quadaRa.Core.ViewModels.AccountManagement;
 
 namespace quadaRa.Core.Pages.AccountManagement {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPage : BaseContentPage<LoginPage, LoginViewModel> {
+        private Label UsernameEntry;
+        private ExtendedEntry PasswordEntry;
 
         /// <summary>
         /// Looks up only the application-wide resource dictionary, not page resources; a missing

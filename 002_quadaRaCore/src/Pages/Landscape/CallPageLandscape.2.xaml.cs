@@ -8,12 +8,6 @@ namespace quadaRa.Core.Pages.Landscape
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CallPageLandscape : BaseContentPage<CallPageLandscape, CallViewModel>
     {
-        public CallPageLandscape()
-        {
-            // Initialize is declared on the base page.
-            Initialize();
-        }
-
         private DataTemplate CreateCameraTemplate()
         {
             // The factory runs once per cell the template creates, so each camera feed gets its

@@ -1,7 +1,6 @@
 using MvvmCross;
 using quadaRa.Core.Models.Logger;
 using quadaRa.Core.Models.Settings;
-using quadaRa.Core.Pages.Base;
 using quadaRa.Core.Services;
 using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Services.Settings;

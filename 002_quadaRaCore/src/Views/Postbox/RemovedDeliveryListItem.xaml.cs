@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using quadaRa.Core.Models;
-using quadaRa.Core.Models.Enums;
 using quadaRa.Core.ViewModels.Items;
 
 namespace quadaRa.Core.Views.Postbox

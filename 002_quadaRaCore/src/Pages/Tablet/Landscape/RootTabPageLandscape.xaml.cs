@@ -1,5 +1,3 @@
-using quadaRa.Core.Pages.Basic;
-using quadaRa.Core.ViewModels.Basic;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms.Xaml;
 
