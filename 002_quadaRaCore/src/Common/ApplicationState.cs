@@ -8,6 +8,7 @@ namespace quadaRa.Core.Common
         Background = 0,
         Active = 1,
         Inactive = 2,
-        Unknown = 3
+        Unknown = 3,
+        InCall = 4
     }
 }

@@ -57,10 +57,10 @@ namespace quadaRa.Droid.Effects
 
         private void OnTouch(object sender, View.TouchEventArgs args)
         {
-            // Down maps to Pressed and Move to Moved. Every other masked action, including Up,
-            // Cancel and pointer events, maps to Released.
-            Core.Effects.TouchState state = args.Event.ActionMasked == MotionEventActions.Down ? TouchState.Pressed :
-                                            args.Event.ActionMasked == MotionEventActions.Move ? TouchState.Moved : TouchState.Released;
+            // Down maps to Down and Move to Move. Every other masked action, including Up,
+            // Cancel and pointer events, maps to Up.
+            Core.Effects.TouchState state = args.Event.ActionMasked == MotionEventActions.Down ? TouchState.Down :
+                                            args.Event.ActionMasked == MotionEventActions.Move ? TouchState.Move : TouchState.Up;
             _touchCmd?.Execute(state);
         }
 

@@ -5,6 +5,7 @@ using MvvmCross.Exceptions;
 using quadaRa.Core.Models.Logger;
 using quadaRa.Core.Services.Badge;
 using quadaRa.Core.Services.Logger;
+using quadaRa.Core.Utils;
 using System;
 using System.Threading.Tasks;
 

@@ -18,6 +18,7 @@ using quadaRa.Core.Services.PushNotification;
 using quadaRa.Core.Utils;
 using quadaRa.Droid.NotificationHandling;
 using LegacyNotification = Android.App.Notification;
+using Notification = quadaRa.Core.Services.PushNotification.Notification;
 using LegacyNotificationManager = Android.App.NotificationManager;
 
 namespace quadaRa.Droid.Services.PushNotification

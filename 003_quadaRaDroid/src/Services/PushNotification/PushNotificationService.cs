@@ -21,6 +21,7 @@ using quadaRa.Core.Services.Settings;
 using quadaRa.Core.Services.Sip;
 using quadaRa.Core.Utils;
 using Application = Android.App.Application;
+using Notification = quadaRa.Core.Services.PushNotification.Notification;
 using Console = System.Console;
 using Exception = System.Exception;
 using String = System.String;
