@@ -124,6 +124,7 @@ namespace quadaRa.Core.ViewModels
         public ReactiveCommand<IEvent> SelectEventCommand { get; }
 
         public ReactiveProperty<IDetailViewModel> Detail { get; }
+        public ReactiveProperty<CallDetailViewModel> CallDetail { get; }
         public ReactiveProperty<IEvent> SelectedEvent { get; }
 
         private AudioSettings AudioSettings => _settingsService.CurrentSettings.CurrentAudioSettings;
@@ -204,6 +205,7 @@ namespace quadaRa.Core.ViewModels
                 CanOpenDoor = new ReactiveProperty<bool>(this, nameof(CanOpenDoor), true);
 
                 Detail = new ReactiveProperty<IDetailViewModel>(this, nameof(Detail));
+                CallDetail = new ReactiveProperty<CallDetailViewModel>(this, nameof(CallDetail));
                 // The lambda reads SelectedEvent only when it runs, so creating it after this
                 // command is fine.
                 SelectEventCommand = new ReactiveCommand<IEvent>(x => SelectedEvent.Value = x);
@@ -781,6 +783,7 @@ namespace quadaRa.Core.ViewModels
             callDetailViewModel.Show(call);
 
             Detail.Value = callDetailViewModel;
+            CallDetail.Value = callDetailViewModel;
             // The delete action is offered only in landscape. For news it also needs the item to
             // be deletable by the user.
             HasAction.Value = _orientationDetectionService.CurrentOrientation.HasLandscape();

@@ -44,13 +44,25 @@ namespace quadaRa.Tests.Core
         }
     }
 
-    /// <summary>Answers the platform name; every other member of the Forms platform is left unset.</summary>
-    public class AndroidPlatform : System.Reflection.DispatchProxy
+    /// <summary>
+    /// The Forms platform as Forms.Init sets it on the phone: the platform name, the assemblies, font
+    /// sizes, the calling thread as the main thread and empty system styles; every other member is left unset.
+    /// </summary>
+    public class AndroidPlatform : System.Reflection.DispatchProxy, ISystemResourcesProvider
     {
+        static AndroidPlatform() => Xamarin.Forms.DependencyService.Register<ISystemResourcesProvider, AndroidPlatform>();
+
+        public IResourceDictionary GetSystemResources() => new Xamarin.Forms.ResourceDictionary();
+
         protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
         {
-            if (method.Name == "get_RuntimePlatform")
-                return Xamarin.Forms.Device.Android;
+            switch (method.Name)
+            {
+                case "get_RuntimePlatform": return Xamarin.Forms.Device.Android;
+                case "GetAssemblies": return AppDomain.CurrentDomain.GetAssemblies();
+                case "GetNamedSize": return 14.0;
+                case "BeginInvokeOnMainThread": ((Action)args[0])(); return null;
+            }
             return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
         }
     }

@@ -155,7 +155,7 @@ namespace quadaRa.Core.Pages.AccountManagement
                 Margin = new Thickness(15, 0, 15, 0),
                 BackgroundColor = Color.White
             };
-            httpPortEntry.SetBinding(Entry.TextProperty, new Binding("HttpPort"));
+            httpPortEntry.SetBinding(Entry.TextProperty, new Binding("HttpPort.Value"));
             AddToRow(formGrid, httpPortEntry, 13);
 
             var bottomSeparator = new BoxView { BackgroundColor = GetResource<Color>("BackgroundBaseColor") };

@@ -1,6 +1,7 @@
 using System.Linq;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
+using quadaRa.Core.Common;
 using quadaRa.Core.Services.Api;
 using quadaRa.Core.Services.Config;
 
@@ -16,6 +17,11 @@ namespace quadaRa.Core.ViewModels.Config
             _configSettingAvailability = configSettingAvailability;
 
         }
+
+        /// <summary>
+        /// The orientation of the page, which the config pages hand to their view model.
+        /// </summary>
+        public ReactiveProperty<Pages.Orientation> Orientation { get; } = new ReactiveProperty<Pages.Orientation>();
 
         /// <summary>
         /// True when any of the given settings is available for at least one active account. Empty
