@@ -38,7 +38,8 @@ namespace quadaRa.Tests.Core
             {
                 SipPort = 5060,
                 Features = new[] { Feature.FeatureIntercom },
-                GatewayVersion = new Version(1, 9, 2)
+                GatewayVersion = new Version(1, 9, 2),
+                LastStatus = AccountStatus.Online
             });
             Assert.Equal(SettingsChanged.All, changes.Last());
 
@@ -55,6 +56,8 @@ namespace quadaRa.Tests.Core
             Assert.Equal("s3cret", account.Password.AsString());
             Assert.Equal(new Version(1, 9, 2), account.GatewayVersion);
             Assert.Equal(new[] { Feature.FeatureIntercom }, account.Features);
+            // The status is of one run: a loaded account is offline until logged in again.
+            Assert.Equal(AccountStatus.ApiOffline, account.LastStatus);
         }
 
         private const string Legacy = @"{

@@ -71,7 +71,12 @@ namespace quadaRa.Core.Services.Api
         public bool? DidConfirmOldSoftwareVersion { get; set; }
         public byte[] ApiCertificate { get; set; }
         public string LastUsedCameraId { get; set; }
-        public AccountStatus LastStatus { get; set; }
+
+        /// <summary>
+        /// The status of this run: not stored, so that a loaded account starts offline and is logged in again.
+        /// </summary>
+        [JsonIgnore]
+        public AccountStatus LastStatus { get; set; } = AccountStatus.ApiOffline;
 
         public override bool Equals(object obj)
         {
