@@ -78,7 +78,9 @@ namespace quadaRa.Tests.Core.Pages
                 var element = app.Resources.TryGetValue(view, out var selector)
                     ? (BindableObject)((DataTemplateSelector)selector).SelectTemplate(bindingContext, null).CreateContent()
                     : (BindableObject)Activator.CreateInstance(typeof(App).Assembly.GetType(view));
-                var viewModel = element.GetType().BaseType.GenericTypeArguments.FirstOrDefault(typeof(IMvxViewModel).IsAssignableFrom);
+                Type viewModel = null;
+                for (var type = element.GetType(); type != null && viewModel == null; type = type.BaseType)
+                    viewModel = type.GenericTypeArguments.FirstOrDefault(typeof(IMvxViewModel).IsAssignableFrom);
                 element.BindingContext = viewModel != null ? Build(viewModel) : bindingContext;
                 (element as IDisposable)?.Dispose();
             }
