@@ -42,6 +42,7 @@ namespace quadaRa.Tests.Core.Pages
         {
             new object[] { "quadaRa.Core.Views.ConnectionOverviewListItem", typeof(ConnectionOverviewViewModel.GatewayListItem) },
             new object[] { "quadaRa.Core.Views.ConfigButtonCell", typeof(ConfigViewItem) },
+            new object[] { "quadaRa.Core.Views.ConfigButtonCell", typeof(IncomingCallConfigViewItem) },
             new object[] { "quadaRa.Core.Views.CameraViewCell", typeof(ICameraData) },
             new object[] { "quadaRa.Core.Views.GatewayViewCell", typeof(SsdpViewModelItem) },
             new object[] { "quadaRa.Core.Views.AddDelivererListItem", typeof(ShippingProviderWithStatus) },
