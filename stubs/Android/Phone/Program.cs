@@ -29,8 +29,8 @@ namespace Phone
             var screen = new Screen();
             new Handler(Looper.MainLooper).Post(() =>
             {
-                screen.Start();
                 AndroidHost.Launch(App);
+                screen.Start();
             });
             new Thread(() =>
             {

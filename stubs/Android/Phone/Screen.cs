@@ -54,7 +54,7 @@ namespace Phone
         List<Target> _targets;
         List<Target> _printedTargets = new List<Target>();
         string _last, _printed;
-        long _lastChange;
+        long _lastChange, _lastPrint;
 
         /// <summary>Prints a one-off happening (a link opened, a permission asked) at once.</summary>
         public static void Event(string text)
@@ -65,7 +65,7 @@ namespace Phone
         public void Start()
         {
             Xamarin.Forms.Internals.Registrar.Registered.Register(typeof(WebView), typeof(WebViewRenderer));
-            Tick();
+            _main.Post(Tick);
         }
 
         void Tick()
@@ -82,7 +82,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Builds the screen anew; prints it once it has not changed for 100 ms.
+        /// Builds the screen anew; prints it once it has not changed for 100 ms (a screen that keeps
+        /// changing, once a second).
         /// </summary>
         void Refresh()
         {
@@ -135,8 +136,9 @@ namespace Phone
                 _last = text;
                 _lastChange = now;
             }
-            if (text == _printed || now - _lastChange < 100) return;
+            if (text == _printed || now - _lastChange < 100 && now - _lastPrint < 1000) return;
             _printed = text;
+            _lastPrint = now;
             _printedTargets = _targets;
             lock (Output)
             {
@@ -224,8 +226,8 @@ namespace Phone
                 case Label label:
                     var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
                     if (string.IsNullOrWhiteSpace(text)) break;
-                    if (caption != null) caption.Add(Short(text));
-                    else if (Taps(label, renderer) is Action tapLabel) Tappable(Short(text), tapLabel, depth);
+                    if (Taps(label, renderer) is Action tapLabel && enabled) Tappable(Short(text), tapLabel, depth);
+                    else if (caption != null) caption.Add(Short(text));
                     else Line(Short(text), depth);
                     return;
                 case Button button:
@@ -295,8 +297,7 @@ namespace Phone
             }
             if (renderer?.View is AView native && Find<TextureView>(native) is TextureView video)
                 Line(video.SurfaceTexture is { FrameCount: > 0 } texture ? $"video: {texture.FrameWidth}x{texture.FrameHeight}" : "video: no picture", depth);
-            var tap = caption == null ? Taps(element, renderer) : null;
-            if (tap != null && enabled)
+            if (Taps(element, renderer) is Action tap && enabled)
             {
                 var own = new List<string>();
                 var line = _text.Length;

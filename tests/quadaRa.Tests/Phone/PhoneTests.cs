@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace quadaRa.Tests.Phone
+{
+    /// <summary>
+    /// The phone (stubs/Android/Phone) as a person starts it: a process whose screen is its stdout and
+    /// whose touch screen is its stdin, with a fresh data folder (a first start).
+    /// </summary>
+    public class PhoneTests
+    {
+        [Fact]
+        public async Task FirstStartShowsTheLicenceAndAcceptingItTheGatewaySearch()
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var root = bin;
+            while (!File.Exists(Path.Combine(root.FullName, "quadaRa.sln"))) root = root.Parent;
+            var phone = Path.Combine(root.FullName, "stubs", "Android", "Phone", "bin", bin.Parent.Name, bin.Name, "Phone.dll");
+            var data = Directory.CreateTempSubdirectory("quadara-phone-test");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var pushPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var start = new ProcessStartInfo("dotnet", $"\"{phone}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                Environment = { ["QUADARA_DATA_DIR"] = data.FullName, ["ANDROID_PUSH_PORT"] = pushPort.ToString() }
+            };
+            using var process = Process.Start(start);
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginErrorReadLine();
+            var screen = new StringBuilder();
+            try
+            {
+                await ReadUntil(process, screen, "(EulaPage)");
+                Assert.Contains("[1] link: Accept", screen.ToString());
+                screen.Clear();
+                process.StandardInput.WriteLine("tap Accept");
+                await ReadUntil(process, screen, "(GatewaySearchPage)");
+                process.StandardInput.WriteLine("quit");
+                Assert.True(process.WaitForExit(10000));
+            }
+            finally
+            {
+                if (!process.HasExited) process.Kill();
+                data.Delete(true);
+            }
+        }
+
+        /// <summary>Reads the screens the phone prints until one shows the text.</summary>
+        static async Task ReadUntil(Process process, StringBuilder screen, string text)
+        {
+            var read = Task.Run(async () =>
+            {
+                string line;
+                while ((line = await process.StandardOutput.ReadLineAsync()) != null)
+                {
+                    screen.AppendLine(line);
+                    if (line == "> " && screen.ToString().Contains(text)) return;
+                }
+            });
+            Assert.True(await Task.WhenAny(read, Task.Delay(60000)) == read && screen.ToString().Contains(text), "the phone showed:\n" + screen);
+        }
+    }
+}
