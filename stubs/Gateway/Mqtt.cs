@@ -69,6 +69,12 @@ namespace Gateway
                 await Publish(pair.Key, pair.Value);
         }
 
+        public void Stop()
+        {
+            _server?.StopAsync().Wait();
+            _server?.Dispose();
+        }
+
         /// <summary>Changes a component's value and publishes it; false for a topic path no compartment lists.</summary>
         public async Task<bool> Set(string path, string value)
         {

@@ -30,18 +30,8 @@ namespace Gateway
         public static void Main(string[] args)
         {
             var settings = Settings.Load(args);
-            _logFile = Path.Combine(settings.DataDir, "gateway.log");
-            var state = new State(settings);
-            var push = new Push(settings, state);
-            var sip = new Sip(settings, state, push);
-            var mqtt = new Mqtt(settings, state);
-            var ssdp = new Ssdp(settings);
-            var rest = new Rest(settings, state, push, sip, ssdp);
-
-            rest.Start();
-            sip.Start();
-            mqtt.Start().Wait();
-            ssdp.Start();
+            var device = new Device(settings);
+            var (state, push, sip, mqtt, rest) = (device.State, device.Push, device.Sip, device.Mqtt, device.Rest);
             Log($"gateway on 127.0.0.1: REST http://127.0.0.1:{settings.HttpPort}/api/v1 and https port {settings.HttpsPort}, SIP tcp {settings.SipPort}, " +
                 $"MQTT {settings.MqttPort}, SSDP udp {settings.SsdpPort}, data {settings.DataDir}");
             Console.WriteLine("settings (options, or GATEWAY_* variables): " + settings.Describe());
@@ -111,6 +101,9 @@ namespace Gateway
             Thread.Sleep(Timeout.Infinite);
         }
 
+        /// <summary>Each line logged, as it is logged (the console of a gateway run in another program's process).</summary>
+        public static event Action<string> Logged;
+
         /// <summary>Prints a line on the console and keeps it in the log that /ipclient/log serves.</summary>
         public static void Log(string text)
         {
@@ -120,12 +113,55 @@ namespace Gateway
                 Console.WriteLine(line);
                 if (_logFile != null) File.AppendAllText(_logFile, line + "\n");
             }
+            Logged?.Invoke(text);
         }
+
+        internal static void LogTo(string file) => _logFile = file;
 
         public static byte[] LogBytes()
         {
             lock (LogLock)
                 return File.Exists(_logFile) ? File.ReadAllBytes(_logFile) : Array.Empty<byte>();
+        }
+    }
+
+    /// <summary>
+    /// The gateway's parts, started on 127.0.0.1 as Main starts them (without the console);
+    /// Dispose stops them, so another program can run the gateway in its own process.
+    /// </summary>
+    public sealed class Device : IDisposable
+    {
+        public Settings Settings { get; }
+        public State State { get; }
+        public Push Push { get; }
+        public Sip Sip { get; }
+        public Mqtt Mqtt { get; }
+        public Ssdp Ssdp { get; }
+        public Rest Rest { get; }
+
+        public Device(Settings settings)
+        {
+            Settings = settings;
+            Program.LogTo(Path.Combine(settings.DataDir, "gateway.log"));
+            State = new State(settings);
+            Push = new Push(settings, State);
+            Sip = new Sip(settings, State, Push);
+            Mqtt = new Mqtt(settings, State);
+            Ssdp = new Ssdp(settings);
+            Rest = new Rest(settings, State, Push, Sip, Ssdp);
+
+            Rest.Start();
+            Sip.Start();
+            Mqtt.Start().Wait();
+            Ssdp.Start();
+        }
+
+        public void Dispose()
+        {
+            Rest.Stop();
+            Sip.Stop();
+            Mqtt.Stop();
+            Ssdp.Stop();
         }
     }
 }

@@ -40,6 +40,7 @@ namespace Gateway
         private readonly Push _push;
         private readonly Sip _sip;
         private readonly Ssdp _ssdp;
+        private WebApplication _app;
 
         private class HttpError : Exception
         {
@@ -78,10 +79,12 @@ namespace Gateway
                 if (_settings.HttpsPort > 0)
                     kestrel.Listen(IPAddress.Loopback, _settings.HttpsPort, listen => listen.UseHttps(Certificate()));
             });
-            var app = builder.Build();
+            var app = _app = builder.Build();
             app.Run(Serve);
             app.StartAsync().Wait();
         }
+
+        public void Stop() => _app?.DisposeAsync().AsTask().Wait();
 
         /// <summary>Leaves Ctrl+C and SIGTERM to the process: they end the whole gateway, not only the web host.</summary>
         private class ProcessLifetime : IHostLifetime

@@ -112,6 +112,8 @@ namespace Gateway
         private readonly HashSet<string> _nonces = new HashSet<string>();
         private readonly Dictionary<string, CameraCall> _cameraCalls = new Dictionary<string, CameraCall>();
         private DoorCall _call;
+        private TcpListener _listener;
+        private readonly List<Connection> _connections = new List<Connection>();
 
         private class Connection
         {
@@ -174,16 +176,39 @@ namespace Gateway
 
         public void Start()
         {
-            var listener = new TcpListener(IPAddress.Loopback, _settings.SipPort);
+            var listener = _listener = new TcpListener(IPAddress.Loopback, _settings.SipPort);
             listener.Start();
             new Thread(() =>
             {
                 while (true)
                 {
-                    var client = listener.AcceptTcpClient();
+                    TcpClient client;
+                    try
+                    {
+                        client = listener.AcceptTcpClient();
+                    }
+                    catch (Exception e) when (e is SocketException or ObjectDisposedException)
+                    {
+                        return; // stopped
+                    }
                     new Thread(() => Serve(client)) { IsBackground = true, Name = "SIP connection" }.Start();
                 }
             }) { IsBackground = true, Name = "SIP accept" }.Start();
+        }
+
+        /// <summary>Ends a door call, stops listening and closes every connection.</summary>
+        public void Stop()
+        {
+            _listener?.Stop();
+            lock (_lock)
+            {
+                if (_call != null)
+                    End(_call, "the gateway stopped");
+                foreach (var id in _cameraCalls.Keys.ToList())
+                    OnBye(id);
+                foreach (var connection in _connections)
+                    connection.Client.Close();
+            }
         }
 
         public string Registrations()
@@ -197,6 +222,7 @@ namespace Gateway
         private void Serve(TcpClient client)
         {
             var connection = new Connection { Client = client, Stream = client.GetStream() };
+            lock (_lock) _connections.Add(connection);
             Program.Log($"SIP: connection from {client.Client.RemoteEndPoint}");
             try
             {
@@ -220,6 +246,7 @@ namespace Gateway
             {
                 lock (_lock)
                 {
+                    _connections.Remove(connection);
                     _bindings.RemoveAll(b => b.Connection == connection);
                     foreach (var id in _cameraCalls.Where(c => c.Value.Connection == connection).Select(c => c.Key).ToList())
                         OnBye(id);

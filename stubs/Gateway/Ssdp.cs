@@ -16,6 +16,7 @@ namespace Gateway
         public const string Manufacturer = "meltenex";
 
         private readonly Settings _settings;
+        private UdpClient _socket;
 
         public Ssdp(Settings settings) => _settings = settings;
 
@@ -23,7 +24,7 @@ namespace Gateway
 
         public void Start()
         {
-            var socket = new UdpClient();
+            var socket = _socket = new UdpClient();
             socket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             socket.Client.Bind(new IPEndPoint(IPAddress.Loopback, _settings.SsdpPort));
             try
@@ -39,7 +40,7 @@ namespace Gateway
             new Thread(() =>
             {
                 var from = new IPEndPoint(IPAddress.Any, 0);
-                while (true)
+                while (socket == _socket)
                 {
                     try
                     {
@@ -62,10 +63,18 @@ namespace Gateway
                     }
                     catch (Exception e)
                     {
+                        if (socket != _socket) return; // stopped
                         Program.Log("SSDP: " + e.Message);
                     }
                 }
             }) { IsBackground = true, Name = "SSDP" }.Start();
+        }
+
+        public void Stop()
+        {
+            var socket = _socket;
+            _socket = null;
+            socket?.Close();
         }
 
         /// <summary>The UPnP device description served at /description.xml.</summary>
