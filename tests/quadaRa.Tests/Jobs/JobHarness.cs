@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android;
+using Android.App;
+using MvvmCross;
+using MvvmCross.Forms.Presenters;
+using MvvmCross.IoC;
+using MvvmCross.ViewModels;
+using quadaRa.Core.Services.Api;
+using quadaRa.Core.Services.Settings;
+using quadaRa.Core.Utils;
+using quadaRa.Droid;
+using quadaRa.Tests.Droid;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace quadaRa.Tests.Jobs
+{
+    /// <summary>
+    /// The gateway stand-in (stubs/Gateway) in the test process, on free ports of 127.0.0.1, until
+    /// disposed. Its log lines are kept (what it received and did).
+    /// </summary>
+    internal sealed class JobGateway : IDisposable
+    {
+        private readonly List<string> _log = new List<string>();
+
+        public Gateway.Device Device { get; }
+
+        /// <summary>The address a user types into the app: http://127.0.0.1:&lt;port&gt;.</summary>
+        public string Url => $"http://127.0.0.1:{Device.Settings.HttpPort}";
+
+        public int SipPort => Device.Settings.SipPort;
+
+        /// <param name="ssdpPort">The SSDP port; the app searches on 1900, other tests leave it to a free one.</param>
+        /// <param name="options">More settings, as command-line options ("--software-version", "1.8.0").</param>
+        public JobGateway(int? ssdpPort = null, params string[] options)
+        {
+            var data = Directory.CreateTempSubdirectory("quadaRa-gateway-").FullName;
+            var args = new List<string>
+            {
+                "--http-port", FreeTcpPort().ToString(), "--https-port", FreeTcpPort().ToString(),
+                "--sip-port", FreeTcpPort().ToString(), "--mqtt-port", FreeTcpPort().ToString(),
+                "--ssdp-port", (ssdpPort ?? FreeUdpPort()).ToString(), "--push-port", AndroidHost.PushPort.ToString(),
+                "--data-dir", data
+            };
+            args.AddRange(options);
+            Gateway.Program.Logged += OnLogged;
+            Device = new Gateway.Device(Gateway.Settings.Load(args.ToArray()));
+        }
+
+        private void OnLogged(string line)
+        {
+            lock (_log) _log.Add(line);
+        }
+
+        /// <summary>The lines logged so far.</summary>
+        public string[] Log
+        {
+            get { lock (_log) return _log.ToArray(); }
+        }
+
+        /// <summary>True once a logged line contains the text (bounded wait).</summary>
+        public bool Logged(string text, int seconds = 10) => Jobs.WaitFor(() => Log.Any(l => l.Contains(text)), seconds);
+
+        public void Dispose()
+        {
+            Gateway.Program.Logged -= OnLogged;
+            Device.Dispose();
+        }
+
+        public static int FreeTcpPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static int FreeUdpPort()
+        {
+            using var socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)socket.Client.LocalEndPoint).Port;
+        }
+    }
+
+    /// <summary>
+    /// The app on the Android stand-in, started afresh for a test: a new data folder (a first start),
+    /// a new container filled by 003's real Setup (as DroidApp does), and a screen that answers dialogs
+    /// and permission requests.
+    /// </summary>
+    internal static class JobApp
+    {
+        public static JobScreen Screen { get; private set; }
+
+        public static void Start()
+        {
+            DroidApp.Start();
+            AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
+            MvxIoCProvider.Initialize();
+            var setup = new Setup();
+            setup.PlatformInitialize(Application.Context);
+            setup.Initialize();
+            Screen = new JobScreen();
+            UserDialogs.Host = Screen;
+            EssentialsHost.Current = Screen;
+        }
+
+        public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+        /// <summary>The view models of the pages on the app's navigation stack, bottom first.</summary>
+        public static IMvxViewModel[] Pages =>
+            (Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage as Xamarin.Forms.NavigationPage)?.Navigation.NavigationStack
+            .Select(page => page.BindingContext as IMvxViewModel).ToArray() ?? Array.Empty<IMvxViewModel>();
+
+        /// <summary>The view model of the page on top.</summary>
+        public static IMvxViewModel Top => Pages.LastOrDefault();
+
+        /// <summary>Waits until the page on top shows a T, and returns its view model.</summary>
+        public static T WaitForTop<T>(int seconds = 10) where T : class, IMvxViewModel
+        {
+            Assert.True(Jobs.WaitFor(() => Top is T, seconds), $"the top page shows {Top?.GetType().Name ?? "nothing"}, not {typeof(T).Name}");
+            return (T)Top;
+        }
+
+        /// <summary>
+        /// Adds and logs in an account on the gateway the way LoginViewModel does after its login:
+        /// Verify, onboarding viewed, AddAccount, ActivateAccount, Login. The account's SIP port is the
+        /// gateway's, as typed on the connection page. Returns the logged-in account (GalreRo's ActiveAccounts).
+        /// </summary>
+        public static async Task<IAccount> AddAccount(JobGateway gateway, string user = "user", string password = "secret")
+        {
+            var galrero = Resolve<IGalreRo>();
+            var account = await galrero.Verify(gateway.Url.ConvertToDomain(), user, password.AsSecureString()).Timeout(TimeSpan.FromSeconds(15));
+            ((Account)account).SipPort = gateway.SipPort;
+            var settings = Resolve<ISettingsService>();
+            settings.CurrentSettings.CurrentGeneralSettings.HasViewedOnBoarding = true;
+            settings.Save();
+            var accounts = Resolve<IAccountManager>();
+            accounts.AddAccount(account);
+            accounts.ActivateAccount(account);
+            return await galrero.Login(account).Timeout(TimeSpan.FromSeconds(15));
+        }
+    }
+
+    /// <summary>
+    /// The phone's screen for the dialogs (Acr.UserDialogs) and Essentials: it keeps what was shown,
+    /// presses OK at once, answers confirms with ConfirmAnswer and action sheets with ActionSheetAnswer
+    /// (cancel by default), grants permissions and keeps the links, shares and mails it was handed.
+    /// </summary>
+    internal sealed class JobScreen : IUserDialogsHost, IEssentialsHost
+    {
+        private readonly List<string> _shown = new List<string>();
+
+        public bool ConfirmAnswer { get; set; } = true;
+        public Func<string[], string> ActionSheetAnswer { get; set; }
+
+        /// <summary>Everything shown, one line each: "toast: ...", "alert: title / message", "confirm: ...", "sheet: ...", "open: uri", "share: ...", "mail: ...".</summary>
+        public string[] Shown
+        {
+            get { lock (_shown) return _shown.ToArray(); }
+        }
+
+        public bool WaitShown(string text, int seconds = 10) => Jobs.WaitFor(() => Shown.Any(s => s.Contains(text)), seconds);
+
+        private void Add(string line)
+        {
+            lock (_shown) _shown.Add(line);
+        }
+
+        public Task<bool> ShowToast(ToastConfig config, CancellationToken dismissed)
+        {
+            Add("toast: " + config.Message);
+            return Task.FromResult(false);
+        }
+
+        public Task ShowAlert(AlertConfig config, CancellationToken dismissed)
+        {
+            Add($"alert: {config.Title} / {config.Message}");
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> ShowConfirm(ConfirmConfig config, CancellationToken dismissed)
+        {
+            Add($"confirm: {config.Title} / {config.Message}");
+            return Task.FromResult(ConfirmAnswer);
+        }
+
+        public Task<string> ShowActionSheet(string title, string cancel, string destructive, string[] buttons, CancellationToken dismissed)
+        {
+            Add($"sheet: {title} / {string.Join(", ", buttons)}");
+            return Task.FromResult(ActionSheetAnswer?.Invoke(buttons) ?? cancel);
+        }
+
+        public void ShowLoading(string title, MaskType? maskType) => Add("loading: " + title);
+
+        public void HideLoading()
+        {
+        }
+
+        public Task OpenAsync(Uri uri)
+        {
+            Add("open: " + uri);
+            return Task.CompletedTask;
+        }
+
+        public Task ShareAsync(ShareTextRequest request)
+        {
+            Add("share: " + request.Text);
+            return Task.CompletedTask;
+        }
+
+        public Task ComposeEmailAsync(EmailMessage message)
+        {
+            Add($"mail: {string.Join(",", message.To ?? new List<string>())} / {message.Subject}");
+            return Task.CompletedTask;
+        }
+
+        public Task<PermissionStatus> CheckStatusAsync(Permissions.BasePlatformPermission permission) => Task.FromResult(PermissionStatus.Granted);
+
+        public Task<PermissionStatus> RequestAsync(Permissions.BasePlatformPermission permission) => Task.FromResult(PermissionStatus.Granted);
+    }
+
+    internal static class Jobs
+    {
+        /// <summary>Polls the condition until it holds or the time is up; its last value.</summary>
+        public static bool WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return condition();
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+    }
+}
