@@ -83,7 +83,7 @@ namespace Phone
 
         /// <summary>
         /// Builds the screen anew; prints it once it has not changed for 100 ms (a screen that keeps
-        /// changing, once a second).
+        /// changing, once a second; a change of clock times alone, such as a call's running time, every 10 s).
         /// </summary>
         void Refresh()
         {
@@ -137,6 +137,7 @@ namespace Phone
                 _lastChange = now;
             }
             if (text == _printed || now - _lastChange < 100 && now - _lastPrint < 1000) return;
+            if (Clockless(text) == Clockless(_printed) && now - _lastPrint < 10000) return;
             _printed = text;
             _lastPrint = now;
             _printedTargets = _targets;
@@ -181,9 +182,16 @@ namespace Phone
             _shown = chain;
         }
 
+        /// <summary>
+        /// The pages in front, laid out on the whole screen as the platform lays out its content,
+        /// with their tabs, title views, toolbar items and content.
+        /// </summary>
         void ShowPage()
         {
             var front = _shown.Last();
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            if (_shown[0].Bounds != screen) _shown[0].Layout(screen);
+            else if (front.Bounds.Width <= 0) _shown[0].ForceLayout();
             Line($"== {(string.IsNullOrEmpty(front.Title) ? "" : front.Title + " ")}({front.GetType().Name}) ==");
             foreach (var page in _shown)
             {
@@ -210,7 +218,7 @@ namespace Phone
 
         /// <summary>
         /// Shows an element and what it holds. Inside a tappable element (caption not null) texts
-        /// go into its caption; its own controls get lines below it.
+        /// and icons go into its caption; its own controls get lines below it.
         /// </summary>
         void Walk(Element element, int depth, List<string> caption)
         {
@@ -275,6 +283,9 @@ namespace Phone
                                 if (Array.IndexOf(choices, t.Result) is var index && index >= 0) picker.SelectedIndex = index;
                             })), null, depth);
                     return;
+                case Image image when caption != null:
+                    if (image.Source != null) caption.Add(Icon + Describe(image.Source));
+                    return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning) Line("(busy)", depth);
                     return;
@@ -305,7 +316,7 @@ namespace Phone
                 _targets.Add(target);
                 var number = _targets.Count;
                 foreach (var child in ((IElementController)element).LogicalChildren) Walk(child, depth + 1, own);
-                target.Caption = own.Count > 0 ? string.Join(" · ", own) : element.GetType().Name;
+                target.Caption = Join(element is Image icon ? own.Append(Icon + Describe(icon.Source)).ToList() : own, element.GetType().Name);
                 _text.Insert(line, Indent(depth) + $"[{number}] {target.Caption}" + Environment.NewLine);
                 return;
             }
@@ -362,7 +373,7 @@ namespace Phone
             if (target != null) _targets.Add(target);
             var number = _targets.Count;
             if (cell is ViewCell { View: { } content }) Walk(content, depth + 1, caption);
-            var shown = "• " + (caption.Count > 0 ? string.Join(" · ", caption) : cell.BindingContext?.ToString());
+            var shown = "• " + Join(caption, cell.BindingContext?.ToString());
             if (target != null) target.Caption = shown;
             _text.Insert(line, Indent(depth) + (target != null ? $"[{number}] " : "") + shown + Environment.NewLine);
         }
@@ -395,7 +406,7 @@ namespace Phone
                     _targets.Add(target);
                     var number = _targets.Count;
                     Walk(view, depth + 1, caption);
-                    target.Caption = "• " + string.Join(" · ", caption);
+                    target.Caption = "• " + Join(caption, item?.ToString());
                     _text.Insert(line, Indent(depth) + $"[{number}] {target.Caption}{(Equals(selectable.SelectedItem, item) ? " *" : "")}" + Environment.NewLine);
                 }
                 else
@@ -477,6 +488,8 @@ namespace Phone
             }
         }
 
+        static string Clockless(string text) => text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, @"\d+:\d\d", "");
+
         static bool OnOff(string state, bool current) => state?.Trim().ToLowerInvariant() switch
         {
             "on" or "true" or "1" => true,
@@ -484,7 +497,17 @@ namespace Phone
             _ => !current
         };
 
-        static string Describe(ImageSource source) => source is FileImageSource file ? file.File : source?.GetType().Name ?? "image";
+        const string Icon = "\0";
+
+        static string Describe(ImageSource source) => source is FileImageSource file ? System.IO.Path.GetFileNameWithoutExtension(file.File) : source?.GetType().Name ?? "image";
+
+        /// <summary>A caption: its texts, else the names of its icons, else the fallback.</summary>
+        static string Join(List<string> caption, string fallback)
+        {
+            var texts = caption.Where(c => !c.StartsWith(Icon, StringComparison.Ordinal)).ToList();
+            var shown = texts.Count > 0 ? texts : caption.Select(c => c.Substring(Icon.Length)).ToList();
+            return shown.Count > 0 ? string.Join(" · ", shown) : fallback;
+        }
 
         static string Short(string text)
         {
