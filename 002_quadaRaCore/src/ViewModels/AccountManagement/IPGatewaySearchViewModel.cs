@@ -78,7 +78,7 @@ namespace quadaRa.Core.ViewModels.AccountManagement
             ConnectCommand
                 .Where(x => !string.IsNullOrWhiteSpace(Domain.Value))
                 .Do(x => IsLoading = true)
-                .SelectMany(x => IsRemoteReachable(DomainConverter.ConvertToDomain(Domain.Value).RemoveProtocol().RemovePort()))
+                .SelectMany(x => IsRemoteReachable(Domain.Value))
                 .Subscribe(async connectable =>
                 {
                     IsLoading = false;
