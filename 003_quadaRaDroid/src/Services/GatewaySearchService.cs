@@ -18,7 +18,9 @@ namespace quadaRa.Droid.Services
     /// <summary>
     /// SSDP search on the phone's own network interface: each search sends an M-SEARCH, each
     /// answer's LOCATION is fetched once, and devices whose description names the manufacturer
-    /// are reported with the host (and port) of that description as their domain.
+    /// are reported with the host of that description as their domain; a description on another
+    /// port than its scheme's gives scheme, host and port, since a domain with a port alone is
+    /// reached over HTTPS.
     /// </summary>
     public class GatewaySearchService : BaseGatewaySearchService
     {
@@ -145,7 +147,7 @@ namespace quadaRa.Droid.Services
                         ModelUrl = GetElementsValue(description, "modelURL"),
                         PresentationUrl = GetElementsValue(description, "presentationURL"),
                         SerialNumber = GetElementsValue(description, "serialNumber"),
-                        Domain = new Uri(location).Authority
+                        Domain = new Uri(location).IsDefaultPort ? new Uri(location).Host : new Uri(location).GetLeftPart(UriPartial.Authority)
                     });
                 }
             }
