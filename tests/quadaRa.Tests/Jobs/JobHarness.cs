@@ -101,12 +101,15 @@ namespace quadaRa.Tests.Jobs
     {
         public static JobScreen Screen { get; private set; }
 
+        private static List<Xamarin.Forms.Page> _onScreen = new List<Xamarin.Forms.Page>();
+
         public static void Start()
         {
             DroidApp.Start();
             AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
             MvxIoCProvider.Initialize();
+            _onScreen = new List<Xamarin.Forms.Page>();
             var setup = new Setup();
             setup.PlatformInitialize(Application.Context);
             setup.Initialize();
@@ -117,19 +120,39 @@ namespace quadaRa.Tests.Jobs
 
         public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
+        private static Xamarin.Forms.NavigationPage Navigation =>
+            Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage as Xamarin.Forms.NavigationPage;
+
         /// <summary>The view models of the pages on the app's navigation stack, bottom first.</summary>
         public static IMvxViewModel[] Pages =>
-            (Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage as Xamarin.Forms.NavigationPage)?.Navigation.NavigationStack
-            .Select(page => page.BindingContext as IMvxViewModel).ToArray() ?? Array.Empty<IMvxViewModel>();
+            Navigation?.Navigation.NavigationStack.Select(page => page.BindingContext as IMvxViewModel).ToArray() ?? Array.Empty<IMvxViewModel>();
 
         /// <summary>The view model of the page on top.</summary>
         public static IMvxViewModel Top => Pages.LastOrDefault();
 
-        /// <summary>Waits until the page on top shows a T, and returns its view model.</summary>
+        /// <summary>
+        /// Waits until the page on top shows a T, puts it on screen (Appear) and returns its view model.
+        /// </summary>
         public static T WaitForTop<T>(int seconds = 10) where T : class, IMvxViewModel
         {
             Assert.True(Jobs.WaitFor(() => Top is T, seconds), $"the top page shows {Top?.GetType().Name ?? "nothing"}, not {typeof(T).Name}");
+            Appear();
             return (T)Top;
+        }
+
+        /// <summary>
+        /// As the phone's screen does: pages that left the screen disappear, the front one first, and
+        /// the navigation page and its top page appear.
+        /// </summary>
+        public static void Appear()
+        {
+            var navigation = Navigation;
+            var chain = new List<Xamarin.Forms.Page> { navigation, navigation?.CurrentPage }.Where(p => p != null).ToList();
+            foreach (var page in Enumerable.Reverse(_onScreen).Where(p => !chain.Contains(p)))
+                ((Xamarin.Forms.IPageController)page).SendDisappearing();
+            foreach (var page in chain.Where(p => !_onScreen.Contains(p)))
+                ((Xamarin.Forms.IPageController)page).SendAppearing();
+            _onScreen = chain;
         }
 
         /// <summary>
