@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Android;
+using Android.App;
+using Android.Content;
+using Firebase;
+using quadaRa.Core.Services;
+using quadaRa.Core.Services.Settings;
+using quadaRa.Droid.Services.PushNotification;
+using Xunit;
+
+namespace quadaRa.Tests.Jobs
+{
+    /// <summary>Jobs 17-27: pushes and badges, background, parcels, smart home and the settings.</summary>
+    [Collection("Core")]
+    public class HomeAndConfigJobsTests
+    {
+        /// <summary>
+        /// The phone's push receiver on a free port (once per process, before a gateway is made), then
+        /// what FormsActivity.OnCreate does for pushes: the notification info subscription and the token.
+        /// </summary>
+        private static IDisposable StartPushes()
+        {
+            lock (typeof(FirebaseApp))
+                if (FirebaseApp.Instance == null)
+                {
+                    AndroidHost.PushPort = JobGateway.FreeTcpPort();
+                    FirebaseApp.InitializeApp(Application.Context);
+                }
+            var subscription = JobApp.Resolve<FcmPushNotificationInfoService>().OnUpdate().Subscribe();
+            JobApp.Resolve<IPushNotificationService>().UpdateToken(null);
+            return subscription;
+        }
+
+        private static NotificationManager Notifications =>
+            (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
+
+        [Fact]
+        public async Task Job18_TheAppRegistersItsPushTokenAndFloorBellSoundWithTheGateway()
+        {
+            JobApp.Start();
+            using var pushes = StartPushes();
+            using var gateway = new JobGateway();
+
+            await JobApp.AddAccount(gateway);
+
+            Assert.True(gateway.Logged("push token of user:"), "no notification info posted");
+            var info = gateway.Device.State.NotificationInfos["user"];
+            Assert.EndsWith(":" + AndroidHost.PushPort, info.DeviceKey);
+            Assert.Equal(JobApp.Resolve<ISettingsService>().CurrentSettings.CurrentAudioSettings.FloorBellSound, info.FloorBellSound);
+        }
+
+        [Fact]
+        public async Task Job17_ADeliveredParcelShowsANotificationAndCountsOnTheBadge()
+        {
+            JobApp.Start();
+            using var pushes = StartPushes();
+            using var gateway = new JobGateway();
+            await JobApp.AddAccount(gateway);
+            Assert.True(gateway.Logged("push token of user:"));
+
+            gateway.Device.Rest.Deliver(null, null);
+
+            Assert.True(Jobs.WaitFor(() => Notifications.GetActiveNotifications().Any(n => n.Notification.ChannelId == "ElviTra")), "no shipment notification");
+            var badges = JobApp.Resolve<IBadgeService>();
+            Assert.True(Jobs.WaitFor(() => badges.DeliveredShipmentsBadgeCount.Value == 1), "badge " + badges.DeliveredShipmentsBadgeCount.Value);
+        }
+    }
+}
