@@ -64,7 +64,9 @@ namespace quadaRa.Core.Services.Api
         }
 
         /// <summary>
-        /// The updated data replaces the stored account and keeps its activation.
+        /// The updated data replaces the stored account and keeps its activation, and what was chosen
+        /// for it (SIP port, camera, the answer on an old gateway) where the update has none, as a
+        /// login's freshly verified account.
         /// </summary>
         public void UpdateAccount(IAccount updatedAccountData)
         {
@@ -75,7 +77,11 @@ namespace quadaRa.Core.Services.Api
                     return;
 
                 var updated = (Account) updatedAccountData;
-                updated.IsActive = StoredAccounts[index].IsActive;
+                var stored = StoredAccounts[index];
+                updated.IsActive = stored.IsActive;
+                updated.SipPort ??= stored.SipPort;
+                updated.LastUsedCameraId ??= stored.LastUsedCameraId;
+                updated.DidConfirmOldSoftwareVersion ??= stored.DidConfirmOldSoftwareVersion;
                 StoredAccounts[index] = updated;
             }
 
