@@ -5,9 +5,12 @@ using System.Threading.Tasks;
 using Android;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using Firebase;
 using quadaRa.Core.Services;
 using quadaRa.Core.Services.Settings;
+using quadaRa.Droid;
+using quadaRa.Droid.Background;
 using quadaRa.Droid.Services.PushNotification;
 using Xunit;
 
@@ -36,6 +39,17 @@ namespace quadaRa.Tests.Jobs
 
         private static NotificationManager Notifications =>
             (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
+
+        /// <summary>Lets the phone's main looper run what was posted to it so far.</summary>
+        private static void RunMainLooper()
+        {
+            using var done = new System.Threading.ManualResetEventSlim();
+            new Handler(Looper.MainLooper).Post(done.Set);
+            Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
+        }
+
+        private static bool Shows(string channel) =>
+            Notifications.GetActiveNotifications().Any(n => n.Notification.ChannelId == channel);
 
         [Fact]
         public async Task Job18_TheAppRegistersItsPushTokenAndFloorBellSoundWithTheGateway()
@@ -66,6 +80,42 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => Notifications.GetActiveNotifications().Any(n => n.Notification.ChannelId == "ElviTra")), "no shipment notification");
             var badges = JobApp.Resolve<IBadgeService>();
             Assert.True(Jobs.WaitFor(() => badges.DeliveredShipmentsBadgeCount.Value == 1), "badge " + badges.DeliveredShipmentsBadgeCount.Value);
+        }
+
+        [Fact]
+        public void Job20_LeavingTheAppKeepsItRunningInTheForegroundAndComingBackEndsThat()
+        {
+            JobApp.Start();
+            var background = JobApp.Resolve<IBackgroundService>();
+            background.Init(); // CoreAppStart
+            RunMainLooper();
+
+            background.ActivateBackgroundExecution(); // FormsActivity.OnStop
+            Assert.True(BackgroundService.Instance.Activated);
+            Assert.True(Shows("MELTENEX background"), "no foreground notification");
+
+            background.DeactivateBackgroundExecution(); // FormsActivity.OnRestart
+            Assert.False(BackgroundService.Instance.Activated);
+            Assert.False(Shows("MELTENEX background"));
+        }
+
+        [Fact]
+        public void Job20_ThePhoneStartingUpStartsTheBackgroundServiceOnceOnboardingIsDone()
+        {
+            JobApp.Start();
+            var settings = JobApp.Resolve<ISettingsService>();
+            AndroidHost.Boot(typeof(Setup).Assembly);
+            RunMainLooper();
+            Assert.False(Shows("MELTENEX background"), "started before the licence was accepted");
+
+            settings.CurrentSettings.CurrentGeneralSettings.HasAcceptedEula = true;
+            settings.CurrentSettings.CurrentGeneralSettings.HasViewedOnBoarding = true;
+            settings.Save();
+            AndroidHost.Boot(typeof(Setup).Assembly);
+
+            Assert.True(Jobs.WaitFor(() => BackgroundService.Instance?.Activated == true && Shows("MELTENEX background")), "not started in the foreground");
+            BackgroundService.Instance.DeactivateExecution();
+            BackgroundService.Instance.StopForeground(true);
         }
     }
 }
