@@ -130,8 +130,8 @@ namespace Phone
             return CheckStatusAsync(permission);
         }
 
-        static string Join(string kind, string title, string message) =>
-            kind + ": " + string.Join(" — ", new[] { title, message }.Where(s => !string.IsNullOrEmpty(s)));
+        public static string Join(string kind, string title, string message) =>
+            string.Join(": ", new[] { kind, string.Join(" — ", new[] { title, message }.Where(s => !string.IsNullOrEmpty(s))) }.Where(s => s.Length > 0));
     }
 
     static class Notifications

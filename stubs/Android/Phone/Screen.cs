@@ -48,7 +48,13 @@ namespace Phone
         List<Page> _shown = new List<Page>();
         ViewGroup _content;
         Android.App.Activity _contentActivity;
-        bool _home;
+
+        /// <summary>
+        /// The launcher is in front: the app's top activity is stopped (the stand-in's activity
+        /// manager keeps its life-cycle state to itself).
+        /// </summary>
+        static bool Home => AndroidHost.TopActivity is Android.App.Activity top &&
+            typeof(Android.App.Activity).GetProperty("LifecycleState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(top)?.ToString() == "Stopped";
 
         StringBuilder _text;
         List<Target> _targets;
@@ -101,7 +107,7 @@ namespace Phone
             }
             if (activity == null)
                 Line("(home screen: the app is closed; 'return' starts it)");
-            else if (_home)
+            else if (Home)
                 Line("(home screen: the app runs in the background; 'return' brings it back)");
             else if (formsPage == null)
                 Line($"== {activity.GetType().Name} ==");
@@ -119,7 +125,7 @@ namespace Phone
                 item.Item1.RemoveLogicalChild(_itemViews[item]);
                 _itemViews.Remove(item);
             }
-            if (activity != null && !_home)
+            if (activity != null && !Home)
                 foreach (var dialog in _dialogs.Open)
                     Line(dialog.ToString());
             if (_dialogs.Loading != null) Line("loading: " + _dialogs.Loading);
@@ -277,7 +283,7 @@ namespace Phone
                 case Picker picker:
                     var choices = picker.Items.ToArray();
                     Control($"picker{(string.IsNullOrEmpty(picker.Title) ? "" : " \"" + picker.Title + "\"")}: {picker.SelectedItem}", enabled,
-                        () => _dialogs.Show("choose: " + picker.Title, choices.Append("Cancel").ToArray(), "Cancel", default)
+                        () => _dialogs.Show(Dialogs.Join("choose", picker.Title, null), choices.Append("Cancel").ToArray(), "Cancel", default)
                             .ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
                             {
                                 if (Array.IndexOf(choices, t.Result) is var index && index >= 0) picker.SelectedIndex = index;
@@ -560,20 +566,18 @@ namespace Phone
                     case "answer" when _dialogs.Open.LastOrDefault(d => d.Buttons.Any(b => Matches(b, rest))) is Dialog dialog:
                         dialog.Answer(dialog.Buttons.First(b => Matches(b, rest)));
                         break;
-                    case "back" when _dialogs.Open.LastOrDefault(d => d.Cancel != null) is Dialog dialog && !_home:
+                    case "back" when _dialogs.Open.LastOrDefault(d => d.Cancel != null) is Dialog dialog && !Home:
                         dialog.Answer(dialog.Cancel);
                         break;
                     case "back":
-                        if (!_home) AndroidHost.Back();
+                        if (!Home) AndroidHost.Back();
                         break;
                     case "home":
-                        _home = AndroidHost.TopActivity != null;
                         AndroidHost.Home();
                         break;
                     case "return":
                         if (AndroidHost.TopActivity == null) AndroidHost.Launch(Program.App);
                         else AndroidHost.Return();
-                        _home = false;
                         break;
                     case "quit":
                         lock (Output) Out.Flush();
@@ -587,6 +591,7 @@ namespace Phone
             catch (Exception e)
             {
                 Event($"{line.Trim()}: {e.GetBaseException().Message}");
+                Console.Error.WriteLine(e);
             }
         }
 
