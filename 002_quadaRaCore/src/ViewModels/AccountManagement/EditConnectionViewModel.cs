@@ -157,9 +157,13 @@ namespace quadaRa.Core.ViewModels.AccountManagement
 					account.HasSameCredentials(_oldAccount.Domain, _oldAccount.Username)
 			);
 
-			// Only when the verified account differs from the stored one is the old entry swapped
-			// out, so re-saving identical data keeps the account in place and only logs in again.
-			if (!login.Equals(account))
+			// The SIP port typed here goes with the verified account.
+			((Account) login).SipPort = SipPort.Value;
+
+			// Only when the verified account differs from the stored one (or its SIP port does) is
+			// the old entry swapped out, so re-saving identical data keeps the account in place
+			// and only logs in again.
+			if (!login.Equals(account) || account.SipPort != login.SipPort)
 			{
 				_accountManager.DeactivateAccount(account);
 				_galreRo.Logout(account).FireAndForget();
