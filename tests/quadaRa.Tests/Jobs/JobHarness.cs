@@ -93,7 +93,7 @@ namespace quadaRa.Tests.Jobs
     }
 
     /// <summary>
-    /// The app on the Android stand-in, started afresh for a test: a new data folder (a first start),
+    /// The app on the Android stand-in, started afresh for a test: a new data folder (a first start) unless restarted,
     /// a new container filled by 003's real Setup (as DroidApp does), and a screen that answers dialogs
     /// and permission requests.
     /// </summary>
@@ -103,10 +103,12 @@ namespace quadaRa.Tests.Jobs
 
         private static List<Xamarin.Forms.Page> _onScreen = new List<Xamarin.Forms.Page>();
 
-        public static void Start()
+        /// <param name="restart">Keeps the data folder of the app started before: the app starts again after it was closed.</param>
+        public static void Start(bool restart = false)
         {
             DroidApp.Start();
-            AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
+            if (!restart)
+                AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
             MvxIoCProvider.Initialize();
             _onScreen = new List<Xamarin.Forms.Page>();

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using LanteVio.Protocols.SIP;
+using MvvmCross.Navigation;
+using quadaRa.Core.Services.Api;
+using quadaRa.Core.ViewModels.AccountManagement;
+using quadaRa.Core.ViewModels.Config;
+using Xunit;
+
+namespace quadaRa.Tests.Jobs
+{
+    /// <summary>Jobs 7 and 19: the gateway connections, kept and managed.</summary>
+    [Collection("Core")]
+    public class ConnectionJobsTests
+    {
+        [Fact]
+        public async Task Job19_AfterARestartTheSavedGatewayIsLoggedInAndTheDoorCallAccountRegistersOverSip()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await JobApp.AddAccount(gateway);
+
+            JobApp.Start(restart: true);
+            var galrero = JobApp.Resolve<IGalreRo>();
+            Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.Count == 1), "the saved account is not logged in");
+            var account = await galrero.GetDoorCallAccount().Timeout(TimeSpan.FromSeconds(15));
+
+            Assert.True(Jobs.WaitFor(() => account.SipClient.CurrentStatus.Value == SIPClient.Status.Registered), "not registered");
+            Assert.Contains("user at", gateway.Device.Sip.Registrations());
+            Assert.Equal(AccountStatus.Online, account.LastStatus);
+        }
+    
+        [Fact]
+        public async Task Job7_EditingAConnectionReplacesTheAccountAndLogsItIn()
+        {
+            using var gateway = new JobGateway(null, "--users", "user:secret,other:pw");
+            JobApp.Start();
+            await JobApp.AddAccount(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<ConnectionOverviewViewModel>();
+            var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
+            var item = Assert.Single(overview.GatewayList.Value);
+            Assert.Equal(gateway.Device.Settings.DeviceName, item.Name);
+
+            overview.ToConnectionDetail.Execute(item);
+            var edit = JobApp.WaitForTop<EditConnectionViewModel>();
+            edit.Username.Value = "other";
+            edit.Password.Value = "pw";
+            edit.SipPort.Value = gateway.SipPort;
+            edit.ConnectCommand.Execute();
+
+            JobApp.WaitForTop<ConnectionOverviewViewModel>();
+            var account = Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
+            Assert.Equal(("other", gateway.SipPort), (account.Username, account.SipPort));
+            var galrero = JobApp.Resolve<IGalreRo>();
+            Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.SequenceEqual(new[] { account })), "the edited account is not the one logged in");
+        }
+
+        [Fact]
+        public async Task Job7_DeletingTheLastConnectionLogsOutAndReturnsToTheGatewaySearch()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await JobApp.AddAccount(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<ConnectionOverviewViewModel>();
+            var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
+            overview.ToConnectionDetail.Execute(overview.GatewayList.Value[0]);
+            var edit = JobApp.WaitForTop<EditConnectionViewModel>();
+
+            edit.ActionCommand.Execute();
+
+            JobApp.WaitForTop<GatewaySearchViewModel>();
+            Assert.True(JobApp.Screen.WaitShown("confirm:"));
+            Assert.Empty(JobApp.Resolve<IAccountManager>().Accounts);
+            Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Count == 0));
+            Assert.True(Jobs.WaitFor(() => JobApp.Pages.Length == 1), "the back stack is not cleared");
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System.Linq;
+using System.Threading.Tasks;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using quadaRa.Core.Models.Config;
+using quadaRa.Core.Services.Api;
+using quadaRa.Core.Services.Settings;
+using quadaRa.Core.Utils;
+using quadaRa.Core.ViewModels;
+using quadaRa.Core.ViewModels.AccountManagement;
+using Xunit;
+
+namespace quadaRa.Tests.Jobs
+{
+    /// <summary>Jobs 1-4: the first start, from the licence to a logged-in gateway.</summary>
+    [Collection("Core")]
+    public class OnboardingJobsTests
+    {
+        [Fact]
+        public async Task Job1_AcceptingTheLicenceOnAFirstStartLeadsToTheGatewaySearch()
+        {
+            JobApp.Start();
+            await JobApp.Resolve<IMvxAppStart>().StartAsync();
+
+            var eula = JobApp.WaitForTop<EulaViewModel>();
+            await eula.OkayCommand.ExecuteAsync();
+
+            JobApp.WaitForTop<GatewaySearchViewModel>();
+            Assert.True(JobApp.Resolve<ISettingsService>().CurrentSettings.CurrentGeneralSettings.HasAcceptedEula);
+        }
+
+        [Fact]
+        public async Task Job2_TheLanSearchListsTheGatewayAndTappingItOpensItsLogin()
+        {
+            using var gateway = new JobGateway(ssdpPort: 1900);
+            JobApp.Start();
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<GatewaySearchViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding });
+
+            var search = JobApp.WaitForTop<GatewaySearchViewModel>();
+            Assert.True(Jobs.WaitFor(() => search.Gateways.Count > 0), "no gateway found");
+            Assert.Equal(gateway.Device.Settings.DeviceName, search.Gateways[0].FriendlyName);
+            search.Gateways[0].SelectGatewayCommand.Execute();
+
+            var login = JobApp.WaitForTop<LoginViewModel>();
+            Assert.True(Jobs.WaitFor(() => login.GatewayName.Value == gateway.Device.Settings.DeviceName));
+        }
+
+        [Fact]
+        public async Task Job2_ATypedAddressIsCheckedOnItsPortAndOpensTheLogin()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<IPGatewaySearchViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding });
+            var typed = JobApp.WaitForTop<IPGatewaySearchViewModel>();
+
+            typed.Domain.Value = gateway.Url;
+            typed.ConnectCommand.Execute();
+
+            var login = JobApp.WaitForTop<LoginViewModel>();
+            Assert.True(Jobs.WaitFor(() => login.GatewayName.Value == gateway.Device.Settings.DeviceName));
+        }
+
+        [Fact]
+        public async Task Job3_LoggingInStoresTheAccountAndShowsTheTabsAlone()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding, Domain = gateway.Url });
+            var login = JobApp.WaitForTop<LoginViewModel>();
+
+            login.Username.Value = "user";
+            login.Password.Value = "secret";
+            login.LoginCommand.Execute();
+
+            JobApp.WaitForTop<RootTabViewModel>();
+            Assert.True(Jobs.WaitFor(() => JobApp.Pages.Length == 1), "the back stack is not cleared");
+            var account = Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
+            Assert.Equal(("user", gateway.Url), (account.Username, account.Domain));
+            Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Contains(account)));
+        }
+    
+        [Fact]
+        public async Task Job4_AResetRequestedFromTheLoginReachesTheGatewayAndClosesOnSuccess()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding, Domain = gateway.Url });
+            var login = JobApp.WaitForTop<LoginViewModel>();
+            login.Username.Value = "someone@example.org";
+            await login.ForgotPasswordCommand.ExecuteAsync();
+            var forgot = JobApp.WaitForTop<ForgotPasswordViewModel>();
+
+            Assert.Equal("someone@example.org", forgot.Email.Value);
+            forgot.ResetPasswordCommand.Execute();
+
+            Assert.True(gateway.Logged("password reset mail sent to someone@example.org"));
+            JobApp.WaitForTop<LoginViewModel>();
+            Assert.False(forgot.IsLoading);
+        }
+    }
+}
