@@ -7,10 +7,14 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Firebase;
+using MvvmCross.Navigation;
+using quadaRa.Core.Common;
 using quadaRa.Core.Services;
 using quadaRa.Core.Services.Settings;
 using quadaRa.Droid;
 using quadaRa.Droid.Background;
+using quadaRa.Core.ViewModels;
+using quadaRa.Droid.Services.ActivityHelper;
 using quadaRa.Droid.Services.PushNotification;
 using Xunit;
 
@@ -116,6 +120,63 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => BackgroundService.Instance?.Activated == true && Shows("MELTENEX background")), "not started in the foreground");
             BackgroundService.Instance.DeactivateExecution();
             BackgroundService.Instance.StopForeground(true);
+        }
+
+        /// <summary>Logs in on the gateway with the app in the front (FormsActivity.OnResume).</summary>
+        private static async Task LogIn(JobGateway gateway)
+        {
+            await JobApp.AddAccount(gateway);
+            JobApp.Resolve<IActivityHelperService>().AppState = ApplicationState.Active;
+        }
+
+        /// <summary>The main tabs, and the tab the gateway's features give them.</summary>
+        private static async Task<T> Tab<T>(Func<RootTabViewModel, T> tab) where T : class
+        {
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
+            var root = JobApp.WaitForTop<RootTabViewModel>();
+            Assert.True(Jobs.WaitFor(() => tab(root) != null), "no such tab");
+            return tab(root);
+        }
+
+        [Fact]
+        public async Task Job21_TheDeliveriesTabListsTheParcelInTheBoxAndCopiesItsRemovalPin()
+        {
+            using var gateway = new JobGateway();
+            var deliverer = gateway.Device.State.AddDeliverer(1, "Parcel Post");
+            var shipment = gateway.Device.Rest.Deliver(deliverer.Id, null);
+            JobApp.Start();
+            await LogIn(gateway);
+
+            var deliveries = await Tab(root => root.Delivery);
+            Assert.True(Jobs.WaitFor(() => deliveries.WaitingDeliveries.Value.Count == 1), "no parcel listed");
+            var item = deliveries.WaitingDeliveries.Value[0];
+            Assert.Equal(("Parcel Post", "1"), (item.Deliverer?.Name, deliveries.BadgeText.Value));
+
+            item.CopyPinCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => Xamarin.Essentials.Clipboard.GetTextAsync().Result == shipment.RemovalPin), "the PIN is not copied");
+        }
+
+        [Fact]
+        public async Task Job22_AddingTheFirstDeliverersOnTheGatewayShowsThemWithTheirPins()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await LogIn(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<MyDeliverersViewModel>();
+            var mine = JobApp.WaitForTop<MyDeliverersViewModel>();
+
+            mine.AddDelivererCommand.Execute();
+            var onboarding = JobApp.WaitForTop<AddDelivererOnBoardingViewModel>();
+            Assert.True(Jobs.WaitFor(() => onboarding.ListItems.Count == 3), "no shipping providers");
+            onboarding.ToggleSelectedShippingProviderOnTap(onboarding.ListItems.Take(2).ToList());
+            onboarding.AddDeliverersCommand.Execute();
+
+            Assert.Same(mine, JobApp.WaitForTop<MyDeliverersViewModel>());
+            Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 2), "the new deliverers are not listed");
+            await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
+            var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
+            Assert.Equal(gateway.Device.State.Deliverers[0].DeliveryPin, detail.DelivererPin.Value);
+            Assert.Equal("Parcel Post", detail.Name.Value);
         }
     }
 }
