@@ -175,8 +175,9 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 2), "the new deliverers are not listed");
             await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
             var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
-            Assert.Equal(gateway.Device.State.Deliverers[0].DeliveryPin, detail.DelivererPin.Value);
-            Assert.Equal("Parcel Post", detail.Name.Value);
+            var added = gateway.Device.State.Deliverers.Single(d => d.Id == detail.Id);
+            Assert.Equal((added.Name, added.DeliveryPin), (detail.Name.Value, detail.DelivererPin.Value));
+            Assert.Equal(new[] { "Express Courier", "Parcel Post" }, gateway.Device.State.Deliverers.Select(d => d.Name).OrderBy(n => n));
         }
     }
 }
