@@ -13,7 +13,9 @@ using quadaRa.Core.Services;
 using quadaRa.Core.Services.Settings;
 using quadaRa.Droid;
 using quadaRa.Droid.Background;
+using quadaRa.Core.Services.Demo;
 using quadaRa.Core.ViewModels;
+using quadaRa.Core.ViewModels.Items.SmartHome;
 using quadaRa.Droid.Services.ActivityHelper;
 using quadaRa.Droid.Services.PushNotification;
 using Xunit;
@@ -178,6 +180,27 @@ namespace quadaRa.Tests.Jobs
             var added = gateway.Device.State.Deliverers.Single(d => d.Id == detail.Id);
             Assert.Equal((added.Name, added.DeliveryPin), (detail.Name.Value, detail.DelivererPin.Value));
             Assert.Equal(new[] { "Express Courier", "Parcel Post" }, gateway.Device.State.Deliverers.Select(d => d.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public async Task Job23_TheSmartHomeTabShowsTheGatewaysComponentsAndSwitchesThemOverMqtt()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            JobApp.Resolve<IDeveloperModeService>().IsDevModeActive.Value = true; // the gateways report no smart home otherwise
+            await LogIn(gateway);
+
+            var smartHome = await Tab(root => root.SmartHome);
+            Assert.True(Jobs.WaitFor(() => smartHome.Items.Value.Count > 0), "no compartments");
+            Assert.Equal(new[] { "House", "House - Kitchen", "House - Living room", "Garage" }, smartHome.Items.Value.Select(g => g.Name));
+            var light = smartHome.Items.Value.SelectMany(g => g).OfType<SwitchItem>().Single(i => i.Component.TopicPath == "house/kitchen/light");
+            var humidity = smartHome.Items.Value[0].OfType<StatusItem>().Single();
+            Assert.True(Jobs.WaitFor(() => (string)humidity.Value == "45 %"), "no value from the broker: " + humidity.Value);
+
+            light.Value = true;
+            Assert.True(gateway.Logged("house/kitchen/light = ON"), "the switch did not reach the gateway");
+            await gateway.Device.Mqtt.Set("house/kitchen/light", "OFF");
+            Assert.True(Jobs.WaitFor(() => !light.Value), "the gateway's change is not shown");
         }
     }
 }
