@@ -15,6 +15,7 @@ using quadaRa.Droid;
 using quadaRa.Droid.Background;
 using quadaRa.Core.Services.Demo;
 using quadaRa.Core.ViewModels;
+using quadaRa.Core.ViewModels.Config;
 using quadaRa.Core.ViewModels.Items.SmartHome;
 using quadaRa.Droid.Services.ActivityHelper;
 using quadaRa.Droid.Services.PushNotification;
@@ -201,6 +202,38 @@ namespace quadaRa.Tests.Jobs
             Assert.True(gateway.Logged("house/kitchen/light = ON"), "the switch did not reach the gateway");
             await gateway.Device.Mqtt.Set("house/kitchen/light", "OFF");
             Assert.True(Jobs.WaitFor(() => !light.Value), "the gateway's change is not shown");
+        }
+
+        /// <summary>The settings menu, as the main tabs' config icon opens it.</summary>
+        private static async Task<ConfigViewModel> Config()
+        {
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
+            JobApp.WaitForTop<RootTabViewModel>().ShowConfigCommand.Execute();
+            return JobApp.WaitForTop<ConfigViewModel>();
+        }
+
+        private static void Tap(ConfigViewModel config, string key) =>
+            config.ConfigViewItemSelectedCommand.Execute(config.ConfigViewItems.Single(i => i.Text == config.Translate(key)));
+
+        [Fact]
+        public async Task Job24_TheCallListSizeSetInGeneralLimitsTheMissedCallsAndIsKept()
+        {
+            using var gateway = new JobGateway();
+            for (var i = 0; i < 3; i++) gateway.Device.State.AddCall(null);
+            JobApp.Start();
+            await LogIn(gateway);
+            var config = await Config();
+
+            Tap(config, "General");
+            var general = JobApp.WaitForTop<GeneralViewModel>();
+            general.DoorCallFetchCount.Value = 2;
+            await general.GoBackCommand.ExecuteAsync();
+            JobApp.WaitForTop<ConfigViewModel>();
+
+            var home = await Tab(root => root.Home);
+            Assert.True(Jobs.WaitFor(() => home.Calls.Count == 2), $"{home.Calls.Count} calls listed");
+            JobApp.Start(restart: true);
+            Assert.Equal(2, JobApp.Resolve<ISettingsService>().CurrentSettings.CurrentGeneralSettings.DoorCallFetchCount);
         }
     }
 }
