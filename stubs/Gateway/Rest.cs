@@ -202,7 +202,12 @@ namespace Gateway
                     };
 
                 case "GET /ipclient/feature":
-                    return new FeatureResponse { SipCalls = true, DoorSpy = true, DoorOpenerInDoorSpy = true, PacketBox = true };
+                {
+                    var features = new FeatureResponse();
+                    foreach (var name in _settings.Features.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                        typeof(FeatureResponse).GetProperty(name)?.SetValue(features, true);
+                    return features;
+                }
 
                 case "GET /ipclient/status":
                     return new IpClientStatusResponse

@@ -43,6 +43,9 @@ namespace Gateway
         public string DeviceType { get; set; } = "gateway";
         public string SoftwareVersion { get; set; } = "1.10.0";
 
+        /// <summary>The features /ipclient/feature reports: FeatureResponse property names, separated by commas.</summary>
+        public string Features { get; set; } = "SipCalls,DoorSpy,DoorOpenerInDoorSpy,PacketBox";
+
         /// <summary>The user name a demo account gets; its password is made anew per request.</summary>
         public string DemoUser { get; set; } = "demo";
 
