@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -89,6 +90,74 @@ namespace quadaRa.Tests.Jobs
         {
             using var socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             return ((IPEndPoint)socket.Client.LocalEndPoint).Port;
+        }
+    }
+
+    /// <summary>
+    /// The demo mode's fixed host names reached on the gateway stand-in without resolving them: while
+    /// this lives, the system's web proxy is an HTTP CONNECT proxy on 127.0.0.1 that tunnels the
+    /// demo hosts to the gateway's HTTPS port and refuses any other host; requests to this machine
+    /// bypass it.
+    /// </summary>
+    internal sealed class DemoHosts : IDisposable
+    {
+        private static readonly string[] Hosts = { "1.devices.vendor.example", Account.DemoDomain };
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly IWebProxy _previous = WebRequest.DefaultWebProxy;
+        private readonly int _httpsPort;
+
+        public DemoHosts(JobGateway gateway)
+        {
+            _httpsPort = gateway.Device.Settings.HttpsPort;
+            _listener.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port) { BypassProxyOnLocal = true };
+            _ = Accept();
+        }
+
+        private async Task Accept()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await _listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return; // stopped
+                }
+                _ = Tunnel(client);
+            }
+        }
+
+        private async Task Tunnel(TcpClient client)
+        {
+            using (client)
+            {
+                var stream = client.GetStream();
+                var request = new StringBuilder();
+                var one = new byte[1];
+                while (!request.ToString().EndsWith("\r\n\r\n") && await stream.ReadAsync(one) == 1)
+                    request.Append((char)one[0]);
+                var words = request.ToString().Split(' '); // CONNECT host:443 HTTP/1.1
+                if (words.Length < 2 || words[0] != "CONNECT" || !Hosts.Contains(words[1].Split(':')[0]))
+                {
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 403 Forbidden\r\n\r\n"));
+                    return;
+                }
+                using var gateway = new TcpClient();
+                await gateway.ConnectAsync(IPAddress.Loopback, _httpsPort);
+                await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+                var upstream = gateway.GetStream();
+                await Task.WhenAny(stream.CopyToAsync(upstream), upstream.CopyToAsync(stream));
+            }
+        }
+
+        public void Dispose()
+        {
+            WebRequest.DefaultWebProxy = _previous;
+            _listener.Stop();
         }
     }
 

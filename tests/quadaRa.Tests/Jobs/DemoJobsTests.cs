@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using MvvmCross.Navigation;
+using quadaRa.Core.Services.Api;
+using quadaRa.Core.Services.Demo;
+using quadaRa.Core.ViewModels;
+using quadaRa.Core.ViewModels.Config;
+using Xunit;
+
+namespace quadaRa.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs 5 and 6: demo mode and its test call, against the gateway stand-in reached under the
+    /// demo's fixed host names (DemoHosts). The gateway offers no door calls here, so that nothing
+    /// registers over SIP with a demo host name, which only the web proxy maps to this machine.
+    /// </summary>
+    [Collection("Core")]
+    public class DemoJobsTests
+    {
+        [Fact]
+        public async Task Job5_DemoModeStandsInForTheGatewaysUntilQuittingLogsThemInAgain()
+        {
+            using var gateway = new JobGateway(null, "--features", "PacketBox");
+            using var demoHosts = new DemoHosts(gateway);
+            JobApp.Start();
+            var own = await JobApp.AddAccount(gateway);
+            var navigation = JobApp.Resolve<IMvxNavigationService>();
+            var galrero = JobApp.Resolve<IGalreRo>();
+            var accounts = JobApp.Resolve<IAccountManager>();
+
+            await navigation.Navigate<DemoModeStartViewModel>();
+            JobApp.WaitForTop<DemoModeStartViewModel>().StartDemoModeCommand.Execute();
+
+            JobApp.WaitForTop<RootTabViewModel>();
+            Assert.True(gateway.Logged("demo: account"));
+            Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.Count == 1 && galrero.ActiveAccounts.Value[0].IsDemoAccount), "the demo account is not the only one logged in");
+            Assert.False(accounts.Accounts.Single(a => !a.IsDemoAccount).IsActive);
+
+            await navigation.Navigate<GeneralViewModel>();
+            var general = JobApp.WaitForTop<GeneralViewModel>();
+            Assert.True(general.RequestDemoModeActive);
+            general.RequestDemoModeActive = false;
+
+            Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.SequenceEqual(new[] { own })), "the own gateway is not logged in again");
+            Assert.Equal(new[] { own }, accounts.Accounts);
+            Assert.True(Jobs.WaitFor(() => !general.RequestDemoModeActive));
+        }
+    
+        [Fact]
+        public async Task Job6_ATestCallRequestedInTenSecondsReachesTheGatewayAndLeavesAToast()
+        {
+            using var gateway = new JobGateway(null, "--features", "PacketBox");
+            using var demoHosts = new DemoHosts(gateway);
+            JobApp.Start();
+            Assert.True(await JobApp.Resolve<IDemoModeService>().StartDemoMode().Timeout(TimeSpan.FromSeconds(15)));
+            var navigation = JobApp.Resolve<IMvxNavigationService>();
+            await navigation.Navigate<RootTabViewModel>();
+            JobApp.WaitForTop<RootTabViewModel>();
+
+            var toast = navigation.Navigate<RequestCallViewModel, Unit, IDisposable>(Unit.Default);
+            var request = JobApp.WaitForTop<RequestCallViewModel>();
+            request.TimeSelectedCommand.Execute(request.Times.Single(t => t.Time == 10));
+            request.SubmitTestCallCommand.Execute();
+
+            Assert.NotNull(await toast.WaitAsync(TimeSpan.FromSeconds(15)));
+            Assert.True(gateway.Logged("asked for a test call in 10 s"));
+            Assert.True(JobApp.Screen.WaitShown("toast: "));
+            Assert.True(Jobs.WaitFor(() => !(JobApp.Top is RequestCallViewModel)), "the request page stays open");
+        }
+    }
+}
