@@ -59,7 +59,7 @@ namespace Phone
         StringBuilder _text;
         List<Target> _targets;
         List<Target> _printedTargets = new List<Target>();
-        string _last, _printed;
+        string _last, _printed, _error;
         long _lastChange, _lastPrint;
 
         /// <summary>Prints a one-off happening (a link opened, a permission asked) at once.</summary>
@@ -71,6 +71,7 @@ namespace Phone
         public void Start()
         {
             Xamarin.Forms.Internals.Registrar.Registered.Register(typeof(WebView), typeof(WebViewRenderer));
+            _lastPrint = Environment.TickCount64;
             _main.Post(Tick);
         }
 
@@ -82,7 +83,8 @@ namespace Phone
             }
             catch (Exception e)
             {
-                Event("screen: " + e.Message);
+                if (e.Message != _error) Event("screen: " + e.Message);
+                _error = e.Message;
             }
             _main.PostDelayed(Tick, 50);
         }
@@ -101,6 +103,7 @@ namespace Phone
             ShowPages(formsPage == null ? new List<Page>() : Chain(formsPage.Navigation.ModalStack.LastOrDefault() ?? formsPage));
             if (activity != _contentActivity)
             {
+                Dispose(_renderers.Keys.ToList());
                 _contentActivity = activity;
                 _content = activity == null ? null : new ViewGroup(activity);
                 activity?.Window.SetContentView(_content);
@@ -113,17 +116,14 @@ namespace Phone
                 Line($"== {activity.GetType().Name} ==");
             else
                 ShowPage();
-            foreach (var renderer in _renderers.Where(r => !_seen.Contains(r.Key)).ToList())
+            if (!Home)
             {
-                _renderers.Remove(renderer.Key);
-                if (renderer.Value == null) continue;
-                renderer.Value.View.Parent?.RemoveView(renderer.Value.View);
-                renderer.Value.Dispose();
-            }
-            foreach (var item in _itemViews.Keys.Where(k => !_seen.Contains(k.Item1)).ToList())
-            {
-                item.Item1.RemoveLogicalChild(_itemViews[item]);
-                _itemViews.Remove(item);
+                Dispose(_renderers.Keys.Where(e => !_seen.Contains(e)).ToList());
+                foreach (var item in _itemViews.Keys.Where(k => !_seen.Contains(k.Item1)).ToList())
+                {
+                    item.Item1.RemoveLogicalChild(_itemViews[item]);
+                    _itemViews.Remove(item);
+                }
             }
             if (activity != null && !Home)
                 foreach (var dialog in _dialogs.Open)
@@ -151,6 +151,21 @@ namespace Phone
             {
                 Out.Write(text + "> " + Environment.NewLine);
                 Out.Flush();
+            }
+        }
+
+        /// <summary>
+        /// The renderers of elements that left the screen are taken off it and disposed.
+        /// </summary>
+        void Dispose(List<VisualElement> elements)
+        {
+            foreach (var element in elements)
+            {
+                var renderer = _renderers[element];
+                _renderers.Remove(element);
+                if (renderer == null) continue;
+                renderer.View.Parent?.RemoveView(renderer.View);
+                renderer.Dispose();
             }
         }
 
