@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -234,6 +235,32 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => home.Calls.Count == 2), $"{home.Calls.Count} calls listed");
             JobApp.Start(restart: true);
             Assert.Equal(2, JobApp.Resolve<ISettingsService>().CurrentSettings.CurrentGeneralSettings.DoorCallFetchCount);
+        }
+
+        [Fact]
+        public async Task Job25_AFloorBellToneChosenInTheDoorSettingsIsPreviewedKeptAndSentToTheGateway()
+        {
+            JobApp.Start();
+            using var pushes = StartPushes();
+            using var gateway = new JobGateway();
+            await LogIn(gateway);
+            Assert.True(gateway.Logged("floor bell Klingelton2.wav"), "no notification info at first");
+            var config = await Config();
+
+            Tap(config, "DoorSettings");
+            var door = JobApp.WaitForTop<IncomingCallsConfigViewModel>();
+            door.IncomingCallsConfigViewItemSelectedCommand.Execute(door.IncomingCallsConfigViewItems.Single(i => i.Text == door.Translate("FloorBellRingtone")));
+            var floorBell = JobApp.WaitForTop<FloorBellViewModel>();
+            Assert.True(floorBell.SoundFileNames.Single(t => t.Name == "Klingelton2").IsSelected);
+            floorBell.SoundFileNameSelectedCommand.Execute(floorBell.SoundFileNames.Single(t => t.Name == "Klingelton1"));
+            Assert.True(Jobs.WaitFor(() => Directory.GetFiles(Path.Combine(AndroidHost.DataFolder, "sound"), "mediaplayer-*.wav").Length > 0), "no preview");
+            await floorBell.GoBackCommand.ExecuteAsync();
+
+            Assert.Same(door, JobApp.WaitForTop<IncomingCallsConfigViewModel>());
+            Assert.Equal("Klingelton1", door.IncomingCallsConfigViewItems.Single(i => i.Text == door.Translate("FloorBellRingtone")).OptionalText);
+            Assert.True(gateway.Logged("floor bell Klingelton1.wav"), "the new tone is not sent to the gateway");
+            JobApp.Start(restart: true);
+            Assert.Equal("Klingelton1.wav", JobApp.Resolve<ISettingsService>().CurrentSettings.CurrentAudioSettings.FloorBellSound);
         }
     }
 }
