@@ -511,7 +511,7 @@ namespace quadaRa.Core.ViewModels
 
         private void ShowInitialLoadingIndicatorUntilSipIsRegistered()
         {
-            _sipService.OnStatusChanged.Where(x => x == Status.Connected)
+            _sipService.OnStatusChanged.Where(x => x == Status.Registered)
                 .Timeout(_variables.SipRetryTimeout, Mvx.IoCProvider.Resolve<IKnowAllSchedulers>().TaskPoolScheduler)
                 .Take(1)
                 .Subscribe(
@@ -537,7 +537,7 @@ namespace quadaRa.Core.ViewModels
                 {
                     switch (x)
                     {
-                        case Status.Connected:
+                        case Status.Registered:
                             // IsConnected must be set before ShowOrHideUnlockButton, which reads
                             // it to decide on CanOpenDoor.
                             IsConnected.Value = true;
