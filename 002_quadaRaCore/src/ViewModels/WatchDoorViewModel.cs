@@ -128,6 +128,7 @@ namespace quadaRa.Core.ViewModels
         public override async Task Initialize()
         {
             await base.Initialize();
+            CanGoBack.Value = true;
 
             // Aggregate collects the whole trigger stream into one list and emits it only on
             // completion, so the buttons are filled once rather than once per trigger.
