@@ -262,5 +262,27 @@ namespace quadaRa.Tests.Jobs
             JobApp.Start(restart: true);
             Assert.Equal("Klingelton1.wav", JobApp.Resolve<ISettingsService>().CurrentSettings.CurrentAudioSettings.FloorBellSound);
         }
+
+        [Fact]
+        public async Task Job26_TheLogShowsWhatTheAppDidAndFeedbackMailsItWithTheGatewaysLog()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await LogIn(gateway);
+            var config = await Config();
+
+            Tap(config, "LogFiles");
+            var log = JobApp.WaitForTop<LogViewModel>();
+            Assert.True(Jobs.WaitFor(() => log.LogMessages.ToArray().Any(m => m.Caption.Contains("Login successful"))), "the login is not in the log");
+            await log.GoBackCommand.ExecuteAsync();
+            JobApp.WaitForTop<ConfigViewModel>();
+
+            Tap(config, "Feedback");
+            Assert.True(JobApp.Screen.WaitShown("mail: feedback@vendor.example"), "no mail");
+            var cache = Xamarin.Essentials.FileSystem.CacheDirectory;
+            using (var logs = System.IO.Compression.ZipFile.OpenRead(Path.Combine(cache, "logs.zip")))
+                Assert.NotEmpty(logs.Entries);
+            Assert.Contains("SIP: connection from 127.0.0.1", File.ReadAllText(Path.Combine(cache, "GatewayLog.txt")));
+        }
     }
 }
