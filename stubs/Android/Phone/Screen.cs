@@ -323,6 +323,17 @@ namespace Phone
                 case ListView list:
                     ShowList(list, depth);
                     return;
+                case IndicatorView indicators when indicators.IndicatorLayout != null:
+                    var positions = new List<string>();
+                    foreach (var indicator in indicators.IndicatorLayout.Children)
+                    {
+                        var position = positions.Count;
+                        Render(indicator);
+                        var select = Taps(indicator, null) ?? (() => indicators.Position = position);
+                        positions.Add(Number(new Target { Caption = (position + 1).ToString(), Tap = select }) + (position == indicators.Position ? "*" : ""));
+                    }
+                    Line("pages: " + string.Join(" ", positions), depth);
+                    return;
                 case ItemsView items:
                     ShowItems(items, depth);
                     return;
@@ -400,12 +411,13 @@ namespace Phone
         }
 
         /// <summary>
-        /// A CollectionView's or CarouselView's items, each made from its template as the renderer
-        /// does; with a selection mode, tapping an item selects it.
+        /// A CollectionView's items or a CarouselView's current item, each made from its template as
+        /// the renderer does; with a selection mode, tapping an item selects it.
         /// </summary>
         void ShowItems(ItemsView items, int depth)
         {
             var source = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            if (items is CarouselView carousel) source = source.Skip(carousel.Position).Take(1).ToList();
             if (source.Count == 0 && items.EmptyView is string empty) Line(Short(empty), depth);
             else if (source.Count == 0 && items.EmptyView is View emptyView) Walk(emptyView, depth, null);
             foreach (var item in source)
