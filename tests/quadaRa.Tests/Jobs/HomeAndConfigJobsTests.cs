@@ -284,5 +284,25 @@ namespace quadaRa.Tests.Jobs
                 Assert.NotEmpty(logs.Entries);
             Assert.Contains("SIP: connection from 127.0.0.1", File.ReadAllText(Path.Combine(cache, "GatewayLog.txt")));
         }
+
+        [Fact]
+        public async Task Job27_SevenQuickTapsOnTheImprintTurnOnDeveloperMode()
+        {
+            JobApp.Start();
+            var config = await Config();
+
+            Tap(config, "Imprint");
+            var about = JobApp.WaitForTop<AboutViewModel>();
+            Assert.False(string.IsNullOrEmpty(about.BuildVersion.Value));
+            for (var i = 0; i < 4; i++) about.TapForDevModeCommand.Execute();
+            await Task.Delay(600); // too slow: the count starts again
+            for (var i = 0; i < 3; i++) about.TapForDevModeCommand.Execute();
+            Assert.False(JobApp.Resolve<IDeveloperModeService>().IsDevModeActive.Value);
+            for (var i = 0; i < 4; i++) about.TapForDevModeCommand.Execute();
+
+            Assert.True(JobApp.Screen.WaitShown("toast: " + about.Translate("DevModeEntered")), "no toast");
+            JobApp.Start(restart: true);
+            Assert.True(JobApp.Resolve<IDeveloperModeService>().IsDevModeActive.Value);
+        }
     }
 }
