@@ -412,7 +412,8 @@ namespace Phone
 
         /// <summary>
         /// A CollectionView's items or a CarouselView's current item, each made from its template as
-        /// the renderer does; with a selection mode, tapping an item selects it.
+        /// the renderer does; with a selection mode, tapping an item selects it (or, with multiple
+        /// selection, selects or deselects it).
         /// </summary>
         void ShowItems(ItemsView items, int depth)
         {
@@ -435,12 +436,20 @@ namespace Phone
                     var caption = new List<string>();
                     var line = _text.Length;
                     var selected = item;
-                    var target = new Target { Tap = () => selectable.SelectedItem = selected };
+                    var multiple = selectable.SelectionMode == SelectionMode.Multiple;
+                    var target = new Target
+                    {
+                        Tap = () =>
+                        {
+                            if (!multiple) selectable.SelectedItem = selected;
+                            else if (!selectable.SelectedItems.Remove(selected)) selectable.SelectedItems.Add(selected);
+                        }
+                    };
                     _targets.Add(target);
                     var number = _targets.Count;
                     Walk(view, depth + 1, caption);
                     target.Caption = "• " + Join(caption, item?.ToString());
-                    _text.Insert(line, Indent(depth) + $"[{number}] {target.Caption}{(Equals(selectable.SelectedItem, item) ? " *" : "")}" + Environment.NewLine);
+                    _text.Insert(line, Indent(depth) + $"[{number}] {target.Caption}{((multiple ? selectable.SelectedItems.Contains(item) : Equals(selectable.SelectedItem, item)) ? " *" : "")}" + Environment.NewLine);
                 }
                 else
                 {
