@@ -26,7 +26,7 @@ namespace Phone
         public string Cancel;
         public Action<string> Answer;
 
-        public override string ToString() => Text + " " + string.Join(" ", Buttons.Select(b => "<" + b + ">"));
+        public override string ToString() => Text + string.Concat(Buttons.Select(b => " <" + b + ">"));
     }
 
     sealed class Dialogs : IUserDialogsHost, IEssentialsHost
