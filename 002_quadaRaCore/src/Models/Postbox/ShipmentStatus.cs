@@ -7,6 +7,7 @@ namespace quadaRa.Core.Models.Postbox
     {
         Delivered = 1,
         Removed = 2,
-        Open = 3
+        // The API's "open" (no longer in the box) under the name the mapping uses.
+        Open = Removed
     }
 }
