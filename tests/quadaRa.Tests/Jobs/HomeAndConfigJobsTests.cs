@@ -161,6 +161,22 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job21_AParcelTakenOutOnAnEarlierDayIsAmongTheRemovedDeliveries()
+        {
+            using var gateway = new JobGateway();
+            var shipment = gateway.Device.Rest.Deliver(null, null);
+            shipment.Status = global::IPClient.Model.Shipment.StatusEnum.Open;
+            shipment.DeliveryTime = shipment.RemovalTime = DateTime.Now.AddDays(-1);
+            JobApp.Start();
+            await LogIn(gateway);
+
+            (await Tab(root => root.Delivery)).ToRemovedDeliveriesCommand.Execute();
+            var removed = JobApp.WaitForTop<RemovedDeliveriesViewModel>();
+            Assert.True(Jobs.WaitFor(() => removed.AllDeliveries.Value.Count == 1), "no parcels");
+            Assert.Equal(shipment.Id, Assert.Single(removed.RemovedDeliveries.Value).Shipment.Id);
+        }
+
+        [Fact]
         public async Task Job22_AddingTheFirstDeliverersOnTheGatewayShowsThemWithTheirPins()
         {
             using var gateway = new JobGateway();
