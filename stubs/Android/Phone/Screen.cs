@@ -307,6 +307,9 @@ namespace Phone
                 case Image image when caption != null:
                     if (image.Source != null) caption.Add(Icon + Describe(image.Source));
                     return;
+                case Image { Source: { } and not FileImageSource } picture when Taps(picture, renderer) == null:
+                    Line("picture", depth);
+                    return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning) Line("(busy)", depth);
                     return;
@@ -399,7 +402,7 @@ namespace Phone
                 case ViewCell { View: { } view } when !view.IsVisible:
                     return;
             }
-            if (!cell.IsEnabled || list.SelectionMode == ListViewSelectionMode.None && !(cell is SwitchCell)) tap = null;
+            if (!cell.IsEnabled) tap = null;
             var line = _text.Length;
             var target = tap == null ? null : new Target { Tap = tap };
             if (target != null) _targets.Add(target);
