@@ -409,9 +409,11 @@ namespace quadaRa.Core.Pages
                 await _mutex.WaitAsync();
                 try
                 {
-                    // The view model is disposed only after the base presenter has closed its
-                    // view. Errors are logged and rethrown.
+                    // The page and the view model are disposed only after the base presenter has
+                    // closed the view, as the close hint does. Errors are logged and rethrown.
+                    var page = Navigation?.NavigationStack?.LastOrDefault(p => p.BindingContext == viewModel);
                     await base.Close(viewModel);
+                    page.DisposeIfDisposable();
                     (viewModel as IDisposable)?.Dispose();
                     return true;
                 }
