@@ -1,0 +1,262 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Firebase;
+using IPClient.Interfaces;
+using IPClient.Model;
+using MvvmCross.Localization;
+using MvvmCross.Navigation;
+using quadaRa.Core.Common;
+using quadaRa.Core.Services.Api;
+using quadaRa.Core.Services.Call;
+using quadaRa.Core.Services.Settings;
+using quadaRa.Core.Utils;
+using quadaRa.Core.ViewModels;
+using quadaRa.Core.ViewModels.Items;
+using quadaRa.Droid.Services.ActivityHelper;
+using quadaRa.Droid.Services.PushNotification;
+using Xunit;
+
+namespace quadaRa.Tests.Jobs
+{
+    /// <summary>Jobs 9-16: the call and news list, door calls, the live view and the call alerts.</summary>
+    [Collection("Core")]
+    public class CallJobsTests : IDisposable
+    {
+        /// <summary>Closes the pages the test left open, so their view models stop before the next test starts the app again.</summary>
+        public void Dispose()
+        {
+            foreach (var viewModel in JobApp.Pages.Reverse())
+            {
+                if (viewModel is RootTabViewModel root)
+                    root.Tabs.Value.ForEach(tab => tab.DisposeIfDisposable());
+                viewModel.DisposeIfDisposable();
+            }
+        }
+
+        private static AppState State => new AppState();
+
+        /// <summary>The app in front (as FormsActivity.OnResume sets it) or behind (OnStop).</summary>
+        private sealed class AppState
+        {
+            public ApplicationState Value
+            {
+                set => JobApp.Resolve<IActivityHelperService>().AppState = value;
+            }
+        }
+
+        /// <summary>The app with a logged-in account on the gateway, in front, showing its main tabs; the Home tab.</summary>
+        private static async Task<HomeViewModel> ShowHome(JobGateway gateway)
+        {
+            JobApp.Start();
+            ShowWindow();
+            await JobApp.AddAccount(gateway);
+            State.Value = ApplicationState.Active;
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
+            var root = JobApp.WaitForTop<RootTabViewModel>();
+            Assert.True(Jobs.WaitFor(() => root.Home != null), "no Home tab");
+            return root.Home;
+        }
+
+        /// <summary>An activity of the app on top (the window FormsActivity shows), which vibration and the wake lock use.</summary>
+        private static void ShowWindow()
+        {
+            if (AndroidHost.TopActivity == null)
+                Application.Context.StartActivity(new Intent(Application.Context, typeof(Activity)).AddFlags(ActivityFlags.NewTask));
+            Assert.True(Jobs.WaitFor(() => AndroidHost.TopActivity != null), "no activity");
+        }
+
+        /// <summary>Runs the action on the phone's main looper, as a tap does, and waits for it.</summary>
+        private static void Tap(Action action)
+        {
+            Exception error = null;
+            using var done = new ManualResetEventSlim();
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try { action(); }
+                catch (Exception e) { error = e; }
+                finally { done.Set(); }
+            });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+            if (error != null) throw error;
+        }
+
+        private static string Text(string key) => JobApp.Resolve<IMvxTextProvider>().GetText(null, null, key);
+
+        /// <summary>The phone takes pushes (its receiver on a free port, once) and posts its token, as FormsActivity.OnCreate does.</summary>
+        private static IDisposable StartPushes()
+        {
+            lock (typeof(FirebaseApp))
+                if (FirebaseApp.Instance == null)
+                {
+                    AndroidHost.PushPort = JobGateway.FreeTcpPort();
+                    FirebaseApp.InitializeApp(Application.Context);
+                }
+            var subscription = JobApp.Resolve<FcmPushNotificationInfoService>().OnUpdate().Subscribe();
+            JobApp.Resolve<IPushNotificationService>().UpdateToken(null);
+            return subscription;
+        }
+
+        private static Android.Service.Notification.StatusBarNotification[] Notifications(string channel) =>
+            ((NotificationManager)Application.Context.GetSystemService(Context.NotificationService))
+            .GetActiveNotifications().Where(n => n.Notification.ChannelId == channel).ToArray();
+
+        private static string[] Sounds(string prefix) =>
+            Directory.Exists(Path.Combine(AndroidHost.DataFolder, "sound"))
+                ? Directory.GetFiles(Path.Combine(AndroidHost.DataFolder, "sound"), prefix + "-*.wav")
+                : Array.Empty<string>();
+
+        [Fact]
+        public async Task Job09_TheHomeListShowsTheGatewaysMissedCallsOnceSipIsRegistered()
+        {
+            using var gateway = new JobGateway();
+            var entry = gateway.Device.State.AddCall("camera2");
+            var home = await ShowHome(gateway);
+
+            Assert.True(Jobs.WaitFor(() => home.Events.OfType<EscapedCallItem>().Any(c => c.ID == entry.Id && c.IsUnseen)), "the call is not listed");
+            Assert.Equal("1", home.BadgeText.Value);
+            Assert.True(Jobs.WaitFor(() => home.IsConnected.Value && !home.IsLoading.Value, 5), $"connected {home.IsConnected.Value}, loading {home.IsLoading.Value}");
+        }
+
+        [Fact]
+        public async Task Job10_AMissedCallOpensMarkedViewedPlaysItsMailboxAndIsDeleted()
+        {
+            using var gateway = new JobGateway();
+            var entry = gateway.Device.State.AddCall("camera1");
+            gateway.Device.State.AddMailbox(entry);
+            var home = await ShowHome(gateway);
+            EscapedCallItem item = null;
+            Assert.True(Jobs.WaitFor(() => (item = home.Events.OfType<EscapedCallItem>().FirstOrDefault()) != null), "no call listed");
+
+            home.ShowEventCommand.Execute(item);
+            var detail = JobApp.WaitForTop<CallDetailViewModel>();
+
+            Assert.True(Jobs.WaitFor(() => entry.Status == CallLogResponseInner.StatusEnum.VIEWED), "not marked viewed at the gateway");
+            Assert.True(Jobs.WaitFor(() => detail.FailedToLoadPreview.Value == false), "no preview");
+            detail.PlayMailboxCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => detail.MailboxPlaybackState.Value == MailboxStatus.Playing), $"mailbox {detail.MailboxPlaybackState.Value}");
+            detail.StopMailboxCommand.Execute();
+
+            detail.ActionCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => !gateway.Device.State.CallLog.Any()), "not deleted at the gateway");
+            Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the detail page stays open");
+            Assert.True(Jobs.WaitFor(() => !home.Events.OfType<EscapedCallItem>().Any()), "the deleted call is still listed");
+        }
+
+        [Fact]
+        public async Task Job11_AGatewayMessageOpensMarkedSeenAndIsDeleted()
+        {
+            using var gateway = new JobGateway();
+            var home = await ShowHome(gateway);
+            var account = JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Single();
+            var message = (await JobApp.Resolve<ICommonApi>().GetNewsFromApi(account).Timeout(TimeSpan.FromSeconds(10))).Single();
+            var settings = JobApp.Resolve<ISettingsService>();
+
+            home.ShowEventCommand.Execute(new NewsItem(message));
+            var detail = JobApp.WaitForTop<NewsDetailViewModel>();
+
+            Assert.Equal(NewsStatus.Seen, detail.State.Value);
+            Assert.Equal(((int)NewsStatus.Seen).ToString(), await settings.Get("news_state_" + message.ID, s => s));
+            detail.ActionCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the news page stays open");
+            Assert.Equal(((int)NewsStatus.Deleted).ToString(), await settings.Get("news_state_" + message.ID, s => s));
+        }
+
+        [Fact]
+        public async Task Job12_TheDoorOpensFromHome()
+        {
+            using var gateway = new JobGateway();
+            var home = await ShowHome(gateway);
+            Assert.True(Jobs.WaitFor(() => home.CanOpenDoor.Value), "no door button");
+
+            home.OpenDoorCommand.Execute(true);
+
+            Assert.True(gateway.Logged("DOOR OPENER triggered by user"), "the gateway got no door trigger");
+            Assert.True(Jobs.WaitFor(() => home.ToastText.Value == Text("DoorOpened")), "toast " + home.ToastText.Value);
+        }
+
+        [Fact]
+        public async Task Job13_WatchDoorShowsTheCamerasVideoAndEndsTheLiveViewOnBack()
+        {
+            using var gateway = new JobGateway();
+            var home = await ShowHome(gateway);
+
+            Tap(() => home.WatchDoorCommand.Execute());
+            var watch = JobApp.WaitForTop<WatchDoorViewModel>();
+
+            Assert.True(gateway.Logged("live view of camera1 for user"), "no live view at the gateway");
+            Assert.True(Jobs.WaitFor(() => watch.SignalState.Value == CallSignalState.Ok), "signal " + watch.SignalState.Value);
+            Assert.True(Jobs.WaitFor(() => watch.DoorstationAndTime.Value.StartsWith("Front door - ")), watch.DoorstationAndTime.Value);
+            Tap(() => watch.GoBackCommand.Execute());
+            Assert.True(gateway.Logged("live view ended"), "the live view goes on" + string.Join("\n", gateway.Log) + JobApp.Top);
+        }
+
+        [Fact]
+        public async Task Job14_AnIncomingDoorCallOpensTheCallPageIsAnsweredWithAudioBothWaysAndHungUp()
+        {
+            using var gateway = new JobGateway();
+            await ShowHome(gateway);
+            using var calls = JobApp.Resolve<ICallManager>().Initialize(); // FormsActivity.OnCreate
+
+            gateway.Device.Sip.Ring();
+            var call = JobApp.WaitForTop<CallViewModel>();
+            call.AcceptCommand.Execute();
+
+            Assert.True(gateway.Logged("accepted by user"), "not accepted at the gateway\n" + string.Join("\n", gateway.Log));
+            var id = gateway.Device.State.CallLog[0].Id;
+            var recording = Path.Combine(gateway.Device.Settings.DataDir, $"call-{id}-app.wav");
+            Assert.True(Jobs.WaitFor(() => File.Exists(recording) && new FileInfo(recording).Length > 8000), "the door hears nothing");
+            Assert.True(Jobs.WaitFor(() => Sounds("audiotrack").Any(f => new FileInfo(f).Length > 8000)), "the app plays nothing");
+            Assert.True(Jobs.WaitFor(() => call.SignalState.Value == CallSignalState.Ok), "signal " + call.SignalState.Value);
+
+            Tap(() => call.CancelCallCommand.Execute(true));
+            Assert.True(gateway.Logged("the app hung up"), "the call goes on at the door");
+            Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the call page stays open");
+        }
+
+        [Fact]
+        public async Task Job15_ADoorCallInTheBackgroundRingsAndShowsTheCallNotification()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            using var pushes = StartPushes();
+            await JobApp.AddAccount(gateway);
+            Assert.True(gateway.Logged("push token of user:"), "no push token at the gateway");
+            State.Value = ApplicationState.Background;
+
+            gateway.Device.Sip.Ring();
+
+            Assert.True(gateway.Logged("reached user"), "the push was not confirmed");
+            Assert.True(Jobs.WaitFor(() => Notifications("DraleVik").Any()), "no call notification");
+            Assert.True(Jobs.WaitFor(() => Sounds("mediaplayer").Any()), "no ringtone");
+            gateway.Device.Sip.Hangup();
+        }
+
+        [Fact]
+        public async Task Job16_TheFloorBellRingsWithANotificationBehindAndAToastInFront()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            using var pushes = StartPushes();
+            await JobApp.AddAccount(gateway);
+            Assert.True(gateway.Logged("push token of user:"), "no push token at the gateway");
+
+            State.Value = ApplicationState.Background;
+            gateway.Device.Push.Send("FLOOR_BELL", new System.Collections.Generic.Dictionary<string, string> { ["info-text"] = "Upstairs" });
+            Assert.True(Jobs.WaitFor(() => Notifications("DaltaLio").Any()), "no floor-bell notification");
+            Assert.True(Jobs.WaitFor(() => Sounds("mediaplayer").Any()), "no floor-bell sound");
+
+            State.Value = ApplicationState.Active;
+            Assert.True(Jobs.WaitFor(() => !Notifications("DaltaLio").Any()), "the notification stays after coming back");
+            gateway.Device.Push.Send("FLOOR_BELL", new System.Collections.Generic.Dictionary<string, string> { ["info-text"] = "Upstairs again" });
+            Assert.True(JobApp.Screen.WaitShown("toast: Upstairs again"), "no toast");
+        }
+    }
+}
