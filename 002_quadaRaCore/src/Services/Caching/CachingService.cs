@@ -224,6 +224,8 @@ namespace quadaRa.Core.Services.Caching
 
             if (alsoPersisted)
             {
+                // Loaded on first use, as in GetOrFetchObjectPersist.
+                _persistanceCache ??= ReadCache();
                 using var _ = _persistanceCache.Lock(true);
                 _persistanceCache.Clear();
                 SaveCache(_persistanceCache);
