@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -18,10 +20,13 @@ namespace quadaRa.Tests.Phone
         [Fact]
         public async Task FirstStartShowsTheLicenceAndAcceptingItTheGatewaySearch()
         {
+            // The phone's build output: beside the tests' under --artifacts-path, else in its project folder.
             var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var root = bin;
-            while (!File.Exists(Path.Combine(root.FullName, "quadaRa.sln"))) root = root.Parent;
-            var phone = Path.Combine(root.FullName, "stubs", "Android", "Phone", "bin", bin.Parent.Name, bin.Name, "Phone.dll");
+            var folders = new List<DirectoryInfo>();
+            for (var folder = bin; folder != null; folder = folder.Parent) folders.Add(folder);
+            var phone = folders.Select(f => Path.Combine(f.FullName, "stubs", "Android", "Phone", "bin", bin.Parent.Name, bin.Name, "Phone.dll"))
+                .Prepend(Path.Combine(bin.Parent.Parent.FullName, "Phone", bin.Name, "Phone.dll"))
+                .First(File.Exists);
             var data = Directory.CreateTempSubdirectory("quadara-phone-test");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
