@@ -1,5 +1,5 @@
-// The phone stand-in (no Android counterpart): switches the phone on with the app installed, starts
-// the app's launcher activity on the main looper as Android's launcher does, shows the screen as text
+// The phone stand-in (no Android counterpart): the app is opened from the launcher, that is, its
+// launcher activity is started on the main looper as Android's launcher does; shows the screen as text
 // on stdout (Screen) and takes one command a line from stdin. What the app itself writes to stdout goes
 // to logcat (logcat.txt in the data folder), as on Android. Settings: AndroidHost (QUADARA_DATA_DIR,
 // ANDROID_ASSETS_DIR, ANDROID_MIC_WAV, ANDROID_PUSH_PORT).
