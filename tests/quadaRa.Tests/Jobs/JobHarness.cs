@@ -17,6 +17,8 @@ using MvvmCross.IoC;
 using MvvmCross.ViewModels;
 using quadaRa.Core.Services.Api;
 using quadaRa.Core.Services.Settings;
+using quadaRa.Core.Services.Standalone;
+using quadaRa.Core.ViewModels;
 using quadaRa.Core.Utils;
 using quadaRa.Droid;
 using quadaRa.Tests.Droid;
@@ -176,20 +178,70 @@ namespace quadaRa.Tests.Jobs
         public static void Start(bool restart = false)
         {
             DroidApp.Start();
-            if (!restart)
-                AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
-            MvxIoCProvider.Initialize();
-            _onScreen = new List<Xamarin.Forms.Page>();
-            var setup = new Setup();
-            setup.PlatformInitialize(Application.Context);
-            setup.Initialize();
+            // The main looper waits while one app gives way to the next, so that nothing left of the
+            // old app runs on it against a container not yet filled.
+            var paused = new ManualResetEventSlim();
+            var swapped = new ManualResetEventSlim();
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                paused.Set();
+                swapped.Wait(TimeSpan.FromSeconds(30));
+            });
+            paused.Wait(TimeSpan.FromSeconds(10));
+            try
+            {
+                _close?.Invoke();
+                // Pages finalized later look for the logger: what is garbage by now goes while the
+                // container still holds it.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                if (!restart)
+                    AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
+                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
+                MvxIoCProvider.Initialize();
+                _onScreen = new List<Xamarin.Forms.Page>();
+                var setup = new Setup();
+                setup.PlatformInitialize(Application.Context);
+                setup.Initialize();
+                // The page presenter registers itself when first used; done here, view models left
+                // from an earlier app that send it hints find it.
+                _ = Resolve<IMvxFormsViewPresenter>().FormsPagePresenter;
+            }
+            finally
+            {
+                swapped.Set();
+            }
             Screen = new JobScreen();
             UserDialogs.Host = Screen;
             EssentialsHost.Current = Screen;
+
+            var presenter = Resolve<IMvxFormsViewPresenter>();
+            var standalone = Resolve<ILoginWhenAppComesToForeground>();
+            var galrero = Resolve<IGalreRo>();
+            _close = () =>
+            {
+                // The app closes before the next one starts: its pages go, its view models (and the
+                // tabs' view models) and the periodic logins end, its SIP clients unregister.
+                var stack = (presenter.FormsApplication.MainPage as Xamarin.Forms.NavigationPage)?.Navigation.NavigationStack.Reverse().ToList();
+                foreach (var page in stack ?? new List<Xamarin.Forms.Page>())
+                {
+                    ((Xamarin.Forms.IPageController)page).SendDisappearing();
+                    (page.BindingContext as RootTabViewModel)?.Tabs.Value.ForEach(tab => tab.DisposeIfDisposable());
+                    page.BindingContext.DisposeIfDisposable();
+                }
+                standalone.DisposeIfDisposable();
+                foreach (var account in galrero.ActiveAccounts.Value)
+                    account.Dispose();
+            };
         }
 
+        private static Action _close;
+
         public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+        /// <summary>The app's state as FormsActivity sets it on resume (Active), pause (Inactive) and stop (Background).</summary>
+        public static void SetState(quadaRa.Core.Common.ApplicationState state) =>
+            Resolve<quadaRa.Droid.Services.ActivityHelper.IActivityHelperService>().AppState = state;
 
         private static Xamarin.Forms.NavigationPage Navigation =>
             Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage as Xamarin.Forms.NavigationPage;

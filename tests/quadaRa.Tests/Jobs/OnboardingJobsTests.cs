@@ -53,6 +53,11 @@ namespace quadaRa.Tests.Jobs
             await JobApp.Resolve<IMvxNavigationService>().Navigate<IPGatewaySearchViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding });
             var typed = JobApp.WaitForTop<IPGatewaySearchViewModel>();
 
+            typed.Domain.Value = "http://127.0.0.1:" + JobGateway.FreeTcpPort();
+            typed.ConnectCommand.Execute();
+            Assert.True(JobApp.Screen.WaitShown("alert: "), "no alert for an address where nothing answers");
+            Assert.Same(typed, JobApp.Top);
+
             typed.Domain.Value = gateway.Url;
             typed.ConnectCommand.Execute();
 
@@ -79,6 +84,31 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Contains(account)));
         }
     
+        [Fact]
+        public async Task Job3_AWrongPasswordAndAnAccountAlreadyAddedAreRefusedWithAnAlert()
+        {
+            using var gateway = new JobGateway();
+            JobApp.Start();
+            await JobApp.AddAccount(gateway);
+            var container = new AccountContainer { ActionType = AccountAction.AddNew, Domain = gateway.Url };
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(container);
+            var login = JobApp.WaitForTop<LoginViewModel>();
+
+            login.Username.Value = "other";
+            login.Password.Value = "wrong";
+            login.LoginCommand.Execute();
+            Assert.True(JobApp.Screen.WaitShown("alert: "), "no alert for a wrong password");
+            Assert.True(Jobs.WaitFor(() => !login.IsLoading));
+
+            login.Username.Value = "user";
+            login.Password.Value = "secret";
+            login.LoginCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => JobApp.Screen.Shown.Count(s => s.StartsWith("alert: ")) == 2), "no alert for a known account");
+
+            Assert.Same(login, JobApp.Top);
+            Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
+        }
+
         [Fact]
         public async Task Job4_AResetRequestedFromTheLoginReachesTheGatewayAndClosesOnSuccess()
         {
