@@ -174,7 +174,7 @@ namespace quadaRa.Core.ViewModels
                 // Go To Deliverer Portal Command
                 // Either share deliverer pin or visit shipping provider page
                 GoToDelivererPortalCommand
-                    .OperatorIf(_ => IsCustom || !HasUrlToShippingProvider, ShareText(Translate("DelivererDetailShareableInstructions", DelivererPin)),
+                    .OperatorIf(_ => IsCustom || !HasUrlToShippingProvider, Observable.Defer(() => ShareText(Translate("DelivererDetailShareableInstructions", DelivererPin.Value))),
                         OpenShippingProviderPortal(_deliverer))
                     .Subscribe()
                     .DependsOn(ViewModelLifeTime);
