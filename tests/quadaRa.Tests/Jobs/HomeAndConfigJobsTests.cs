@@ -201,6 +201,29 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job22_ANewPinReplacesTheOldOneOnTheGatewayAndInWhatIsShared()
+        {
+            using var gateway = new JobGateway();
+            var deliverer = gateway.Device.State.AddDeliverer(2, "Express Courier");
+            var oldPin = deliverer.DeliveryPin;
+            JobApp.Start();
+            await LogIn(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<MyDeliverersViewModel>();
+            var mine = JobApp.WaitForTop<MyDeliverersViewModel>();
+            Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 1), "no deliverer");
+            await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
+            var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
+
+            await detail.RegenerateDeliveryPinCommand.ExecuteAsync();
+            Assert.True(Jobs.WaitFor(() => detail.DelivererPin.Value != oldPin), "no new PIN");
+            Assert.Equal(deliverer.DeliveryPin, detail.DelivererPin.Value);
+            Assert.False(detail.DelivererPinTransmitted.Value);
+            detail.GoToDelivererPortalCommand.Execute(); // no portal for this provider: the PIN is shared
+            Assert.True(JobApp.Screen.WaitShown("share: "), "nothing shared");
+            Assert.Contains(deliverer.DeliveryPin, JobApp.Screen.Shown.Single(s => s.StartsWith("share: ")));
+        }
+
+        [Fact]
         public async Task Job23_TheSmartHomeTabShowsTheGatewaysComponentsAndSwitchesThemOverMqtt()
         {
             using var gateway = new JobGateway();
