@@ -11,6 +11,7 @@ using Android.OS;
 using Firebase;
 using IPClient.Interfaces;
 using IPClient.Model;
+using MvvmCross.Forms.Presenters;
 using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using quadaRa.Core.Common;
@@ -144,9 +145,11 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => detail.MailboxPlaybackState.Value == MailboxStatus.Playing), $"mailbox {detail.MailboxPlaybackState.Value}");
             detail.StopMailboxCommand.Execute();
 
+            var page = (IDisposer)((Xamarin.Forms.NavigationPage)JobApp.Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage).CurrentPage;
             detail.ActionCommand.Execute();
             Assert.True(Jobs.WaitFor(() => !gateway.Device.State.CallLog.Any()), "not deleted at the gateway");
             Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the detail page stays open");
+            Assert.True(page.IsDisposed, "the closed page is left to its finalizer");
             Assert.True(Jobs.WaitFor(() => !home.Events.OfType<EscapedCallItem>().Any()), "the deleted call is still listed");
         }
 
@@ -195,7 +198,7 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => watch.SignalState.Value == CallSignalState.Ok), "signal " + watch.SignalState.Value);
             Assert.True(Jobs.WaitFor(() => watch.DoorstationAndTime.Value.StartsWith("Front door - ")), watch.DoorstationAndTime.Value);
             Tap(() => watch.GoBackCommand.Execute());
-            Assert.True(gateway.Logged("live view ended"), "the live view goes on" + string.Join("\n", gateway.Log) + JobApp.Top);
+            Assert.True(gateway.Logged("live view ended"), "the live view goes on");
         }
 
         [Fact]
@@ -207,14 +210,14 @@ namespace quadaRa.Tests.Jobs
 
             gateway.Device.Sip.Ring();
             var call = JobApp.WaitForTop<CallViewModel>();
+            Assert.True(Jobs.WaitFor(() => call.SignalState.Value == CallSignalState.Ok), "no early media: " + call.SignalState.Value);
             call.AcceptCommand.Execute();
 
-            Assert.True(gateway.Logged("accepted by user"), "not accepted at the gateway\n" + string.Join("\n", gateway.Log));
+            Assert.True(gateway.Logged("accepted by user"), "not accepted at the gateway");
             var id = gateway.Device.State.CallLog[0].Id;
             var recording = Path.Combine(gateway.Device.Settings.DataDir, $"call-{id}-app.wav");
             Assert.True(Jobs.WaitFor(() => File.Exists(recording) && new FileInfo(recording).Length > 8000), "the door hears nothing");
             Assert.True(Jobs.WaitFor(() => Sounds("audiotrack").Any(f => new FileInfo(f).Length > 8000)), "the app plays nothing");
-            Assert.True(Jobs.WaitFor(() => call.SignalState.Value == CallSignalState.Ok), "signal " + call.SignalState.Value);
 
             Tap(() => call.CancelCallCommand.Execute(true));
             Assert.True(gateway.Logged("the app hung up"), "the call goes on at the door");
