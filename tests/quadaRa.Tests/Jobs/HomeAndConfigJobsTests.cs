@@ -277,6 +277,21 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job24_ReloadingTheDataEmptiesTheCacheAndSaysSo()
+        {
+            JobApp.Start();
+            var cache = JobApp.Resolve<quadaRa.Http.ICachingService>();
+            await cache.Insert("key", "cached");
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<GeneralViewModel>();
+            var general = JobApp.WaitForTop<GeneralViewModel>();
+
+            general.ReloadDataCommand.Execute();
+
+            Assert.True(JobApp.Screen.WaitShown("toast: " + general.Translate("ReloadDataSuccess")), "no toast");
+            Assert.Equal("fetched", await cache.GetOrFetchObject("key", Observable.Return("fetched")));
+        }
+
+        [Fact]
         public async Task Job25_AFloorBellToneChosenInTheDoorSettingsIsPreviewedKeptAndSentToTheGateway()
         {
             JobApp.Start();
