@@ -187,7 +187,7 @@ namespace Gateway
                     {
                         client = listener.AcceptTcpClient();
                     }
-                    catch (Exception e) when (e is SocketException or ObjectDisposedException)
+                    catch (Exception e) when (e is SocketException or ObjectDisposedException or InvalidOperationException)
                     {
                         return; // stopped
                     }
