@@ -21,7 +21,6 @@ using quadaRa.Core.Services.Settings;
 using quadaRa.Core.Utils;
 using quadaRa.Core.ViewModels;
 using quadaRa.Core.ViewModels.Items;
-using quadaRa.Droid.Services.ActivityHelper;
 using quadaRa.Droid.Services.PushNotification;
 using Xunit;
 
@@ -29,37 +28,15 @@ namespace quadaRa.Tests.Jobs
 {
     /// <summary>Jobs 9-16: the call and news list, door calls, the live view and the call alerts.</summary>
     [Collection("Core")]
-    public class CallJobsTests : IDisposable
+    public class CallJobsTests
     {
-        /// <summary>Closes the pages the test left open, so their view models stop before the next test starts the app again.</summary>
-        public void Dispose()
-        {
-            foreach (var viewModel in JobApp.Pages.Reverse())
-            {
-                if (viewModel is RootTabViewModel root)
-                    root.Tabs.Value.ForEach(tab => tab.DisposeIfDisposable());
-                viewModel.DisposeIfDisposable();
-            }
-        }
-
-        private static AppState State => new AppState();
-
-        /// <summary>The app in front (as FormsActivity.OnResume sets it) or behind (OnStop).</summary>
-        private sealed class AppState
-        {
-            public ApplicationState Value
-            {
-                set => JobApp.Resolve<IActivityHelperService>().AppState = value;
-            }
-        }
-
         /// <summary>The app with a logged-in account on the gateway, in front, showing its main tabs; the Home tab.</summary>
         private static async Task<HomeViewModel> ShowHome(JobGateway gateway)
         {
             JobApp.Start();
             ShowWindow();
             await JobApp.AddAccount(gateway);
-            State.Value = ApplicationState.Active;
+            JobApp.SetState(ApplicationState.Active);
             await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
             var root = JobApp.WaitForTop<RootTabViewModel>();
             Assert.True(Jobs.WaitFor(() => root.Home != null), "no Home tab");
@@ -232,7 +209,7 @@ namespace quadaRa.Tests.Jobs
             using var pushes = StartPushes();
             await JobApp.AddAccount(gateway);
             Assert.True(gateway.Logged("push token of user:"), "no push token at the gateway");
-            State.Value = ApplicationState.Background;
+            JobApp.SetState(ApplicationState.Background);
 
             gateway.Device.Sip.Ring();
 
@@ -251,12 +228,12 @@ namespace quadaRa.Tests.Jobs
             await JobApp.AddAccount(gateway);
             Assert.True(gateway.Logged("push token of user:"), "no push token at the gateway");
 
-            State.Value = ApplicationState.Background;
+            JobApp.SetState(ApplicationState.Background);
             gateway.Device.Push.Send("FLOOR_BELL", new System.Collections.Generic.Dictionary<string, string> { ["info-text"] = "Upstairs" });
             Assert.True(Jobs.WaitFor(() => Notifications("DaltaLio").Any()), "no floor-bell notification");
             Assert.True(Jobs.WaitFor(() => Sounds("mediaplayer").Any()), "no floor-bell sound");
 
-            State.Value = ApplicationState.Active;
+            JobApp.SetState(ApplicationState.Active);
             Assert.True(Jobs.WaitFor(() => !Notifications("DaltaLio").Any()), "the notification stays after coming back");
             gateway.Device.Push.Send("FLOOR_BELL", new System.Collections.Generic.Dictionary<string, string> { ["info-text"] = "Upstairs again" });
             Assert.True(JobApp.Screen.WaitShown("toast: Upstairs again"), "no toast");
