@@ -75,6 +75,21 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job18_AGatewayOlderThan190GetsTheOldModelWithoutTheFloorBell()
+        {
+            JobApp.Start();
+            using var pushes = StartPushes();
+            using var gateway = new JobGateway(null, "--software-version", "1.8.0");
+
+            await JobApp.AddAccount(gateway);
+
+            Assert.True(gateway.Logged("push token of user:"), "no notification info posted");
+            var info = gateway.Device.State.NotificationInfos["user"];
+            Assert.Equal(("FCM", null, null), (info.NotificationProvider, info.DeviceKeyVoip, info.FloorBellSound));
+            Assert.EndsWith(":" + AndroidHost.PushPort, info.DeviceKey);
+        }
+
+        [Fact]
         public async Task Job17_ADeliveredParcelShowsANotificationAndCountsOnTheBadge()
         {
             JobApp.Start();
