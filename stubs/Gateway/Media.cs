@@ -1,12 +1,11 @@
 // Stand-in for the gateway device's door station media: its camera (a synthetic H.264 stream of
 // SPS, PPS and I_PCM slices sent as RTP, large NAL units fragmented into FU-A as a camera does, and
-// PNG snapshots), its loudspeaker/microphone (a PCMU tone over RTP, the app's audio written to WAV).
+// JPEG snapshots), its loudspeaker/microphone (a PCMU tone over RTP, the app's audio written to WAV).
 // RTP goes to 127.0.0.1 only.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -118,66 +117,159 @@ namespace Gateway
 
         // ---- pictures ----
 
-        /// <summary>A 320x240 PNG snapshot of the camera: a door in a wall, lit differently per call and time.</summary>
+        /// <summary>A 320x240 JPEG (baseline JFIF) snapshot of the camera: a door in a wall, lit differently per call and time.</summary>
         public static byte[] Picture(string camera, DateTime time, int seed)
         {
             const int width = 320, height = 240;
-            var raw = new byte[(width * 3 + 1) * height];
+            var rgb = new byte[width * height * 3];
             var hue = (camera.GetHashCode() & 0x3F) + seed * 23 + time.Second;
             for (var y = 0; y < height; y++)
             {
-                var row = y * (width * 3 + 1);
                 for (var x = 0; x < width; x++)
                 {
                     var door = x > 120 && x < 200 && y > 50;
                     var light = 255 - Math.Abs(x - 160) / 2 - y / 4;
-                    var p = row + 1 + x * 3;
-                    raw[p] = (byte)(door ? 90 + hue % 60 : light * 3 / 4);
-                    raw[p + 1] = (byte)(door ? 50 : light * 2 / 3);
-                    raw[p + 2] = (byte)(door ? 30 : (light + hue) % 200);
+                    var p = (y * width + x) * 3;
+                    rgb[p] = (byte)(door ? 90 + hue % 60 : light * 3 / 4);
+                    rgb[p + 1] = (byte)(door ? 50 : light * 2 / 3);
+                    rgb[p + 2] = (byte)(door ? 30 : (light + hue) % 200);
                 }
             }
-
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var header = new byte[13];
-            PutInt(header, 0, width); PutInt(header, 4, height);
-            header[8] = 8; header[9] = 2;
-            Chunk(png, "IHDR", header);
-            var compressed = new MemoryStream();
-            using (var z = new ZLibStream(compressed, CompressionLevel.Fastest, true))
-                z.Write(raw);
-            Chunk(png, "IDAT", compressed.ToArray());
-            Chunk(png, "IEND", Array.Empty<byte>());
-            return png.ToArray();
+            return Jpeg(rgb, width, height);
         }
 
-        private static void Chunk(Stream png, string type, byte[] data)
+        // The example tables of the JPEG standard (ITU T.81 annex K): luminance quantization in zigzag
+        // order, and the luminance DC and AC Huffman tables (bit counts, then symbols), which hold
+        // every symbol, so all three components use them.
+        private static readonly int[] ZigZag =
         {
-            var buffer = new byte[data.Length + 12];
-            PutInt(buffer, 0, data.Length);
-            Encoding.ASCII.GetBytes(type).CopyTo(buffer, 4);
-            data.CopyTo(buffer, 8);
-            PutInt(buffer, data.Length + 8, (int)Crc32(buffer, 4, data.Length + 4));
-            png.Write(buffer);
-        }
+            0, 1, 8, 16, 9, 2, 3, 10, 17, 24, 32, 25, 18, 11, 4, 5, 12, 19, 26, 33, 40, 48, 41, 34, 27, 20, 13, 6, 7, 14, 21, 28,
+            35, 42, 49, 56, 57, 50, 43, 36, 29, 22, 15, 23, 30, 37, 44, 51, 58, 59, 52, 45, 38, 31, 39, 46, 53, 60, 61, 54, 47, 55, 62, 63
+        };
 
-        private static uint Crc32(byte[] data, int offset, int count)
+        private static readonly byte[] Quantization =
         {
-            var crc = 0xFFFFFFFFu;
-            for (var i = offset; i < offset + count; i++)
+            16, 11, 12, 14, 12, 10, 16, 14, 13, 14, 18, 17, 16, 19, 24, 40, 26, 24, 22, 22, 24, 49, 35, 37, 29, 40, 58, 51, 61, 60, 57, 51,
+            56, 55, 64, 72, 92, 78, 64, 68, 87, 69, 55, 56, 80, 109, 81, 87, 95, 98, 103, 104, 103, 62, 77, 113, 121, 112, 100, 120, 92, 101, 103, 99
+        };
+
+        private static readonly byte[] DcBits = { 0, 1, 5, 1, 1, 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 0 };
+        private static readonly byte[] DcSymbols = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 };
+        private static readonly byte[] AcBits = { 0, 2, 1, 3, 3, 2, 4, 3, 5, 5, 4, 4, 0, 0, 1, 0x7d };
+
+        private static readonly byte[] AcSymbols =
+        {
+            0x01, 0x02, 0x03, 0x00, 0x04, 0x11, 0x05, 0x12, 0x21, 0x31, 0x41, 0x06, 0x13, 0x51, 0x61, 0x07, 0x22, 0x71, 0x14, 0x32, 0x81, 0x91, 0xa1,
+            0x08, 0x23, 0x42, 0xb1, 0xc1, 0x15, 0x52, 0xd1, 0xf0, 0x24, 0x33, 0x62, 0x72, 0x82, 0x09, 0x0a, 0x16, 0x17, 0x18, 0x19, 0x1a, 0x25, 0x26,
+            0x27, 0x28, 0x29, 0x2a, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x3a, 0x43, 0x44, 0x45, 0x46, 0x47, 0x48, 0x49, 0x4a, 0x53, 0x54, 0x55, 0x56,
+            0x57, 0x58, 0x59, 0x5a, 0x63, 0x64, 0x65, 0x66, 0x67, 0x68, 0x69, 0x6a, 0x73, 0x74, 0x75, 0x76, 0x77, 0x78, 0x79, 0x7a, 0x83, 0x84, 0x85,
+            0x86, 0x87, 0x88, 0x89, 0x8a, 0x92, 0x93, 0x94, 0x95, 0x96, 0x97, 0x98, 0x99, 0x9a, 0xa2, 0xa3, 0xa4, 0xa5, 0xa6, 0xa7, 0xa8, 0xa9, 0xaa,
+            0xb2, 0xb3, 0xb4, 0xb5, 0xb6, 0xb7, 0xb8, 0xb9, 0xba, 0xc2, 0xc3, 0xc4, 0xc5, 0xc6, 0xc7, 0xc8, 0xc9, 0xca, 0xd2, 0xd3, 0xd4, 0xd5, 0xd6,
+            0xd7, 0xd8, 0xd9, 0xda, 0xe1, 0xe2, 0xe3, 0xe4, 0xe5, 0xe6, 0xe7, 0xe8, 0xe9, 0xea, 0xf1, 0xf2, 0xf3, 0xf4, 0xf5, 0xf6, 0xf7, 0xf8, 0xf9, 0xfa
+        };
+
+        /// <summary>Baseline JPEG of RGB pixels (width and height multiples of 8): YCbCr without subsampling.</summary>
+        private static byte[] Jpeg(byte[] rgb, int width, int height)
+        {
+            var jpeg = new MemoryStream();
+            void Segment(int marker, params byte[][] parts)
             {
-                crc ^= data[i];
-                for (var k = 0; k < 8; k++)
-                    crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+                var length = 2;
+                foreach (var part in parts) length += part.Length;
+                jpeg.Write(new[] { (byte)0xFF, (byte)marker, (byte)(length >> 8), (byte)length });
+                foreach (var part in parts) jpeg.Write(part);
             }
-            return ~crc;
+
+            jpeg.Write(new byte[] { 0xFF, 0xD8 });
+            Segment(0xE0, Encoding.ASCII.GetBytes("JFIF\0"), new byte[] { 1, 1, 0, 0, 1, 0, 1, 0, 0 });
+            Segment(0xDB, new byte[] { 0 }, Quantization);
+            Segment(0xC0, new byte[] { 8, (byte)(height >> 8), (byte)height, (byte)(width >> 8), (byte)width, 3, 1, 0x11, 0, 2, 0x11, 0, 3, 0x11, 0 });
+            Segment(0xC4, new byte[] { 0x00 }, DcBits, DcSymbols, new byte[] { 0x10 }, AcBits, AcSymbols);
+            Segment(0xDA, new byte[] { 3, 1, 0, 2, 0, 3, 0, 0, 63, 0 });
+
+            var dc = HuffmanCodes(DcBits, DcSymbols);
+            var ac = HuffmanCodes(AcBits, AcSymbols);
+            var bits = new BitWriter();
+            void Put(int value, int size)
+            {
+                // A negative value is sent as value - 1 in its size's bits (the ones' complement).
+                if (size > 0) bits.Bits((uint)(value < 0 ? value - 1 : value) & ((1u << size) - 1), size);
+            }
+            int Size(int value) => value == 0 ? 0 : 32 - System.Numerics.BitOperations.LeadingZeroCount((uint)Math.Abs(value));
+
+            var previous = new int[3];
+            var block = new double[64];
+            for (var by = 0; by < height; by += 8)
+            for (var bx = 0; bx < width; bx += 8)
+            for (var c = 0; c < 3; c++)
+            {
+                for (var i = 0; i < 64; i++)
+                {
+                    var p = ((by + i / 8) * width + bx + i % 8) * 3;
+                    double r = rgb[p], g = rgb[p + 1], b = rgb[p + 2];
+                    block[i] = c switch
+                    {
+                        0 => 0.299 * r + 0.587 * g + 0.114 * b,
+                        1 => -0.1687 * r - 0.3313 * g + 0.5 * b + 128,
+                        _ => 0.5 * r - 0.4187 * g - 0.0813 * b + 128
+                    } - 128;
+                }
+
+                var coefficients = new int[64];
+                for (var k = 0; k < 64; k++)
+                {
+                    int u = ZigZag[k] % 8, v = ZigZag[k] / 8;
+                    var sum = 0.0;
+                    for (var i = 0; i < 64; i++)
+                        sum += block[i] * Math.Cos((2 * (i % 8) + 1) * u * Math.PI / 16) * Math.Cos((2 * (i / 8) + 1) * v * Math.PI / 16);
+                    sum *= (u == 0 ? Math.Sqrt(0.5) : 1) * (v == 0 ? Math.Sqrt(0.5) : 1) / 4;
+                    coefficients[k] = (int)Math.Round(sum / Quantization[k]);
+                }
+
+                var difference = coefficients[0] - previous[c];
+                previous[c] = coefficients[0];
+                bits.Bits(dc[Size(difference)].Code, dc[Size(difference)].Length);
+                Put(difference, Size(difference));
+                var run = 0;
+                for (var k = 1; k < 64; k++)
+                {
+                    if (coefficients[k] == 0)
+                    {
+                        run++;
+                        continue;
+                    }
+                    for (; run > 15; run -= 16)
+                        bits.Bits(ac[0xF0].Code, ac[0xF0].Length);
+                    var symbol = (run << 4) | Size(coefficients[k]);
+                    bits.Bits(ac[symbol].Code, ac[symbol].Length);
+                    Put(coefficients[k], Size(coefficients[k]));
+                    run = 0;
+                }
+                if (run > 0)
+                    bits.Bits(ac[0].Code, ac[0].Length);
+            }
+            while (!bits.Aligned) bits.Bits(1, 1);
+
+            // A 0xFF in the entropy-coded data is followed by a stuffed zero byte.
+            foreach (var b in bits.ToArray())
+            {
+                jpeg.WriteByte(b);
+                if (b == 0xFF) jpeg.WriteByte(0);
+            }
+            jpeg.Write(new byte[] { 0xFF, 0xD9 });
+            return jpeg.ToArray();
         }
 
-        private static void PutInt(byte[] buffer, int offset, int value)
+        /// <summary>The canonical codes of a Huffman table, by symbol.</summary>
+        private static (uint Code, int Length)[] HuffmanCodes(byte[] bits, byte[] symbols)
         {
-            buffer[offset] = (byte)(value >> 24); buffer[offset + 1] = (byte)(value >> 16);
-            buffer[offset + 2] = (byte)(value >> 8); buffer[offset + 3] = (byte)value;
+            var codes = new (uint, int)[256];
+            uint code = 0;
+            var next = 0;
+            for (var length = 1; length <= 16; length++, code <<= 1)
+                for (var i = 0; i < bits[length - 1]; i++)
+                    codes[symbols[next++]] = (code++, length);
+            return codes;
         }
 
         // ---- H.264 ----

@@ -305,7 +305,7 @@ namespace Gateway
                     {
                         string camera;
                         lock (_state.Lock) camera = _state.Cameras.First(c => c.Id == _state.ActiveCameraId).Name;
-                        return new Raw { Bytes = Media.Picture(camera, DateTime.Now, 0), ContentType = "image/png" };
+                        return new Raw { Bytes = Media.Picture(camera, DateTime.Now, 0), ContentType = "image/jpeg" };
                     }
                     return ServeFile(name);
                 }
@@ -475,7 +475,7 @@ namespace Gateway
             var file = Path.Combine(_settings.DataDir, Path.GetFileName(name));
             if (!System.IO.File.Exists(file))
                 throw new HttpError(404, $"no file {name}");
-            var type = Path.GetExtension(file) switch { ".png" => "image/png", ".wav" => "audio/wav", _ => "application/octet-stream" };
+            var type = Path.GetExtension(file) switch { ".jpg" => "image/jpeg", ".wav" => "audio/wav", _ => "application/octet-stream" };
             return new Raw { Bytes = System.IO.File.ReadAllBytes(file), ContentType = type };
         }
     }

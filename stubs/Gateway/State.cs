@@ -97,7 +97,7 @@ namespace Gateway
             {
                 var camera = Cameras.FirstOrDefault(c => c.Id == cameraId) ?? Cameras[0];
                 var id = _nextCallId++;
-                var picture = $"call-{id}.png";
+                var picture = $"call-{id}.jpg";
                 File.WriteAllBytes(Path.Combine(_settings.DataDir, picture), Media.Picture(camera.Name, DateTime.Now, id));
                 var entry = new CallLogResponseInner
                 {
