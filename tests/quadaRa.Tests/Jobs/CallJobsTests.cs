@@ -215,6 +215,8 @@ namespace quadaRa.Tests.Jobs
 
             Assert.True(gateway.Logged("reached user"), "the push was not confirmed");
             Assert.True(Jobs.WaitFor(() => Notifications("DraleVik").Any()), "no call notification");
+            var picture = Notifications("DraleVik")[0].Notification.LargeIcon;
+            Assert.Equal((320, 240), (picture.Width, picture.Height)); // the door's snapshot, not the app icon
             Assert.True(Jobs.WaitFor(() => Sounds("mediaplayer").Any()), "no ringtone");
             gateway.Device.Sip.Hangup();
         }
