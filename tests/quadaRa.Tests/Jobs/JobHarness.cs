@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -199,6 +200,11 @@ namespace quadaRa.Tests.Jobs
                     AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
                 Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
                 MvxIoCProvider.Initialize();
+                // As on the phone, whatever other tests ran first: Async keeps the schedulers of the
+                // first container it meets, and the Core tests put their own Forms platform in place.
+                typeof(Async).GetField("_schedulers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                Xamarin.Forms.Device.PlatformServices = (Xamarin.Forms.Internals.IPlatformServices)Activator.CreateInstance(
+                    typeof(AndroidHost).Assembly.GetType("Xamarin.Forms.Platform.Android.AndroidPlatformServices"), nonPublic: true);
                 _onScreen = new List<Xamarin.Forms.Page>();
                 var setup = new Setup();
                 setup.PlatformInitialize(Application.Context);
