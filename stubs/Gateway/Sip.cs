@@ -239,8 +239,9 @@ namespace Gateway
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException or ObjectDisposedException)
             {
+                // the app closed the connection, or the gateway stopped
             }
             finally
             {
