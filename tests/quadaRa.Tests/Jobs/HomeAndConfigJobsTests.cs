@@ -253,10 +253,10 @@ namespace quadaRa.Tests.Jobs
             var humidity = smartHome.Items.Value[0].OfType<StatusItem>().Single();
             Assert.True(Jobs.WaitFor(() => (string)humidity.Value == "45 %"), "no value from the broker: " + humidity.Value);
 
-            light.Value = true;
-            Assert.True(gateway.Logged("house/kitchen/light = ON"), "the switch did not reach the gateway");
-            await gateway.Device.Mqtt.Set("house/kitchen/light", "OFF");
-            Assert.True(Jobs.WaitFor(() => !light.Value), "the gateway's change is not shown");
+            await gateway.Device.Mqtt.Set("house/kitchen/light", "ON");
+            Assert.True(Jobs.WaitFor(() => light.Value), "the gateway's change is not shown");
+            light.Value = false;
+            Assert.True(gateway.Logged("house/kitchen/light = OFF"), "the switch did not reach the gateway");
         }
 
         /// <summary>The settings menu, as the main tabs' config icon opens it.</summary>
