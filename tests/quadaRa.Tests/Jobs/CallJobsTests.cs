@@ -126,7 +126,7 @@ namespace quadaRa.Tests.Jobs
             detail.ActionCommand.Execute();
             Assert.True(Jobs.WaitFor(() => !gateway.Device.State.CallLog.Any()), "not deleted at the gateway");
             Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the detail page stays open");
-            Assert.True(page.IsDisposed, "the closed page is left to its finalizer");
+            Assert.True(Jobs.WaitFor(() => page.IsDisposed), "the closed page is left to its finalizer");
             Assert.True(Jobs.WaitFor(() => !home.Events.OfType<EscapedCallItem>().Any()), "the deleted call is still listed");
         }
 
