@@ -110,17 +110,23 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job4_AResetRequestedFromTheLoginReachesTheGatewayAndClosesOnSuccess()
+        public async Task Job4_AResetRequestedFromTheLoginReachesTheGatewayAndClosesOnlyOnSuccess()
         {
             using var gateway = new JobGateway();
             JobApp.Start();
             await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding, Domain = gateway.Url });
             var login = JobApp.WaitForTop<LoginViewModel>();
-            login.Username.Value = "someone@example.org";
+            login.Username.Value = "someone";
             await login.ForgotPasswordCommand.ExecuteAsync();
             var forgot = JobApp.WaitForTop<ForgotPasswordViewModel>();
 
-            Assert.Equal("someone@example.org", forgot.Email.Value);
+            Assert.Equal("someone", forgot.Email.Value);
+            forgot.ResetPasswordCommand.Execute();
+            Assert.True(gateway.Logged("password reset refused for 'someone'"));
+            Assert.True(JobApp.Screen.WaitShown("alert: "), "no error shown");
+            Assert.Same(forgot, JobApp.Top);
+
+            forgot.Email.Value = "someone@example.org";
             forgot.ResetPasswordCommand.Execute();
 
             Assert.True(gateway.Logged("password reset mail sent to someone@example.org"));
