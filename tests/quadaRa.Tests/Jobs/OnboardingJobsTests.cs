@@ -66,7 +66,7 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job3_LoggingInStoresTheAccountAndShowsTheTabsAlone()
+        public async Task Job3_LoggingInStoresTheAccountAndShowsTheTabsAloneThenTheParcelBoxTutorial()
         {
             using var gateway = new JobGateway();
             JobApp.Start();
@@ -82,6 +82,7 @@ namespace quadaRa.Tests.Jobs
             var account = Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
             Assert.Equal(("user", gateway.Url), (account.Username, account.Domain));
             Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Contains(account)));
+            JobApp.WaitForTop<PacketBoxTutorialViewModel>(); // the gateway has a parcel box
         }
     
         [Fact]
