@@ -9,18 +9,18 @@ using Android.Content;
 using Android.OS;
 using Firebase;
 using MvvmCross.Navigation;
+using Xunit;
 using quadaRa.Core.Common;
 using quadaRa.Core.Services;
-using quadaRa.Core.Services.Settings;
-using quadaRa.Droid;
-using quadaRa.Droid.Background;
 using quadaRa.Core.Services.Demo;
+using quadaRa.Core.Services.Settings;
 using quadaRa.Core.ViewModels;
 using quadaRa.Core.ViewModels.Config;
 using quadaRa.Core.ViewModels.Items.SmartHome;
+using quadaRa.Droid;
+using quadaRa.Droid.Background;
 using quadaRa.Droid.Services.ActivityHelper;
 using quadaRa.Droid.Services.PushNotification;
-using Xunit;
 
 namespace quadaRa.Tests.Jobs
 {
@@ -58,6 +58,33 @@ namespace quadaRa.Tests.Jobs
 
         private static bool Shows(string channel) =>
             Notifications.GetActiveNotifications().Any(n => n.Notification.ChannelId == channel);
+
+        /// <summary>Logs in on the gateway with the app in the front (FormsActivity.OnResume).</summary>
+        private static async Task LogIn(JobGateway gateway)
+        {
+            await JobApp.AddAccount(gateway);
+            JobApp.Resolve<IActivityHelperService>().AppState = ApplicationState.Active;
+        }
+
+        /// <summary>The main tabs, and the tab the gateway's features give them.</summary>
+        private static async Task<T> Tab<T>(Func<RootTabViewModel, T> tab) where T : class
+        {
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
+            var root = JobApp.WaitForTop<RootTabViewModel>();
+            Assert.True(Jobs.WaitFor(() => tab(root) != null), "no such tab");
+            return tab(root);
+        }
+
+        /// <summary>The settings menu, as the main tabs' config icon opens it.</summary>
+        private static async Task<ConfigViewModel> Config()
+        {
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
+            JobApp.WaitForTop<RootTabViewModel>().ShowConfigCommand.Execute();
+            return JobApp.WaitForTop<ConfigViewModel>();
+        }
+
+        private static void Tap(ConfigViewModel config, string key) =>
+            config.ConfigViewItemSelectedCommand.Execute(config.ConfigViewItems.Single(i => i.Text == config.Translate(key)));
 
         [Fact]
         public async Task Job18_TheAppRegistersItsPushTokenAndFloorBellSoundWithTheGateway()
@@ -139,22 +166,6 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => BackgroundService.Instance?.Activated == true && Shows("MELTENEX background")), "not started in the foreground");
             BackgroundService.Instance.DeactivateExecution();
             BackgroundService.Instance.StopForeground(true);
-        }
-
-        /// <summary>Logs in on the gateway with the app in the front (FormsActivity.OnResume).</summary>
-        private static async Task LogIn(JobGateway gateway)
-        {
-            await JobApp.AddAccount(gateway);
-            JobApp.Resolve<IActivityHelperService>().AppState = ApplicationState.Active;
-        }
-
-        /// <summary>The main tabs, and the tab the gateway's features give them.</summary>
-        private static async Task<T> Tab<T>(Func<RootTabViewModel, T> tab) where T : class
-        {
-            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
-            var root = JobApp.WaitForTop<RootTabViewModel>();
-            Assert.True(Jobs.WaitFor(() => tab(root) != null), "no such tab");
-            return tab(root);
         }
 
         [Fact]
@@ -258,17 +269,6 @@ namespace quadaRa.Tests.Jobs
             light.Value = false;
             Assert.True(gateway.Logged("house/kitchen/light = OFF"), "the switch did not reach the gateway");
         }
-
-        /// <summary>The settings menu, as the main tabs' config icon opens it.</summary>
-        private static async Task<ConfigViewModel> Config()
-        {
-            await JobApp.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
-            JobApp.WaitForTop<RootTabViewModel>().ShowConfigCommand.Execute();
-            return JobApp.WaitForTop<ConfigViewModel>();
-        }
-
-        private static void Tap(ConfigViewModel config, string key) =>
-            config.ConfigViewItemSelectedCommand.Execute(config.ConfigViewItems.Single(i => i.Text == config.Translate(key)));
 
         [Fact]
         public async Task Job24_TheCallListSizeSetInGeneralLimitsTheMissedCallsAndIsKept()
