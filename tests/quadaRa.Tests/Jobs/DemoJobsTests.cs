@@ -50,6 +50,26 @@ namespace quadaRa.Tests.Jobs
         }
     
         [Fact]
+        public async Task Job5_QuittingTheDemoWithoutAGatewayOfOnesOwnStartsOverAtTheLicence()
+        {
+            using var gateway = new JobGateway(null, "--features", "PacketBox");
+            using var demoHosts = new DemoHosts(gateway);
+            JobApp.Start();
+            Assert.True(await JobApp.Resolve<IDemoModeService>().StartDemoMode().Timeout(TimeSpan.FromSeconds(15)));
+            var navigation = JobApp.Resolve<IMvxNavigationService>();
+            await navigation.Navigate<RootTabViewModel>();
+            JobApp.WaitForTop<RootTabViewModel>();
+            await navigation.Navigate<GeneralViewModel>();
+
+            JobApp.WaitForTop<GeneralViewModel>().RequestDemoModeActive = false;
+
+            JobApp.WaitForTop<EulaViewModel>();
+            Assert.True(Jobs.WaitFor(() => JobApp.Pages.Length == 1), "the back stack is not cleared");
+            Assert.Empty(JobApp.Resolve<IAccountManager>().Accounts);
+            Assert.False(JobApp.Resolve<quadaRa.Core.Services.Settings.ISettingsService>().CurrentSettings.CurrentGeneralSettings.HasViewedOnBoarding);
+        }
+
+        [Fact]
         public async Task Job6_ATestCallRequestedInTenSecondsReachesTheGatewayAndLeavesAToast()
         {
             using var gateway = new JobGateway(null, "--features", "PacketBox");
