@@ -133,6 +133,20 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public void Job17_AStatusPushSetsOnlyTheCountsItCarries()
+        {
+            JobApp.Start();
+            var badges = JobApp.Resolve<IBadgeService>();
+            badges.DeliveredShipmentsBadgeCount.Value = 2;
+
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage.Builder("token")
+                .AddData("meltenex", "{\"cause\": \"STATUS_UPDATE\", \"unviewedCallLogEntries\": \"3\"}").Build());
+
+            Assert.True(Jobs.WaitFor(() => badges.UnseenCallsBadgeCount.Value == 3), "the missed calls are not counted");
+            Assert.Equal(2, badges.DeliveredShipmentsBadgeCount.Value);
+        }
+
+        [Fact]
         public void Job20_LeavingTheAppKeepsItRunningInTheForegroundAndComingBackEndsThat()
         {
             JobApp.Start();
