@@ -47,7 +47,7 @@ namespace quadaRa.Tests.Jobs
             var edit = JobApp.WaitForTop<EditConnectionViewModel>();
             edit.Username.Value = "other";
             edit.Password.Value = "pw";
-            edit.SipPort.Value = gateway.SipPort;
+            Assert.Equal(gateway.SipPort, edit.SipPort.Value);
             edit.ConnectCommand.Execute();
 
             JobApp.WaitForTop<ConnectionOverviewViewModel>();
