@@ -7,7 +7,6 @@ using Android;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Firebase;
 using MvvmCross.Navigation;
 using Xunit;
 using quadaRa.Core.Common;
@@ -28,23 +27,6 @@ namespace quadaRa.Tests.Jobs
     [Collection("Core")]
     public class HomeAndConfigJobsTests
     {
-        /// <summary>
-        /// The phone's push receiver on a free port (once per process, before a gateway is made), then
-        /// what FormsActivity.OnCreate does for pushes: the notification info subscription and the token.
-        /// </summary>
-        private static IDisposable StartPushes()
-        {
-            lock (typeof(FirebaseApp))
-                if (FirebaseApp.Instance == null)
-                {
-                    AndroidHost.PushPort = JobGateway.FreeTcpPort();
-                    FirebaseApp.InitializeApp(Application.Context);
-                }
-            var subscription = JobApp.Resolve<FcmPushNotificationInfoService>().OnUpdate().Subscribe();
-            JobApp.Resolve<IPushNotificationService>().UpdateToken(null);
-            return subscription;
-        }
-
         private static NotificationManager Notifications =>
             (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 
@@ -90,7 +72,7 @@ namespace quadaRa.Tests.Jobs
         public async Task Job18_TheAppRegistersItsPushTokenAndFloorBellSoundWithTheGateway()
         {
             JobApp.Start();
-            using var pushes = StartPushes();
+            using var pushes = JobApp.StartPushes();
             using var gateway = new JobGateway();
 
             await JobApp.AddAccount(gateway);
@@ -105,7 +87,7 @@ namespace quadaRa.Tests.Jobs
         public async Task Job18_AGatewayOlderThan190GetsTheOldModelWithoutTheFloorBell()
         {
             JobApp.Start();
-            using var pushes = StartPushes();
+            using var pushes = JobApp.StartPushes();
             using var gateway = new JobGateway(null, "--software-version", "1.8.0");
 
             await JobApp.AddAccount(gateway);
@@ -120,7 +102,7 @@ namespace quadaRa.Tests.Jobs
         public async Task Job17_ADeliveredParcelShowsANotificationAndCountsOnTheBadge()
         {
             JobApp.Start();
-            using var pushes = StartPushes();
+            using var pushes = JobApp.StartPushes();
             using var gateway = new JobGateway();
             await JobApp.AddAccount(gateway);
             Assert.True(gateway.Logged("push token of user:"));
@@ -324,7 +306,7 @@ namespace quadaRa.Tests.Jobs
         public async Task Job25_AFloorBellToneChosenInTheDoorSettingsIsPreviewedKeptAndSentToTheGateway()
         {
             JobApp.Start();
-            using var pushes = StartPushes();
+            using var pushes = JobApp.StartPushes();
             using var gateway = new JobGateway();
             await LogIn(gateway);
             Assert.True(gateway.Logged("floor bell Klingelton2.wav"), "no notification info at first");

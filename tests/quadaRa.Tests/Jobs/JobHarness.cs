@@ -245,6 +245,23 @@ namespace quadaRa.Tests.Jobs
 
         public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
+        /// <summary>
+        /// The phone takes pushes (its receiver on a free port, once per process, before a gateway is made) and,
+        /// as FormsActivity.OnCreate does, posts its notification info with the token. Dispose ends the posting.
+        /// </summary>
+        public static IDisposable StartPushes()
+        {
+            lock (typeof(Firebase.FirebaseApp))
+                if (Firebase.FirebaseApp.Instance == null)
+                {
+                    AndroidHost.PushPort = JobGateway.FreeTcpPort();
+                    Firebase.FirebaseApp.InitializeApp(Application.Context);
+                }
+            var subscription = Resolve<quadaRa.Droid.Services.PushNotification.FcmPushNotificationInfoService>().OnUpdate().Subscribe();
+            Resolve<quadaRa.Droid.Services.PushNotification.IPushNotificationService>().UpdateToken(null);
+            return subscription;
+        }
+
         /// <summary>The app's state as FormsActivity sets it on resume (Active), pause (Inactive) and stop (Background).</summary>
         public static void SetState(quadaRa.Core.Common.ApplicationState state) =>
             Resolve<quadaRa.Droid.Services.ActivityHelper.IActivityHelperService>().AppState = state;
