@@ -19,7 +19,6 @@ using quadaRa.Core.ViewModels.Items.SmartHome;
 using quadaRa.Droid;
 using quadaRa.Droid.Background;
 using quadaRa.Droid.Services.ActivityHelper;
-using quadaRa.Droid.Services.PushNotification;
 
 namespace quadaRa.Tests.Jobs
 {
