@@ -22,7 +22,7 @@ namespace Gateway
             "  hangup                end the door call (or the live view) from the door\n" +
             "  floorbell [text]      floor-bell push\n" +
             "  deliver [delivererId] a parcel is put into the box: shipment and push\n" +
-            "  news [title]          a new message and a status push\n" +
+            "  news [title]          a news item on the news feed, a new message and a status push\n" +
             "  set <topic> <value>   change a smart-home value (topic path, e.g. house/kitchen/light ON)\n" +
             "  state                 registrations, calls, shipments, smart-home values\n" +
             "  quit";
@@ -63,6 +63,7 @@ namespace Gateway
                             rest.Deliver(delivererId, (Shipment.BoxSizeEnum)Random.Shared.Next(1, 6));
                             break;
                         case "news":
+                            state.AddNews(rest1 ?? "News", "Something new at " + DateTime.Now.ToString("HH:mm"));
                             var message = state.AddMessage(rest1 ?? "News from your gateway", "Something new at " + DateTime.Now.ToString("HH:mm"), "info");
                             Log($"message {message.Id} added: {message.Title}");
                             push.SendStatus();

@@ -1,9 +1,9 @@
-// Stand-in for the gateway device's REST API (and the vendor cloud's demo-account call), served
-// by the framework's Kestrel on 127.0.0.1, HTTP on <HttpPort> and HTTPS (self-signed) on
-// <HttpsPort>, under /api/v1 (a gateway) and /v1 (the demo host), with the JSON of the IPClient
-// models. Credentials are checked with Basic: a request without them is challenged, a wrong user
-// or password gets 401. /status, password reset and the demo account work without credentials,
-// as before a login.
+// Stand-in for the gateway device's REST API (and the vendor cloud's demo-account call and news
+// feed), served by the framework's Kestrel on 127.0.0.1, HTTP on <HttpPort> and HTTPS (self-signed)
+// on <HttpsPort>, under /api/v1 (a gateway) and /v1 (the demo host), with the JSON of the IPClient
+// models; GET /news is the news server the app's "NewsURL" names. Credentials are checked with
+// Basic: a request without them is challenged, a wrong user or password gets 401. /status,
+// password reset, the demo account and the news work without credentials, as before a login.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -129,7 +129,7 @@ namespace Gateway
 
                 var user = User(authorization);
                 var anonymous = route is "GET /status" or "POST /ipclient/account/resetpassword"
-                    or "POST /ipclient/demo/createaccount" or "GET /description.xml";
+                    or "POST /ipclient/demo/createaccount" or "GET /description.xml" or "GET /news";
                 if (user == null && !anonymous)
                 {
                     response.Headers.WWWAuthenticate = "Basic realm=\"gateway\"";
@@ -343,6 +343,9 @@ namespace Gateway
 
                 case "GET /ipclient/message":
                     return _state.Messages;
+
+                case "GET /news":
+                    lock (_state.Lock) return _state.News.ToList();
 
                 case "POST /ipclient/notificationinfo":
                 {

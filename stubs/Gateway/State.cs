@@ -1,4 +1,4 @@
-// Stand-in for the gateway device's memory: the call log, cameras, triggers, messages, push tokens,
+// Stand-in for the gateway device's memory: the call log, cameras, triggers, messages, news, push tokens,
 // parcel box (shipping providers, deliverers, shipments) and the smart-home components it serves.
 // Kept in memory; pictures and recordings go to the data folder.
 using System;
@@ -35,6 +35,9 @@ namespace Gateway
         };
 
         public List<IpClientMessageResponseInner> Messages { get; } = new List<IpClientMessageResponseInner>();
+
+        /// <summary>The vendor's news feed (the outside news server the app's "NewsURL" names), newest first.</summary>
+        public List<MELTENEXNews> News { get; } = new List<MELTENEXNews>();
 
         /// <summary>The last notification info each user posted (its push token).</summary>
         public Dictionary<string, NotificationInfoRequest> NotificationInfos { get; } = new Dictionary<string, NotificationInfoRequest>();
@@ -143,6 +146,16 @@ namespace Gateway
                 };
                 Messages.Insert(0, message);
                 return message;
+            }
+        }
+
+        public MELTENEXNews AddNews(string title, string text)
+        {
+            lock (Lock)
+            {
+                var news = new MELTENEXNews { ID = "news-" + (News.Count + 1), Date = DateTime.Now, Title = title, Text = text, Type = "info" };
+                News.Insert(0, news);
+                return news;
             }
         }
 
