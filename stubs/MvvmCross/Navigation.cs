@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MvvmCross.Forms.Presenters;
 using MvvmCross.Presenters;
+using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
 
 namespace MvvmCross.Navigation
@@ -91,9 +92,10 @@ namespace MvvmCross.Navigation
             return closing == null ? default : await WaitForResult<TResult>(closing);
         }
 
+        /// <summary>Closing is a presentation change: the presenter handles it in turn with the other hints.</summary>
         public Task<bool> Close(IMvxViewModel viewModel)
         {
-            return Presenter.Close(viewModel);
+            return Presenter.ChangePresentation(new MvxClosePresentationHint(viewModel));
         }
 
         /// <summary>The result is handed over before the view closes, because closing may dispose the view model.</summary>
