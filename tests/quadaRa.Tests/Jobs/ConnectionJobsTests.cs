@@ -58,6 +58,31 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job7_AddingASecondAccountLeadsBackToTheListShowingBoth()
+        {
+            using var gateway = new JobGateway(null, "--users", "user:secret,other:pw");
+            JobApp.Start();
+            await JobApp.AddAccount(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<ConnectionOverviewViewModel>();
+            var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
+
+            overview.AddAccountCommand.Execute();
+            await JobApp.WaitForTop<GatewaySearchViewModel>().NavigateIPGatewaySearchViewModelCommand.ExecuteAsync();
+            var typed = JobApp.WaitForTop<IPGatewaySearchViewModel>();
+            typed.Domain.Value = gateway.Url;
+            typed.ConnectCommand.Execute();
+            var login = JobApp.WaitForTop<LoginViewModel>();
+            login.Username.Value = "other";
+            login.Password.Value = "pw";
+            login.LoginCommand.Execute();
+
+            Assert.Same(overview, JobApp.WaitForTop<ConnectionOverviewViewModel>());
+            Assert.Single(JobApp.Pages);
+            Assert.True(Jobs.WaitFor(() => overview.GatewayList.Value.Count == 2), "the list does not show both accounts");
+            Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Count == 2));
+        }
+
+        [Fact]
         public async Task Job7_DeletingTheLastConnectionLogsOutAndReturnsToTheGatewaySearch()
         {
             using var gateway = new JobGateway();
