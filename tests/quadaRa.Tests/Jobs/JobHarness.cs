@@ -175,6 +175,20 @@ namespace quadaRa.Tests.Jobs
 
         private static List<Xamarin.Forms.Page> _onScreen = new List<Xamarin.Forms.Page>();
 
+        /// <summary>
+        /// A port on this machine that takes no connection: HttpClient's proxy, so that the app's requests to
+        /// outside hosts (the news URL) are refused here and no test looks a name up.
+        /// </summary>
+        private static readonly Socket NoProxy = NoWhere();
+
+        private static Socket NoWhere()
+        {
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            System.Net.Http.HttpClient.DefaultProxy = new WebProxy("127.0.0.1", ((IPEndPoint)socket.LocalEndPoint).Port) { BypassProxyOnLocal = true };
+            return socket;
+        }
+
         /// <param name="restart">Keeps the data folder of the app started before: the app starts again after it was closed.</param>
         public static void Start(bool restart = false)
         {
