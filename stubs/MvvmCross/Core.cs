@@ -55,8 +55,9 @@ namespace MvvmCross.Core
     /// navigation), then InitializeFirstChance, where the platform registers its own (a later
     /// registration replaces a default).
     /// InitializeSecondary: InitializeViewsContainer, InitializeViewPresenter, CreateApp and its
-    /// Initialize (registered as IMvxApplication), the app's view-model locator,
-    /// InitializeViewLookup(InitializeLookupDictionary()), then InitializeLastChance.
+    /// Initialize (registered as IMvxApplication), InitializeViewLookup(InitializeLookupDictionary()),
+    /// then the app's view-model locator (made once the default views are in the container, as on
+    /// first use), then InitializeLastChance.
     /// The app start (IMvxAppStart) is left to the platform, which resolves and starts it.
     /// </summary>
     public abstract class MvxSetup
@@ -90,11 +91,11 @@ namespace MvvmCross.Core
             Mvx.IoCProvider.RegisterSingleton(App);
             App.Initialize();
 
+            InitializeViewLookup(InitializeLookupDictionary());
+
             var locator = App.FindViewModelLocator(null);
             if (!Mvx.IoCProvider.CanResolve<IMvxViewModelLocator>())
                 Mvx.IoCProvider.RegisterSingleton(locator);
-
-            InitializeViewLookup(InitializeLookupDictionary());
             InitializeLastChance();
         }
 
