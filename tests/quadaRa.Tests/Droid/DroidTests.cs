@@ -26,11 +26,13 @@ using quadaRa.Core.Services.Settings;
 using quadaRa.Core.Services.Standalone;
 using quadaRa.Core.Services.Video;
 using quadaRa.Core.Utils;
+using quadaRa.Core.ViewModels;
 using quadaRa.Core.Views;
 using quadaRa.Droid;
 using quadaRa.Droid.Services.ActivityHelper;
 using quadaRa.Droid.Services.PushNotification;
 using Xunit;
+using Pages = quadaRa.Core.Pages;
 
 namespace quadaRa.Tests.Droid
 {
@@ -82,6 +84,18 @@ namespace quadaRa.Tests.Droid
             }.Where(type => !Mvx.IoCProvider.TryResolve(type, out var service) || service == null);
 
             Assert.Empty(resolved);
+        }
+
+        [Fact]
+        public void APortraitPhoneGetsThePortraitPagesAndLandscapeTheLandscapeOnes()
+        {
+            DroidApp.Start();
+            var views = Mvx.IoCProvider.Resolve<IDorviLix>();
+
+            Assert.Equal(UIType.PhonePortrait, views.DeviceAndOrientation);
+            Assert.Equal(new[] { typeof(Pages.CallPage), typeof(Pages.CallDetailPage), typeof(Pages.WatchDoorPage) },
+                new[] { typeof(CallViewModel), typeof(CallDetailViewModel), typeof(WatchDoorViewModel) }.Select(vm => views.GetViewType(vm, views.DeviceAndOrientation)));
+            Assert.Equal(typeof(Pages.Landscape.CallPageLandscape), views.GetViewType(typeof(CallViewModel), UIType.PhoneLandscape));
         }
 
         [Fact]
