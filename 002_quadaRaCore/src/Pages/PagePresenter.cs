@@ -409,11 +409,9 @@ namespace quadaRa.Core.Pages
                 await _mutex.WaitAsync();
                 try
                 {
-                    // The page and the view model are disposed only after the base presenter has
-                    // closed the view, as the close hint does. Errors are logged and rethrown.
-                    var page = Navigation?.NavigationStack?.LastOrDefault(p => p.BindingContext == viewModel);
+                    // The view model is disposed only after the base presenter has closed its
+                    // view. Errors are logged and rethrown.
                     await base.Close(viewModel);
-                    page.DisposeIfDisposable();
                     (viewModel as IDisposable)?.Dispose();
                     return true;
                 }
