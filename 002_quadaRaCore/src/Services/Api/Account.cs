@@ -67,7 +67,11 @@ namespace quadaRa.Core.Services.Api
         [JsonIgnore]
         public bool IsDemoAccount => DomainConverter.DomainsEqual(Domain, DemoDomain);
 
-        public bool IsActive { get; set; }
+        /// <summary>
+        /// A new account is active, so that Verify checks the status of the gateway's services;
+        /// a stored account keeps the value it was saved with.
+        /// </summary>
+        public bool IsActive { get; set; } = true;
         public bool? DidConfirmOldSoftwareVersion { get; set; }
         public byte[] ApiCertificate { get; set; }
         public string LastUsedCameraId { get; set; }
