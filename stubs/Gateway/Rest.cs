@@ -136,6 +136,8 @@ namespace Gateway
                     throw new HttpError(401, authorization.Length == 0 ? "credentials required" : "wrong user or password");
                 }
 
+                if (_settings.Offline.Split(',', StringSplitOptions.RemoveEmptyEntries).Any(p => path.StartsWith(p, StringComparison.OrdinalIgnoreCase)))
+                    throw new HttpError(503, "the service is offline");
                 result = Route(route, path, request.Method, request.Host.Host, HttpUtility.ParseQueryString(request.QueryString.Value ?? ""), body, user);
             }
             catch (HttpError e)

@@ -46,6 +46,9 @@ namespace Gateway
         /// <summary>The features /ipclient/feature reports: FeatureResponse property names, separated by commas.</summary>
         public string Features { get; set; } = "SipCalls,DoorSpy,DoorOpenerInDoorSpy,PacketBox";
 
+        /// <summary>API paths whose service is down (answering 503), such as /postbox: separated by commas.</summary>
+        public string Offline { get; set; } = "";
+
         /// <summary>The user name a demo account gets; its password is made anew per request.</summary>
         public string DemoUser { get; set; } = "demo";
 
