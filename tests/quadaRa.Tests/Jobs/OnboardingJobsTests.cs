@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -108,6 +109,18 @@ namespace quadaRa.Tests.Jobs
 
             Assert.Same(login, JobApp.Top);
             Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
+        }
+
+        [Fact]
+        public async Task Job3_VerifyRefusesAGatewayWhoseParcelBoxOrDoorCallsAreOffline()
+        {
+            using var gateway = new JobGateway(null, "--offline", "/postbox");
+            JobApp.Start();
+            var galrero = JobApp.Resolve<IGalreRo>();
+
+            await Assert.ThrowsAsync<PacketBoxApiNotAvailableException>(async () => await galrero.Verify(gateway.Url.ConvertToDomain(), "user", "secret".AsSecureString()));
+            gateway.Device.Settings.Offline = "/ipclient/calllog";
+            await Assert.ThrowsAsync<SipApiNotAvailableException>(async () => await galrero.Verify(gateway.Url.ConvertToDomain(), "user", "secret".AsSecureString()));
         }
 
         [Fact]
