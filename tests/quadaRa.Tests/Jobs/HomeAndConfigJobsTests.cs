@@ -245,6 +245,28 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job22_ARenameAndThePinGivenAreSentToTheGatewayOnBack()
+        {
+            using var gateway = new JobGateway();
+            var deliverer = gateway.Device.State.AddDeliverer(2, "Express Courier");
+            JobApp.Start();
+            await LogIn(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<MyDeliverersViewModel>();
+            var mine = JobApp.WaitForTop<MyDeliverersViewModel>();
+            Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 1), "no deliverer");
+            await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
+            var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
+
+            detail.Name.Value = "Courier at home";
+            detail.DelivererPinTransmitted.Value = true;
+            detail.GoBackCommand.Execute();
+
+            Assert.True(gateway.Logged($"deliverer {deliverer.Id} edited: Courier at home"), "the edit did not reach the gateway");
+            Assert.True(deliverer.DeliveryPinTransmitted);
+            JobApp.WaitForTop<MyDeliverersViewModel>();
+        }
+
+        [Fact]
         public async Task Job23_TheSmartHomeTabShowsTheGatewaysComponentsAndSwitchesThemOverMqtt()
         {
             using var gateway = new JobGateway();
