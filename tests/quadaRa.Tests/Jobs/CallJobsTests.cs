@@ -8,7 +8,6 @@ using Android;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Firebase;
 using IPClient.Interfaces;
 using IPClient.Model;
 using MvvmCross.Forms.Presenters;
@@ -21,7 +20,6 @@ using quadaRa.Core.Services.Settings;
 using quadaRa.Core.Utils;
 using quadaRa.Core.ViewModels;
 using quadaRa.Core.ViewModels.Items;
-using quadaRa.Droid.Services.PushNotification;
 using Xunit;
 
 namespace quadaRa.Tests.Jobs
@@ -67,20 +65,6 @@ namespace quadaRa.Tests.Jobs
         }
 
         private static string Text(string key) => JobApp.Resolve<IMvxTextProvider>().GetText(null, null, key);
-
-        /// <summary>The phone takes pushes (its receiver on a free port, once) and posts its token, as FormsActivity.OnCreate does.</summary>
-        private static IDisposable StartPushes()
-        {
-            lock (typeof(FirebaseApp))
-                if (FirebaseApp.Instance == null)
-                {
-                    AndroidHost.PushPort = JobGateway.FreeTcpPort();
-                    FirebaseApp.InitializeApp(Application.Context);
-                }
-            var subscription = JobApp.Resolve<FcmPushNotificationInfoService>().OnUpdate().Subscribe();
-            JobApp.Resolve<IPushNotificationService>().UpdateToken(null);
-            return subscription;
-        }
 
         private static Android.Service.Notification.StatusBarNotification[] Notifications(string channel) =>
             ((NotificationManager)Application.Context.GetSystemService(Context.NotificationService))
@@ -206,7 +190,7 @@ namespace quadaRa.Tests.Jobs
         {
             using var gateway = new JobGateway();
             JobApp.Start();
-            using var pushes = StartPushes();
+            using var pushes = JobApp.StartPushes();
             await JobApp.AddAccount(gateway);
             Assert.True(gateway.Logged("push token of user:"), "no push token at the gateway");
             JobApp.SetState(ApplicationState.Background);
@@ -226,7 +210,7 @@ namespace quadaRa.Tests.Jobs
         {
             using var gateway = new JobGateway();
             JobApp.Start();
-            using var pushes = StartPushes();
+            using var pushes = JobApp.StartPushes();
             await JobApp.AddAccount(gateway);
             Assert.True(gateway.Logged("push token of user:"), "no push token at the gateway");
 
