@@ -74,8 +74,13 @@ namespace quadaRa.Tests.Jobs
         /// <summary>True once a logged line contains the text (bounded wait).</summary>
         public bool Logged(string text, int seconds = 10) => Jobs.WaitFor(() => Log.Any(l => l.Contains(text)), seconds);
 
+        /// <summary>
+        /// The app closes first, while the gateway still answers: no call of it is left retrying against
+        /// a gone gateway, to save the old app's settings into the next test's data folder when it ends.
+        /// </summary>
         public void Dispose()
         {
+            JobApp.Close();
             Gateway.Program.Logged -= OnLogged;
             Device.Dispose();
         }
@@ -256,6 +261,13 @@ namespace quadaRa.Tests.Jobs
         }
 
         private static Action _close;
+
+        /// <summary>Closes the app started last, if it still runs.</summary>
+        public static void Close()
+        {
+            _close?.Invoke();
+            _close = null;
+        }
 
         public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
