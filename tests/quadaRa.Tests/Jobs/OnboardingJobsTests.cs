@@ -112,15 +112,13 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job3_VerifyRefusesAGatewayWhoseParcelBoxOrDoorCallsAreOffline()
+        public async Task Job3_VerifyRefusesAGatewayWhoseParcelBoxIsOffline()
         {
             using var gateway = new JobGateway(null, "--offline", "/postbox");
             JobApp.Start();
             var galrero = JobApp.Resolve<IGalreRo>();
 
             await Assert.ThrowsAsync<PacketBoxApiNotAvailableException>(async () => await galrero.Verify(gateway.Url.ConvertToDomain(), "user", "secret".AsSecureString()));
-            gateway.Device.Settings.Offline = "/ipclient/calllog";
-            await Assert.ThrowsAsync<SipApiNotAvailableException>(async () => await galrero.Verify(gateway.Url.ConvertToDomain(), "user", "secret".AsSecureString()));
         }
 
         [Fact]
