@@ -41,7 +41,7 @@ namespace quadaRa.Tests.Jobs
 
             await navigation.Navigate<GeneralViewModel>();
             var general = JobApp.WaitForTop<GeneralViewModel>();
-            Assert.True(general.RequestDemoModeActive);
+            Assert.True(Jobs.WaitFor(() => general.RequestDemoModeActive), "the demo switch is off"); // set from the active accounts on the task pool
             general.RequestDemoModeActive = false;
 
             Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.SequenceEqual(new[] { own })), "the own gateway is not logged in again");
