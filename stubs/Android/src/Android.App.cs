@@ -40,8 +40,6 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
 
         public string[] Actions { get; }
-
-        public string[] Categories { get; set; }
     }
 
     /// <summary>
@@ -337,17 +335,6 @@ namespace Android.App
             if (shown == null) return;
             if (shown.Notification.Flags.HasFlag(NotificationFlags.AutoCancel)) Cancel(id);
             shown.Notification.ContentIntent?.Send();
-        }
-
-        /// <summary>
-        /// Stand-in for swiping a notification away: removes it and sends its delete intent.
-        /// </summary>
-        public void Swipe(int id)
-        {
-            var shown = GetActiveNotifications().FirstOrDefault(n => n.Id == id);
-            if (shown == null || shown.Notification.Flags.HasFlag(NotificationFlags.OngoingEvent)) return;
-            Cancel(id);
-            shown.Notification.DeleteIntent?.Send();
         }
     }
 

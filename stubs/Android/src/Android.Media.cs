@@ -162,12 +162,6 @@ namespace Android.Media
 
         public bool SpeakerphoneOn { get; set; }
 
-        /// <summary>Stand-in: the listener holding audio focus now, or null.</summary>
-        public IOnAudioFocusChangeListener FocusHolder
-        {
-            get { lock (_focusStack) return _focusStack.LastOrDefault(); }
-        }
-
         public AudioFocusRequest RequestAudioFocus(IOnAudioFocusChangeListener listener, Stream streamType, AudioFocus durationHint) => Request(listener);
 
         public AudioFocusRequest RequestAudioFocus(AudioFocusRequestClass focusRequest) => Request(focusRequest.Listener);

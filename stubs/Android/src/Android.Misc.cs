@@ -58,8 +58,6 @@ namespace Android.Util
             return line.Length;
         }
 
-        public static int Verbose(string tag, string msg) => Write('V', tag, msg);
-
         public static int Debug(string tag, string msg) => Write('D', tag, msg);
 
         public static int Info(string tag, string msg) => Write('I', tag, msg);

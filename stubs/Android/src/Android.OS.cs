@@ -198,8 +198,6 @@ namespace Android.OS
 
         public void PutBoolean(string key, bool value) => _map[key] = value;
 
-        public bool GetBoolean(string key, bool defaultValue = false) => _map.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
-
         public void PutAll(Bundle bundle)
         {
             foreach (var pair in bundle._map) _map[pair.Key] = pair.Value;
@@ -387,11 +385,8 @@ namespace Android.OS
     public sealed class Vibrator : Java.Lang.Object
     {
         readonly List<VibrationEffect> _vibrations = new List<VibrationEffect>();
-        long _endsAt;
 
         internal Vibrator() { }
-
-        public bool HasVibrator => true;
 
         /// <summary>
         /// Stand-in: every vibration the app asked for, in order.
@@ -401,30 +396,18 @@ namespace Android.OS
             get { lock (_vibrations) return _vibrations.ToList(); }
         }
 
-        /// <summary>
-        /// Stand-in: whether a vibration is running now (a repeating one until Cancel).
-        /// </summary>
-        public bool IsVibrating
-        {
-            get { lock (_vibrations) return Environment.TickCount64 < _endsAt; }
-        }
-
         public void Vibrate(long milliseconds) => Vibrate(VibrationEffect.CreateOneShot(milliseconds, VibrationEffect.DefaultAmplitude));
 
         public void Vibrate(long[] pattern, int repeat) => Vibrate(VibrationEffect.CreateWaveform(pattern, repeat));
 
         public void Vibrate(VibrationEffect vibe)
         {
-            lock (_vibrations)
-            {
-                _vibrations.Add(vibe);
-                _endsAt = vibe.Repeat >= 0 ? long.MaxValue : Environment.TickCount64 + vibe.Timings.Sum();
-            }
+            lock (_vibrations) _vibrations.Add(vibe);
         }
 
+        /// <summary>Stand-in: nothing vibrates, so there is nothing to stop; the requests stay recorded.</summary>
         public void Cancel()
         {
-            lock (_vibrations) _endsAt = 0;
         }
     }
 }

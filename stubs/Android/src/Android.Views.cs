@@ -54,9 +54,6 @@ namespace Android.Views
     {
         MotionEvent() { }
 
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { Action = action };
-
         public MotionEventActions Action { get; private set; }
 
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
@@ -116,16 +113,6 @@ namespace Android.Views
             if (Click == null) return false;
             Click(this, EventArgs.Empty);
             return true;
-        }
-
-        public bool PerformLongClick() => _longClickListener?.OnLongClick(this) ?? false;
-
-        public virtual bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (Touch == null) return false;
-            var args = new TouchEventArgs(true, e);
-            Touch(this, args);
-            return args.Handled;
         }
 
         public void SetLayerType(LayerType layerType, Paint paint) => LayerType = layerType;

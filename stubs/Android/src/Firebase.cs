@@ -166,8 +166,6 @@ namespace Android.Gms.Tasks
 
         public bool IsComplete => Inner.IsCompleted;
 
-        public bool IsSuccessful => Inner.IsCompletedSuccessfully;
-
         public Java.Lang.Object Result => Inner.Result;
     }
 }
