@@ -163,10 +163,10 @@ namespace MvvmCross.Presenters
 
         public abstract Task<bool> Close(IMvxViewModel viewModel);
 
-        /// <summary>The base knows no hint of its own: it takes any hint as handled.</summary>
+        /// <summary>The base knows no hint of its own: a hint that reaches it is not handled.</summary>
         public virtual Task<bool> ChangePresentation(MvxPresentationHint hint)
         {
-            return Task.FromResult(true);
+            return Task.FromResult(false);
         }
 
         /// <summary>Hook for presenters that map presentation attributes to actions; none here.</summary>
