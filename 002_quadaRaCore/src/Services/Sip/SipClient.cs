@@ -42,7 +42,7 @@ namespace quadaRa.Core.Services.Sip
             // The status stream is observed on the task pool, so CurrentStatus can change on any
             // thread, never on the library's event thread; the subscription is disposed with this
             // client.
-            Observable.FromEvent<SIPClient.OnStatusChangedDelegate, Status>(h => status => h(status), h => _sipClient.OnStatusChange += h, h => _sipClient.OnStatusChange -= h, Schedulers.TaskPool)
+            Observable.FromEvent<SIPClient.OnStatusChangedDelegate, Status>(h => status => h(status), h => _sipClient.OnStatusChange += h, h => _sipClient.OnStatusChange -= h).ObserveOn(Schedulers.TaskPool)
                 .Subscribe(status => _currentStatus.Value = status)
                 .DependsOn(this);
             SipPort = port;
