@@ -60,8 +60,10 @@ namespace quadaRa.Tests.Jobs
             await navigation.Navigate<RootTabViewModel>();
             JobApp.WaitForTop<RootTabViewModel>();
             await navigation.Navigate<GeneralViewModel>();
+            var general = JobApp.WaitForTop<GeneralViewModel>();
+            Assert.True(Jobs.WaitFor(() => general.RequestDemoModeActive), "the demo switch is off"); // set from the active accounts on the task pool
 
-            JobApp.WaitForTop<GeneralViewModel>().RequestDemoModeActive = false;
+            general.RequestDemoModeActive = false;
 
             JobApp.WaitForTop<EulaViewModel>();
             Assert.True(Jobs.WaitFor(() => JobApp.Pages.Length == 1), "the back stack is not cleared");
