@@ -186,6 +186,28 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job14_ADeclinedCallStopsRingingAtOnce_AndACallTheDoorEndsWhileRingingClosesItsPage()
+        {
+            using var gateway = new JobGateway();
+            await ShowHome(gateway);
+            using var calls = JobApp.Resolve<ICallManager>().Initialize(); // FormsActivity.OnCreate
+
+            gateway.Device.Sip.Ring();
+            var call = JobApp.WaitForTop<CallViewModel>();
+            Assert.True(Jobs.WaitFor(() => Sounds("mediaplayer").Any()), "no ringtone");
+            Tap(() => call.DeclineCallCommand.Execute(true));
+            Assert.True(gateway.Logged("answered 603"), "not declined at the gateway");
+            long Ringtone() => new FileInfo(Sounds("mediaplayer").Single()).Length;
+            Assert.True(Jobs.WaitFor(() => { var before = Ringtone(); Thread.Sleep(1000); return Ringtone() == before; }, 5), "the ringtone rings on");
+
+            Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the declined call's page stays open");
+            gateway.Device.Sip.Ring();
+            JobApp.WaitForTop<CallViewModel>();
+            gateway.Device.Sip.Hangup();
+            Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the call page stays open after the door hung up");
+        }
+
+        [Fact]
         public async Task Job15_ADoorCallInTheBackgroundRingsAndShowsTheCallNotification()
         {
             using var gateway = new JobGateway();

@@ -68,7 +68,11 @@ namespace quadaRa.Core.Models.Sip
 
         public void EndCall()
         {
+            var declines = !_sipIncomingCall.IsActive;
             _sipIncomingCall.EndCall();
+            // Ending a call that was never answered declines it.
+            if (declines)
+                _onDecline.Complete();
         }
     }
 }

@@ -16,8 +16,11 @@ namespace quadaRa.Core.Services.Sip
         EndByGateway,
         CallAlreadyTaken,
         LostConnection,
-        RemoteHangup,
         FailedToAnswer,
+        /// <summary>
+        /// A normal end by the far side: the same as EndByGateway.
+        /// </summary>
+        RemoteHangup = EndByGateway,
     }
     /// <summary>
     /// A registered SIP client; it disposes its dependents together with itself.
