@@ -14,7 +14,7 @@ namespace quadaRa.Tests.Jobs
 {
     /// <summary>
     /// Jobs 5 and 6: demo mode and its test call, against the gateway stand-in reached under the
-    /// demo's fixed host names (DemoHosts). The gateway offers no door calls here, so that nothing
+    /// demo's fixed host names (DemoHosts). The demo's gateway offers no door calls, so that nothing
     /// registers over SIP with a demo host name, which only the web proxy maps to this machine.
     /// </summary>
     [Collection("Core")]
@@ -23,8 +23,9 @@ namespace quadaRa.Tests.Jobs
         [Fact]
         public async Task Job5_DemoModeStandsInForTheGatewaysUntilQuittingLogsThemInAgain()
         {
-            using var gateway = new JobGateway(null, "--features", "PacketBox");
-            using var demoHosts = new DemoHosts(gateway);
+            using var gateway = new JobGateway(); // the own gateway, with door calls
+            using var demoGateway = new JobGateway(null, "--features", "PacketBox");
+            using var demoHosts = new DemoHosts(demoGateway);
             JobApp.Start();
             var own = await JobApp.AddAccount(gateway);
             var navigation = JobApp.Resolve<IMvxNavigationService>();
@@ -35,10 +36,11 @@ namespace quadaRa.Tests.Jobs
             JobApp.WaitForTop<DemoModeStartViewModel>().StartDemoModeCommand.Execute();
 
             JobApp.WaitForTop<RootTabViewModel>();
-            Assert.True(gateway.Logged("demo: account"));
+            Assert.True(demoGateway.Logged("demo: account"));
             Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.Count == 1 && galrero.ActiveAccounts.Value[0].IsDemoAccount), "the demo account is not the only one logged in");
             Assert.False(accounts.Accounts.Single(a => !a.IsDemoAccount).IsActive);
 
+            await navigation.Navigate<ConnectionOverviewViewModel>(); // asks for a door-call account, which the demo has none of
             await navigation.Navigate<GeneralViewModel>();
             var general = JobApp.WaitForTop<GeneralViewModel>();
             Assert.True(Jobs.WaitFor(() => general.RequestDemoModeActive), "the demo switch is off"); // set from the active accounts on the task pool
@@ -47,6 +49,10 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.SequenceEqual(new[] { own })), "the own gateway is not logged in again");
             Assert.Equal(new[] { own }, accounts.Accounts);
             Assert.True(Jobs.WaitFor(() => !general.RequestDemoModeActive));
+            // the own account's SIP client registers again, once: no second client of a replaced account object
+            Assert.True(Jobs.WaitFor(() => gateway.Device.Sip.Registrations().Contains("user at")), "not registered again");
+            await JobApp.Resolve<IGalreRo>().GetDoorCallAccount().Timeout(TimeSpan.FromSeconds(15));
+            Assert.Single(gateway.Device.Sip.Registrations().Split('\n'), r => r.StartsWith("user at"));
         }
     
         [Fact]

@@ -65,8 +65,8 @@ namespace quadaRa.Core.Services.Api
 
         /// <summary>
         /// The updated data replaces the stored account and keeps its activation, and what was chosen
-        /// for it (SIP port, camera, the answer on an old gateway) where the update has none, as a
-        /// login's freshly verified account.
+        /// for it (SIP port, SIP client and uid, camera, the answer on an old gateway) where the update
+        /// has none, as a login's freshly verified account.
         /// </summary>
         public void UpdateAccount(IAccount updatedAccountData)
         {
@@ -80,6 +80,12 @@ namespace quadaRa.Core.Services.Api
                 var stored = StoredAccounts[index];
                 updated.IsActive = stored.IsActive;
                 updated.SipPort ??= stored.SipPort;
+                // A SIP login under way for the stored account ends first (GalreRo.RefreshSip).
+                lock (stored)
+                {
+                    updated.SipClient ??= stored.SipClient;
+                    updated.SipUid ??= stored.SipUid;
+                }
                 updated.LastUsedCameraId ??= stored.LastUsedCameraId;
                 updated.DidConfirmOldSoftwareVersion ??= stored.DidConfirmOldSoftwareVersion;
                 StoredAccounts[index] = updated;

@@ -281,29 +281,35 @@ namespace quadaRa.Core.Services.Api
                 {
                     // A missing or disposed client is replaced by a fresh login with a new SIP
                     // uid; an existing but unregistered client is only re-enabled.
-                    if (account.SipClient == null || account.SipClient.IsDisposed)
+                    // The check and the login are made holding the account (as AccountManager.UpdateAccount
+                    // does), so callers on two threads at once make one client, kept by the stored account.
+                    lock (account)
                     {
-                        // create SIP account            
-                        string sipUid = Guid.NewGuid().ToString();
+                        if (account.SipClient == null || account.SipClient.IsDisposed)
+                        {
+                            // create SIP account            
+                            string sipUid = Guid.NewGuid().ToString();
 
-                        // An explicit port is passed, 5060 when none is stored, so SipLogin's
-                        // fallback to a second port never applies on this path.
-                        return SipLogin(account.Domain, account.Username, account.Password,
-                                account.SipPort ?? 5060, sipUid)
-                            .Select(client =>
-                            {
-                                ((Account) account).SipClient = client;
-                                ((Account) account).SipUid = sipUid;
-                                ((Account) account).LastStatus = AccountStatus.Online;
-                                return account;
-                            })
-                            .Catch((Exception e) =>
-                            {
-                                ((Account) account).LastStatus = AccountStatus.SipOffline;
+                            // An explicit port is passed, 5060 when none is stored, so SipLogin's
+                            // fallback to a second port never applies on this path.
+                            return Observable.Return(SipLogin(account.Domain, account.Username, account.Password,
+                                    account.SipPort ?? 5060, sipUid)
+                                .Select(client =>
+                                {
+                                    ((Account) account).SipClient = client;
+                                    ((Account) account).SipUid = sipUid;
+                                    ((Account) account).LastStatus = AccountStatus.Online;
+                                    return account;
+                                })
+                                .Catch((Exception e) =>
+                                {
+                                    ((Account) account).LastStatus = AccountStatus.SipOffline;
 
-                                // don't pass the error to stream because sip is another service and not always necessary. it's handled by "lastStatus"
-                                return Observable.Return(account);
-                            });
+                                    // don't pass the error to stream because sip is another service and not always necessary. it's handled by "lastStatus"
+                                    return Observable.Return(account);
+                                })
+                                .Wait());
+                        }
                     }
 
                     if (account.SipClient.CurrentStatus.Value != SIPClient.Status.Registered)
