@@ -107,11 +107,10 @@ namespace quadaRa.Core.ViewModels
             {
                 await base.Initialize();
                 // The order matters because the subscriptions set up here are tied to
-                // ViewModelLifeTime, and the tutorial is shown only after the tabs are wired.
+                // ViewModelLifeTime; the tutorial is shown once the page has appeared.
                 CheckCompability();
                 ShowConfigWhenIconIsPressed();
                 CheckFeatures();
-                ShowPacketBoxTutorialIfNeeded();
             }
             catch (Exception e)
             {
@@ -189,8 +188,10 @@ namespace quadaRa.Core.ViewModels
             if (_showPacketBoxTutorial)
             {
                 // This subscription is tied to visibility rather than lifetime, so if the view
-                // goes away before the delay ends the tutorial is not shown.
+                // goes away before the delay ends the tutorial waits for its next appearance (a
+                // reloaded page appears again); it is shown once.
                 Observable.Timer(_variables.TutorialNavigationDelay, Schedulers.TaskPool)
+                    .Do(_ => _showPacketBoxTutorial = false)
                     .SelectMany(_ => Observable.FromAsync(()=> Navigate<PacketBoxTutorialViewModel>()))
                     .Subscribe(_ =>
                     {
@@ -203,6 +204,7 @@ namespace quadaRa.Core.ViewModels
         public override void ViewAppeared()
         {
             base.ViewAppeared();
+            ShowPacketBoxTutorialIfNeeded();
 
             // Permissions are requested two seconds after every appearance, and each appearance
             // registers a new subscription under the same key.

@@ -313,18 +313,30 @@ namespace quadaRa.Tests.Jobs
         }
 
         /// <summary>
-        /// As the phone's screen does: pages that left the screen disappear, the front one first, and
-        /// the navigation page and its top page appear.
+        /// As the phone's screen does, on the main thread: pages that left the screen disappear, the
+        /// front one first, and the navigation page and its top page appear.
         /// </summary>
         public static void Appear()
         {
-            var navigation = Navigation;
-            var chain = new List<Xamarin.Forms.Page> { navigation, navigation?.CurrentPage }.Where(p => p != null).ToList();
-            foreach (var page in Enumerable.Reverse(_onScreen).Where(p => !chain.Contains(p)))
-                ((Xamarin.Forms.IPageController)page).SendDisappearing();
-            foreach (var page in chain.Where(p => !_onScreen.Contains(p)))
-                ((Xamarin.Forms.IPageController)page).SendAppearing();
-            _onScreen = chain;
+            using var done = new ManualResetEventSlim();
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    var navigation = Navigation;
+                    var chain = new List<Xamarin.Forms.Page> { navigation, navigation?.CurrentPage }.Where(p => p != null).ToList();
+                    foreach (var page in Enumerable.Reverse(_onScreen).Where(p => !chain.Contains(p)))
+                        ((Xamarin.Forms.IPageController)page).SendDisappearing();
+                    foreach (var page in chain.Where(p => !_onScreen.Contains(p)))
+                        ((Xamarin.Forms.IPageController)page).SendAppearing();
+                    _onScreen = chain;
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(10)), "the main thread is busy");
         }
 
         /// <summary>

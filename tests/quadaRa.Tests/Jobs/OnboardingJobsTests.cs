@@ -83,7 +83,8 @@ namespace quadaRa.Tests.Jobs
             var account = Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
             Assert.Equal(("user", gateway.Url), (account.Username, account.Domain));
             Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Contains(account)));
-            JobApp.WaitForTop<PacketBoxTutorialViewModel>(); // the gateway has a parcel box
+            // the gateway has a parcel box: its tutorial follows, though the tab page is reloaded (appears anew) first
+            Assert.True(Jobs.WaitFor(() => { JobApp.Appear(); return JobApp.Top is PacketBoxTutorialViewModel; }), "no parcel-box tutorial");
         }
     
         [Fact]
