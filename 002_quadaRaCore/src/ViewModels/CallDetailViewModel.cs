@@ -368,10 +368,11 @@ namespace quadaRa.Core.ViewModels
                                 .PlayFromByteArray(data, _settingsService.CurrentSettings.CurrentAudioSettings.TalkVolume)
                                 .Prepare(() => MailboxPlaybackState.Value = MailboxStatus.Loading)
                                 .DoError((Exception e) => MailboxPlaybackState.Value = MailboxStatus.Error)
+                                .Schedule(NextOn.UI)
+                                // After the last progress tick on the UI thread, which would set Playing again.
                                 .Finally(() => MailboxPlaybackState.Value = MailboxPlaybackState.Value == MailboxStatus.Playing
                                     ? MailboxStatus.Idle
                                     : MailboxPlaybackState.Value)
-                                .Schedule(NextOn.UI)
                                 .DoComplete(() => UpdateTime(TimeSpan.Zero))
                                 .Subscribe(x =>
                                 {

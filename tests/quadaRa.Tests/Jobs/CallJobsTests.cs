@@ -104,7 +104,8 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => detail.FailedToLoadPreview.Value == false), "no preview");
             detail.PlayMailboxCommand.Execute();
             Assert.True(Jobs.WaitFor(() => detail.MailboxPlaybackState.Value == MailboxStatus.Playing), $"mailbox {detail.MailboxPlaybackState.Value}");
-            detail.StopMailboxCommand.Execute();
+            bool Idle() => detail.MailboxPlaybackState.Value == MailboxStatus.Idle;
+            Assert.True(Jobs.WaitFor(() => { if (!Idle()) return false; Thread.Sleep(500); return Idle(); }), "the play button does not come back after playback");
 
             var page = (IDisposer)((Xamarin.Forms.NavigationPage)JobApp.Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage).CurrentPage;
             detail.ActionCommand.Execute();
