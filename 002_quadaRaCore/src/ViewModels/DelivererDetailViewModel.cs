@@ -166,6 +166,8 @@ namespace quadaRa.Core.ViewModels
                     : Observable.Empty<Deliverer>()).Subscribe(updated =>
                 {
                     DelivererPin.Value = updated.DelivererPin;
+                    // The deliverer handed to the PIN explanation shares its PIN too.
+                    _deliverer.DelivererPin = updated.DelivererPin;
                     // A freshly generated PIN has not reached the carrier yet, so the transmitted
                     // flag is cleared and the user must tick it again after passing the PIN on.
                     DelivererPinTransmitted.Value = false;

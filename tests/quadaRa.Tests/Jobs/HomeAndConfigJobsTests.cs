@@ -242,6 +242,11 @@ namespace quadaRa.Tests.Jobs
             detail.GoToDelivererPortalCommand.Execute(); // no portal for this provider: the PIN is shared
             Assert.True(JobApp.Screen.WaitShown("share: "), "nothing shared");
             Assert.Contains(deliverer.DeliveryPin, JobApp.Screen.Shown.Single(s => s.StartsWith("share: ")));
+
+            detail.DelivererPinExplanationCommand.Execute(); // the explanation shares it too
+            JobApp.WaitForTop<DelivererDetailPinExplanationViewModel>().GoToDelivererPortalCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => JobApp.Screen.Shown.Count(s => s.StartsWith("share: ")) == 2), "nothing shared on the explanation");
+            Assert.Contains(deliverer.DeliveryPin, JobApp.Screen.Shown.Last(s => s.StartsWith("share: ")));
         }
 
         [Fact]
