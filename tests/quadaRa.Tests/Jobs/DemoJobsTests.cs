@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using MvvmCross.Forms.Presenters;
 using MvvmCross.Navigation;
 using quadaRa.Core.Services.Api;
 using quadaRa.Core.Services.Demo;
@@ -20,6 +22,9 @@ namespace quadaRa.Tests.Jobs
     [Collection("Core")]
     public class DemoJobsTests
     {
+        private static IEnumerable<Xamarin.Forms.Element> Tree(Xamarin.Forms.Element element) =>
+            ((Xamarin.Forms.IElementController)element).LogicalChildren.SelectMany(Tree).Prepend(element);
+
         [Fact]
         public async Task Job5_DemoModeStandsInForTheGatewaysUntilQuittingLogsThemInAgain()
         {
@@ -61,15 +66,18 @@ namespace quadaRa.Tests.Jobs
             using var gateway = new JobGateway(null, "--features", "PacketBox");
             using var demoHosts = new DemoHosts(gateway);
             JobApp.Start();
-            Assert.True(await JobApp.Resolve<IDemoModeService>().StartDemoMode().Timeout(TimeSpan.FromSeconds(15)));
             var navigation = JobApp.Resolve<IMvxNavigationService>();
             await navigation.Navigate<RootTabViewModel>();
             JobApp.WaitForTop<RootTabViewModel>();
             await navigation.Navigate<GeneralViewModel>();
-            var general = JobApp.WaitForTop<GeneralViewModel>();
-            Assert.True(Jobs.WaitFor(() => general.RequestDemoModeActive), "the demo switch is off"); // set from the active accounts on the task pool
+            JobApp.WaitForTop<GeneralViewModel>();
+            var page = ((Xamarin.Forms.NavigationPage)JobApp.Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage).CurrentPage;
+            var demoSwitch = Tree(page).OfType<Xamarin.Forms.Switch>().Single();
+            Assert.True(await JobApp.Resolve<IDemoModeService>().StartDemoMode().Timeout(TimeSpan.FromSeconds(15)));
+            // the switch shown follows the demo state, which the active accounts set later on the task pool
+            Assert.True(Jobs.WaitFor(() => demoSwitch.IsToggled), "the demo switch is off");
 
-            general.RequestDemoModeActive = false;
+            demoSwitch.IsToggled = false;
 
             JobApp.WaitForTop<EulaViewModel>();
             Assert.True(Jobs.WaitFor(() => JobApp.Pages.Length == 1), "the back stack is not cleared");

@@ -120,6 +120,11 @@ namespace quadaRa.Core.ViewModels.Config
             SaveSmartHomeIP = new MvxCommand(OnSaveSmartHomeIP);
 
             IsInDevMode = developerModeService.IsDevModeActive.Value;
+
+            // The switch shows IsDemoModeActive, which BaseNavigationViewModel sets later on the task pool.
+            IsDemoModeActive
+               .Subscribe(_ => RaisePropertyChanged(() => RequestDemoModeActive))
+               .DependsOn(ViewModelLifeTime);
         }
 
 
