@@ -32,7 +32,7 @@ namespace Gateway
             var settings = Settings.Load(args);
             var device = new Device(settings);
             var (state, push, sip, mqtt, rest) = (device.State, device.Push, device.Sip, device.Mqtt, device.Rest);
-            Log($"gateway on 127.0.0.1: REST http://127.0.0.1:{settings.HttpPort}/api/v1 and https port {settings.HttpsPort}, SIP tcp {settings.SipPort}, " +
+            Log($"gateway on 127.0.0.1: REST http://127.0.0.1:{settings.HttpPort}/api/v1 and https port {settings.HttpsPort}, SIP tcp {settings.SipPort} and TLS {settings.SipTlsPort}, " +
                 $"MQTT {settings.MqttPort}, SSDP udp {settings.SsdpPort}, data {settings.DataDir}");
             Console.WriteLine("settings (options, or GATEWAY_* variables): " + settings.Describe());
             Console.WriteLine(Help);

@@ -1,7 +1,7 @@
 // Stand-in for the gateway device's REST API (and the vendor cloud's demo-account call and news
-// feed), served by the framework's Kestrel on 127.0.0.1, HTTP on <HttpPort> and HTTPS (self-signed)
-// on <HttpsPort>, under /api/v1 (a gateway) and /v1 (the demo host), with the JSON of the IPClient
-// models; GET /news is the news server the app's "NewsURL" names. Credentials are checked with
+// feed), served by the framework's Kestrel on 127.0.0.1, HTTP on <HttpPort> and HTTPS (the gateway's
+// certificate, gateway.crt) on <HttpsPort>, under /api/v1 (a gateway) and /v1 (the demo host), with the
+// JSON of the IPClient models; GET /news is the news server the app's "NewsURL" names. Credentials are checked with
 // Basic: a request without them is challenged, a wrong user or password gets 401. /status,
 // password reset, the demo account and the news work without credentials, as before a login.
 using System;
@@ -65,8 +65,8 @@ namespace Gateway
         }
 
         /// <summary>
-        /// Kestrel on 127.0.0.1: HTTP on HttpPort, and HTTPS on HttpsPort with a self-signed
-        /// certificate made at start. Any Host header is taken (an address typed in the app, a demo host).
+        /// Kestrel on 127.0.0.1: HTTP on HttpPort, and HTTPS on HttpsPort with the gateway's
+        /// certificate. Any Host header is taken (an address typed in the app, a demo host).
         /// </summary>
         public void Start()
         {
@@ -93,16 +93,17 @@ namespace Gateway
             public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
         }
 
-        private static X509Certificate2 Certificate()
+        /// <summary>
+        /// The gateway's certificate (gateway.crt and gateway.key beside the program) for 127.0.0.1, localhost and the
+        /// demo and news hosts; a phone trusts it when gateway.crt is its SSL_CERT_FILE. Made with
+        /// openssl req -x509 -newkey rsa:2048 -nodes -days 36500 -keyout gateway.key -out gateway.crt -subj "/CN=quadaRa gateway stand-in"
+        /// -addext "subjectAltName=IP:127.0.0.1,DNS:localhost,DNS:1.devices.vendor.example,DNS:demo-gateway.example,DNS:news.vendor.example"
+        /// -addext "basicConstraints=critical,CA:FALSE" -addext "extendedKeyUsage=serverAuth".
+        /// </summary>
+        internal static X509Certificate2 Certificate()
         {
-            using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=quadaRa gateway stand-in", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            var names = new SubjectAlternativeNameBuilder();
-            names.AddIpAddress(IPAddress.Loopback);
-            names.AddDnsName("localhost");
-            request.CertificateExtensions.Add(names.Build());
-            using var made = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
-            return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
+            using var pem = X509Certificate2.CreateFromPemFile(Path.Combine(AppContext.BaseDirectory, "gateway.crt"), Path.Combine(AppContext.BaseDirectory, "gateway.key"));
+            return X509CertificateLoader.LoadPkcs12(pem.Export(X509ContentType.Pfx), null);
         }
 
         private async Task Serve(HttpContext context)

@@ -18,11 +18,14 @@ namespace Gateway
         /// <summary>Port of the REST API (base paths /api/v1 and /v1), the files and description.xml.</summary>
         public int HttpPort { get; set; } = 8080;
 
-        /// <summary>Port of the same API over HTTPS (self-signed certificate); 0 turns it off.</summary>
+        /// <summary>Port of the same API over HTTPS (the gateway's certificate, gateway.crt); 0 turns it off.</summary>
         public int HttpsPort { get; set; } = 8443;
 
         /// <summary>Port of the SIP registrar and door station (plain TCP).</summary>
         public int SipPort { get; set; } = 5060;
+
+        /// <summary>Port of the same over TLS (the gateway's certificate), where the app talks TLS; 0 turns it off.</summary>
+        public int SipTlsPort { get; set; } = 5061;
 
         public int MqttPort { get; set; } = 1883;
 

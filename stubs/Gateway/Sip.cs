@@ -3,12 +3,13 @@
 // TCP connection each app registered on; the app answering gets the door's media, its own audio is
 // written to a WAV, and the call ends on BYE or `hangup`. An unanswered call leaves a mailbox
 // message. The app's own INVITE to a camera id (live view) is answered with the camera's media.
-// Plain TCP on 127.0.0.1 only.
+// TCP on 127.0.0.1 only: plain on SipPort, TLS with the gateway's certificate on SipTlsPort.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -112,7 +113,7 @@ namespace Gateway
         private readonly HashSet<string> _nonces = new HashSet<string>();
         private readonly Dictionary<string, CameraCall> _cameraCalls = new Dictionary<string, CameraCall>();
         private DoorCall _call;
-        private TcpListener _listener;
+        private readonly List<TcpListener> _listeners = new List<TcpListener>();
         private readonly List<Connection> _connections = new List<Connection>();
 
         private class Connection
@@ -174,10 +175,19 @@ namespace Gateway
             _push = push;
         }
 
+        /// <summary>Listens on SipPort, and with TLS on SipTlsPort (unless 0).</summary>
         public void Start()
         {
-            var listener = _listener = new TcpListener(IPAddress.Loopback, _settings.SipPort);
+            Listen(_settings.SipPort, false);
+            if (_settings.SipTlsPort > 0)
+                Listen(_settings.SipTlsPort, true);
+        }
+
+        private void Listen(int port, bool tls)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
+            _listeners.Add(listener);
             new Thread(() =>
             {
                 while (true)
@@ -191,7 +201,7 @@ namespace Gateway
                     {
                         return; // stopped
                     }
-                    new Thread(() => Serve(client)) { IsBackground = true, Name = "SIP connection" }.Start();
+                    new Thread(() => Serve(client, tls)) { IsBackground = true, Name = "SIP connection" }.Start();
                 }
             }) { IsBackground = true, Name = "SIP accept" }.Start();
         }
@@ -199,7 +209,7 @@ namespace Gateway
         /// <summary>Ends a door call, stops listening and closes every connection.</summary>
         public void Stop()
         {
-            _listener?.Stop();
+            _listeners.ForEach(l => l.Stop());
             lock (_lock)
             {
                 if (_call != null)
@@ -219,13 +229,19 @@ namespace Gateway
                     : string.Join("\n", _bindings.Select(b => $"{b.User} at {b.ContactUri} until {b.Expires:HH:mm:ss}"));
         }
 
-        private void Serve(TcpClient client)
+        private void Serve(TcpClient client, bool tls)
         {
             var connection = new Connection { Client = client, Stream = client.GetStream() };
             lock (_lock) _connections.Add(connection);
-            Program.Log($"SIP: connection from {client.Client.RemoteEndPoint}");
+            Program.Log($"SIP: connection from {client.Client.RemoteEndPoint}{(tls ? " (TLS)" : "")}");
             try
             {
+                if (tls)
+                {
+                    var ssl = new SslStream(connection.Stream);
+                    ssl.AuthenticateAsServer(Rest.Certificate());
+                    connection.Stream = ssl;
+                }
                 SipMessage message;
                 while ((message = SipMessage.Read(connection.Stream)) != null)
                 {
@@ -239,9 +255,9 @@ namespace Gateway
                     }
                 }
             }
-            catch (Exception e) when (e is IOException or ObjectDisposedException)
+            catch (Exception e) when (e is IOException or ObjectDisposedException or System.Security.Authentication.AuthenticationException)
             {
-                // the app closed the connection, or the gateway stopped
+                // the app closed the connection (or refused the certificate), or the gateway stopped
             }
             finally
             {

@@ -115,15 +115,19 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job11_AGatewayMessageOpensMarkedSeenAndIsDeleted()
+        public async Task Job11_HomeListsTheNewsFeedBesideTheGatewaysMessage_WhichOpensMarkedSeenAndIsDeleted()
         {
             using var gateway = new JobGateway();
+            using var newsHost = new DemoHosts(gateway);
+            var feed = gateway.Device.State.AddNews("From the vendor", "A feed item");
             var home = await ShowHome(gateway);
-            var account = JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Single();
-            var message = (await JobApp.Resolve<ICommonApi>().GetNewsFromApi(account).Timeout(TimeSpan.FromSeconds(10))).Single();
+            NewsItem message = null;
+            Assert.True(Jobs.WaitFor(() => home.Events.OfType<NewsItem>().Any(n => n.ID == feed.ID) &&
+                                           (message = home.Events.OfType<NewsItem>().FirstOrDefault(n => n.Title == "Welcome")) != null),
+                "Home lists " + string.Join(", ", home.Events.OfType<NewsItem>().Select(n => n.Title)));
             var settings = JobApp.Resolve<ISettingsService>();
 
-            home.ShowEventCommand.Execute(new NewsItem(message));
+            home.ShowEventCommand.Execute(message);
             var detail = JobApp.WaitForTop<NewsDetailViewModel>();
 
             Assert.Equal(NewsStatus.Seen, detail.State.Value);

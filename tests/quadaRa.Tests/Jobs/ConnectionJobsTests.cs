@@ -32,12 +32,13 @@ namespace quadaRa.Tests.Jobs
             Assert.Equal(AccountStatus.Online, account.LastStatus);
         }
     
+        /// <summary>The edit page gives an account without a SIP port the default 5061, where the app talks SIP over TLS.</summary>
         [Fact]
-        public async Task Job7_EditingAConnectionReplacesTheAccountAndLogsItIn()
+        public async Task Job7_EditingAConnectionReplacesTheAccountAndLogsItIn_AndDoorCallsRingOverTls()
         {
-            using var gateway = new JobGateway(null, "--users", "user:secret,other:pw");
+            using var gateway = new JobGateway(null, "--users", "user:secret,other:pw", "--sip-tls-port", "5061");
             JobApp.Start();
-            await JobApp.AddAccount(gateway);
+            await JobApp.AddAccount(gateway, sipPort: false);
             await JobApp.Resolve<IMvxNavigationService>().Navigate<ConnectionOverviewViewModel>();
             var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
             var item = Assert.Single(overview.GatewayList.Value);
@@ -47,14 +48,20 @@ namespace quadaRa.Tests.Jobs
             var edit = JobApp.WaitForTop<EditConnectionViewModel>();
             edit.Username.Value = "other";
             edit.Password.Value = "pw";
-            Assert.Equal(gateway.SipPort, edit.SipPort.Value);
+            Assert.Equal(5061, edit.SipPort.Value);
             edit.ConnectCommand.Execute();
 
             JobApp.WaitForTop<ConnectionOverviewViewModel>();
             var account = Assert.Single(JobApp.Resolve<IAccountManager>().Accounts);
-            Assert.Equal(("other", gateway.SipPort), (account.Username, account.SipPort));
+            Assert.Equal(("other", (int?)5061), (account.Username, account.SipPort));
             var galrero = JobApp.Resolve<IGalreRo>();
             Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.SequenceEqual(new[] { account })), "the edited account is not the one logged in");
+
+            var doorCalls = await galrero.GetDoorCallAccount().Timeout(TimeSpan.FromSeconds(15));
+            Assert.True(Jobs.WaitFor(() => doorCalls.SipClient.CurrentStatus.Value == SIPClient.Status.Registered), "not registered");
+            Assert.True(gateway.Logged("(TLS)"), "not over TLS");
+            gateway.Device.Sip.Ring();
+            Assert.True(gateway.Logged("180 Ringing from other"), "the door call does not ring");
         }
 
         [Fact]

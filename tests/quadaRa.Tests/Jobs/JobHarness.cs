@@ -44,18 +44,17 @@ namespace quadaRa.Tests.Jobs
         public int SipPort => Device.Settings.SipPort;
 
         /// <param name="ssdpPort">The SSDP port; the app searches on 1900, other tests leave it to a free one.</param>
-        /// <param name="options">More settings, as command-line options ("--software-version", "1.8.0").</param>
+        /// <param name="options">More settings, as command-line options ("--software-version", "1.8.0"); they win over the free ports.</param>
         public JobGateway(int? ssdpPort = null, params string[] options)
         {
             var data = Directory.CreateTempSubdirectory("quadaRa-gateway-").FullName;
-            var args = new List<string>
+            var args = new List<string>(options)
             {
                 "--http-port", FreeTcpPort().ToString(), "--https-port", FreeTcpPort().ToString(),
-                "--sip-port", FreeTcpPort().ToString(), "--mqtt-port", FreeTcpPort().ToString(),
+                "--sip-port", FreeTcpPort().ToString(), "--sip-tls-port", FreeTcpPort().ToString(), "--mqtt-port", FreeTcpPort().ToString(),
                 "--ssdp-port", (ssdpPort ?? FreeUdpPort()).ToString(), "--push-port", AndroidHost.PushPort.ToString(),
                 "--data-dir", data
             };
-            args.AddRange(options);
             Gateway.Program.Logged += OnLogged;
             Device = new Gateway.Device(Gateway.Settings.Load(args.ToArray()));
         }
@@ -102,23 +101,28 @@ namespace quadaRa.Tests.Jobs
     }
 
     /// <summary>
-    /// The demo mode's fixed host names reached on the gateway stand-in without resolving them: while
-    /// this lives, the system's web proxy is an HTTP CONNECT proxy on 127.0.0.1 that tunnels the
-    /// demo hosts to the gateway's HTTPS port and refuses any other host; requests to this machine
-    /// bypass it.
+    /// The demo mode's fixed host names and the news host reached on the gateway stand-in without resolving them:
+    /// while this lives, the system's web proxy (and HttpClient's) is an HTTP CONNECT proxy on 127.0.0.1 that tunnels
+    /// these hosts to the gateway's HTTPS port and refuses any other host; requests to this machine bypass it. The
+    /// gateway's certificate is trusted by the test process (SSL_CERT_FILE in the tests' run settings).
     /// </summary>
     internal sealed class DemoHosts : IDisposable
     {
-        private static readonly string[] Hosts = { "1.devices.vendor.example", Account.DemoDomain };
+        private static readonly string[] Hosts = { "1.devices.vendor.example", Account.DemoDomain, "news.vendor.example" };
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly IWebProxy _previous = WebRequest.DefaultWebProxy;
+        private readonly IWebProxy _previousHttp;
         private readonly int _httpsPort;
 
         public DemoHosts(JobGateway gateway)
         {
             _httpsPort = gateway.Device.Settings.HttpsPort;
             _listener.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port) { BypassProxyOnLocal = true };
+            // JobApp puts its own HttpClient proxy in place first, when first used.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(JobApp).TypeHandle);
+            _previousHttp = System.Net.Http.HttpClient.DefaultProxy;
+            WebRequest.DefaultWebProxy = System.Net.Http.HttpClient.DefaultProxy =
+                new WebProxy("127.0.0.1", ((IPEndPoint)_listener.LocalEndpoint).Port) { BypassProxyOnLocal = true };
             _ = Accept();
         }
 
@@ -165,6 +169,7 @@ namespace quadaRa.Tests.Jobs
         public void Dispose()
         {
             WebRequest.DefaultWebProxy = _previous;
+            System.Net.Http.HttpClient.DefaultProxy = _previousHttp;
             _listener.Stop();
         }
     }
@@ -330,13 +335,14 @@ namespace quadaRa.Tests.Jobs
         /// <summary>
         /// Adds and logs in an account on the gateway the way LoginViewModel does after its login:
         /// Verify, onboarding viewed, AddAccount, ActivateAccount, Login. The account's SIP port is the
-        /// gateway's, as typed on the connection page. Returns the logged-in account (GalreRo's ActiveAccounts).
+        /// gateway's, as typed on the connection page, unless sipPort is false (none stored, as after a login).
+        /// Returns the logged-in account (GalreRo's ActiveAccounts).
         /// </summary>
-        public static async Task<IAccount> AddAccount(JobGateway gateway, string user = "user", string password = "secret")
+        public static async Task<IAccount> AddAccount(JobGateway gateway, string user = "user", string password = "secret", bool sipPort = true)
         {
             var galrero = Resolve<IGalreRo>();
             var account = await galrero.Verify(gateway.Url.ConvertToDomain(), user, password.AsSecureString()).Timeout(TimeSpan.FromSeconds(15));
-            ((Account)account).SipPort = gateway.SipPort;
+            if (sipPort) ((Account)account).SipPort = gateway.SipPort;
             var settings = Resolve<ISettingsService>();
             settings.CurrentSettings.CurrentGeneralSettings.HasViewedOnBoarding = true;
             settings.Save();
