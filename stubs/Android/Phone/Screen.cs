@@ -23,7 +23,7 @@ namespace Phone
 {
     sealed class Screen
     {
-        public const string Help = "commands: tap <number or text>, type <number> <text>, toggle <number> [on|off], slide <number> <value>, " +
+        public const string Help = "commands: tap <number or text>, press <number or text> (a long press), type <number> <text>, toggle <number> [on|off], slide <number> <value>, " +
                                    "answer <dialog button>, back, home, return, quit";
 
         const int MaxText = 160;
@@ -32,11 +32,12 @@ namespace Phone
         /// <summary>The phone's display: the process's stdout.</summary>
         public static System.IO.TextWriter Out { get; set; } = Console.Out;
 
-        /// <summary>What a tap, typing, toggling or sliding does to a numbered line.</summary>
+        /// <summary>What a tap, a long press, typing, toggling or sliding does to a numbered line.</summary>
         sealed class Target
         {
             public string Caption;
             public Action Tap;
+            public Action Press;
             public Action<string> Set;
         }
 
@@ -407,7 +408,11 @@ namespace Phone
             var target = tap == null ? null : new Target { Tap = tap };
             if (target != null) _targets.Add(target);
             var number = _targets.Count;
-            if (cell is ViewCell { View: { } content }) Walk(content, depth + 1, caption);
+            if (cell is ViewCell { View: { } content })
+            {
+                Walk(content, depth + 1, caption);
+                if (target != null) target.Press = LongPress(content);
+            }
             var shown = "• " + Join(caption, cell.BindingContext?.ToString());
             if (target != null) target.Caption = shown;
             _text.Insert(line, Indent(depth) + (target != null ? $"[{number}] " : "") + shown + Environment.NewLine);
@@ -508,6 +513,20 @@ namespace Phone
 
         static AView FindClickable(AView view) => view.Clickable ? view : Children(view).Select(FindClickable).FirstOrDefault(v => v != null);
 
+        /// <summary>
+        /// What a long press on the element does: the first native view in it made long-clickable (by its renderer or
+        /// an effect) gets it, as Android hands it to the view under the finger; null when none takes long presses.
+        /// </summary>
+        Action LongPress(Element element)
+        {
+            if (element is VisualElement visual && _renderers.TryGetValue(visual, out var renderer) && renderer?.View is AView native &&
+                FindLongClickable(native) is AView view)
+                return () => view.PerformLongClick();
+            return ((IElementController)element).LogicalChildren.Select(LongPress).FirstOrDefault(press => press != null);
+        }
+
+        static AView FindLongClickable(AView view) => view.LongClickable ? view : Children(view).Select(FindLongClickable).FirstOrDefault(v => v != null);
+
         static T Find<T>(AView view) where T : AView => view as T ?? Children(view).Select(Find<T>).FirstOrDefault(v => v != null);
 
         static IEnumerable<AView> Children(AView view)
@@ -592,6 +611,9 @@ namespace Phone
                 {
                     case "tap" when Find(rest) is Target target && target.Tap != null:
                         target.Tap();
+                        break;
+                    case "press" when Find(rest) is Target target && target.Press != null:
+                        target.Press();
                         break;
                     case "type" when words.Length >= 2 && Find(words[1]) is Target target && target.Set != null:
                         target.Set(words.Length > 2 ? words[2] : "");

@@ -115,6 +115,9 @@ namespace Android.Views
             return true;
         }
 
+        /// <summary>A long press: the long-click listener gets it; true when it took it.</summary>
+        public bool PerformLongClick() => _longClickListener?.OnLongClick(this) ?? false;
+
         public void SetLayerType(LayerType layerType, Paint paint) => LayerType = layerType;
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);

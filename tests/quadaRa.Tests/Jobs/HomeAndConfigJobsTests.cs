@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
@@ -7,6 +8,7 @@ using Android;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using MvvmCross.Forms.Presenters;
 using MvvmCross.Navigation;
 using Xunit;
 using quadaRa.Core.Common;
@@ -35,6 +37,20 @@ namespace quadaRa.Tests.Jobs
             using var done = new System.Threading.ManualResetEventSlim();
             new Handler(Looper.MainLooper).Post(done.Set);
             Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
+        }
+
+        /// <summary>Runs the function on the phone's main looper, where the pages change, and returns its result.</summary>
+        private static T OnMain<T>(Func<T> function)
+        {
+            var result = default(T);
+            using var done = new System.Threading.ManualResetEventSlim();
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                result = function();
+                done.Set();
+            });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
+            return result;
         }
 
         private static bool Shows(string channel) =>
@@ -66,6 +82,16 @@ namespace quadaRa.Tests.Jobs
 
         private static void Tap(ConfigViewModel config, string key) =>
             config.ConfigViewItemSelectedCommand.Execute(config.ConfigViewItems.Single(i => i.Text == config.Translate(key)));
+
+        /// <summary>The element and all it holds.</summary>
+        private static IEnumerable<Xamarin.Forms.Element> Descendants(Xamarin.Forms.Element element) =>
+            ((Xamarin.Forms.IElementController)element).LogicalChildren.SelectMany(Descendants).Prepend(element);
+
+        /// <summary>A renderer of a layout, as the phone's screen makes one: it attaches the layout's effects.</summary>
+        private sealed class LayoutRenderer : Xamarin.Forms.Platform.Android.VisualElementRenderer<Xamarin.Forms.VisualElement>
+        {
+            public LayoutRenderer() : base(Application.Context) { }
+        }
 
         [Fact]
         public async Task Job18_TheAppRegistersItsPushTokenAndFloorBellSoundWithTheGateway()
@@ -177,7 +203,18 @@ namespace quadaRa.Tests.Jobs
             var item = deliveries.WaitingDeliveries.Value[0];
             Assert.Equal(("Parcel Post", "1"), (item.Deliverer?.Name, deliveries.BadgeText.Value));
 
-            item.CopyPinCommand.Execute();
+            // A long press on the parcel's row in the list on screen.
+            var page = ((Xamarin.Forms.NavigationPage)JobApp.Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage).CurrentPage;
+            Xamarin.Forms.ViewCell row = null;
+            Assert.True(Jobs.WaitFor(() => (row = OnMain(() => Descendants(page).OfType<Xamarin.Forms.ListView>()
+                .SelectMany(list => ((Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>)list).TemplatedItems)
+                .OfType<Xamarin.Forms.ViewCell>().FirstOrDefault(cell => cell.BindingContext == item))) != null), "the parcel is not in the list");
+            var renderer = new LayoutRenderer();
+            OnMain(() =>
+            {
+                renderer.SetElement(row.View);
+                return renderer.PerformLongClick();
+            });
             Assert.True(Jobs.WaitFor(() => Xamarin.Essentials.Clipboard.GetTextAsync().Result == shipment.RemovalPin), "the PIN is not copied");
         }
 
