@@ -1,6 +1,7 @@
 // The phone stand-in (no Android counterpart): the app is opened from the launcher, that is, its
-// launcher activity is started on the main looper as Android's launcher does; shows the screen as text
-// on stdout (Screen) and takes one command a line from stdin. What the app itself writes to stdout goes
+// launcher activity is started on the main looper as Android's launcher does (or, started with `boot`,
+// the phone is switched on: the boot-completed broadcast goes to the app, which is not opened); shows the
+// screen as text on stdout (Screen) and takes one command a line from stdin. What the app itself writes to stdout goes
 // to logcat (logcat.txt in the data folder), as on Android. Settings: AndroidHost (QUADARA_DATA_DIR,
 // ANDROID_ASSETS_DIR, ANDROID_MIC_WAV, ANDROID_PUSH_PORT).
 using System;
@@ -18,7 +19,7 @@ namespace Phone
         /// <summary>The app installed on the phone.</summary>
         internal static readonly Assembly App = Assembly.Load("quadaRa.Droid");
 
-        public static void Main()
+        public static void Main(string[] args)
         {
             Screen.Out = Console.Out;
             Console.SetOut(new LogcatWriter());
@@ -29,7 +30,10 @@ namespace Phone
             var screen = new Screen();
             new Handler(Looper.MainLooper).Post(() =>
             {
-                AndroidHost.Launch(App);
+                // The app's process takes pushes from its start, as Firebase's init provider sets Firebase up on Android.
+                Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
+                if (Array.IndexOf(args, "boot") >= 0) AndroidHost.Boot(App);
+                else AndroidHost.Launch(App);
                 screen.Start();
             });
             new Thread(() =>
