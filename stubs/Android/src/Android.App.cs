@@ -51,7 +51,7 @@ namespace Android.App
 
         public static Context Context => _instance ??= new Application();
 
-        public Application() : base(null) { }
+        public Application() : base(null) { AndroidHost.Documents(); }
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace Android
         /// The app's data folder (files/, cache/, shared_prefs/, sound/, logcat.txt), shared with
         /// Xamarin.Essentials' stand-in: QUADARA_DATA_DIR, else quadaRa in the user's local
         /// application data, kept between runs like a phone's storage. Setting it sets
-        /// QUADARA_DATA_DIR for this process.
+        /// QUADARA_DATA_DIR for this process, and the app's documents folder (Documents).
         /// </summary>
         public static string DataFolder
         {
@@ -31,8 +31,18 @@ namespace Android
                     ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "quadaRa")
                     : folder;
             }
-            set => Environment.SetEnvironmentVariable("QUADARA_DATA_DIR", value);
+            set
+            {
+                Environment.SetEnvironmentVariable("QUADARA_DATA_DIR", value);
+                Documents();
+            }
         }
+
+        /// <summary>
+        /// Environment.SpecialFolder.MyDocuments, which .NET on Linux reads from XDG_DOCUMENTS_DIR, is the app's
+        /// files folder, as on Android; set when the app's process starts (Application) and when DataFolder changes.
+        /// </summary>
+        internal static void Documents() => Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Folder("files"));
 
         /// <summary>
         /// The app's assets (what Context.Assets reads): ANDROID_ASSETS_DIR, else the Assets folder

@@ -48,8 +48,6 @@ namespace quadaRa.Tests.Droid
             AndroidHost.DataFolder = folder;
             AndroidHost.AssetsFolder = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets");
             Environment.SetEnvironmentVariable("QUADARA_DATA_DIR", folder);
-            // The personal folder (the app's logs) is the files folder, as on Android.
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
             Xamarin.Forms.Forms.Init(Application.Context, null);
             GC.KeepAlive(typeof(Setup));
             MvxAndroidSetupSingleton.EnsureSingletonAvailable(Application.Context).EnsureInitialized();

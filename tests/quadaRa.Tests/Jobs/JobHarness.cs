@@ -222,7 +222,6 @@ namespace quadaRa.Tests.Jobs
                 GC.WaitForPendingFinalizers();
                 if (!restart)
                     AndroidHost.DataFolder = Directory.CreateTempSubdirectory("quadaRa-job-").FullName;
-                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
                 MvxIoCProvider.Initialize();
                 // As on the phone, whatever other tests ran first: Async keeps the schedulers of the
                 // first container it meets, and the Core tests put their own Forms platform in place.
