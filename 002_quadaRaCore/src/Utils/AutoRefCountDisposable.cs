@@ -8,12 +8,13 @@ namespace quadaRa.Core.Utils
         private bool _active;
 
         public AutoRefCountDisposable(IDisposable disposable) {
-            _ref = new RefCountDisposable(disposable);
+            _ref = new RefCountDisposable(disposable, throwWhenDisposed: true);
         }
 
         /// <summary>
         /// The first call hands out a reference, then drops the primary one, so the wrapped
-        /// resource is disposed once every handed-out disposable is disposed.
+        /// resource is disposed once every handed-out disposable is disposed. After that a call throws
+        /// ObjectDisposedException rather than hand out a reference to the disposed resource.
         /// </summary>
         public IDisposable GetDisposable() {
             try {
