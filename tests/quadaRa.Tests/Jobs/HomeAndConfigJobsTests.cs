@@ -285,6 +285,11 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => light.Value), "the gateway's change is not shown");
             light.Value = false;
             Assert.True(gateway.Logged("house/kitchen/light = OFF"), "the switch did not reach the gateway");
+            var items = smartHome.Items.Value.SelectMany(g => g).ToList();
+            items.OfType<SliderItem>().Single().Value = 0.7;
+            items.OfType<ThreeStateSwitchItem>().Single().UpCommand.Execute(null);
+            Assert.True(gateway.Logged("house/living/lamps = 70"), "the slider did not reach the gateway");
+            Assert.True(gateway.Logged("house/living/curtain = UP"), "the shutter did not reach the gateway");
         }
 
         [Fact]
