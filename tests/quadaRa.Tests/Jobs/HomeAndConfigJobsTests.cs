@@ -63,6 +63,19 @@ namespace quadaRa.Tests.Jobs
             JobApp.Resolve<IActivityHelperService>().AppState = ApplicationState.Active;
         }
 
+        /// <summary>The app logged in, showing the gateway's one deliverer from My delivery services.</summary>
+        private static async Task<DelivererDetailViewModel> ShowDeliverer(JobGateway gateway)
+        {
+            JobApp.Start();
+            await LogIn(gateway);
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<MyDeliverersViewModel>();
+            var mine = JobApp.WaitForTop<MyDeliverersViewModel>();
+            Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 1), "no deliverer");
+            await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
+            var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
+            return detail;
+        }
+
         /// <summary>The main tabs, and the tab the gateway's features give them.</summary>
         private static async Task<T> Tab<T>(Func<RootTabViewModel, T> tab) where T : class
         {
@@ -264,13 +277,7 @@ namespace quadaRa.Tests.Jobs
             using var gateway = new JobGateway();
             var deliverer = gateway.Device.State.AddDeliverer(2, "Express Courier");
             var oldPin = deliverer.DeliveryPin;
-            JobApp.Start();
-            await LogIn(gateway);
-            await JobApp.Resolve<IMvxNavigationService>().Navigate<MyDeliverersViewModel>();
-            var mine = JobApp.WaitForTop<MyDeliverersViewModel>();
-            Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 1), "no deliverer");
-            await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
-            var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
+            var detail = await ShowDeliverer(gateway);
 
             await detail.RegenerateDeliveryPinCommand.ExecuteAsync();
             Assert.True(Jobs.WaitFor(() => detail.DelivererPin.Value != oldPin), "no new PIN");
@@ -291,13 +298,7 @@ namespace quadaRa.Tests.Jobs
         {
             using var gateway = new JobGateway();
             var deliverer = gateway.Device.State.AddDeliverer(2, "Express Courier");
-            JobApp.Start();
-            await LogIn(gateway);
-            await JobApp.Resolve<IMvxNavigationService>().Navigate<MyDeliverersViewModel>();
-            var mine = JobApp.WaitForTop<MyDeliverersViewModel>();
-            Assert.True(Jobs.WaitFor(() => mine.ListItems.Value.Count == 1), "no deliverer");
-            await mine.ToDetailPage.ExecuteAsync(mine.ListItems.Value[0]);
-            var detail = JobApp.WaitForTop<DelivererDetailViewModel>();
+            var detail = await ShowDeliverer(gateway);
 
             detail.Name.Value = "Courier at home";
             detail.DelivererPinTransmitted.Value = true;
