@@ -64,6 +64,32 @@ namespace quadaRa.Tests.Jobs
             Assert.True(gateway.Logged("180 Ringing from other"), "the door call does not ring");
         }
 
+        /// <summary>Only the SIP port changes (none to the page's 5061): the old client ends and a new one registers over TLS.</summary>
+        [Fact]
+        public async Task Job7_EditingTheSipPortOfTheLoggedInAccountRegistersAgainOnTheNewPort()
+        {
+            using var gateway = new JobGateway(null, "--sip-port", "5060", "--sip-tls-port", "5061");
+            JobApp.Start();
+            await JobApp.AddAccount(gateway, sipPort: false);
+            var galrero = JobApp.Resolve<IGalreRo>();
+            await galrero.GetDoorCallAccount().Timeout(TimeSpan.FromSeconds(15));
+            Assert.True(Jobs.WaitFor(() => gateway.Device.Sip.Registrations().StartsWith("user at")), "not registered");
+            await JobApp.Resolve<IMvxNavigationService>().Navigate<ConnectionOverviewViewModel>();
+            var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
+            overview.ToConnectionDetail.Execute(Assert.Single(overview.GatewayList.Value));
+            var edit = JobApp.WaitForTop<EditConnectionViewModel>();
+            edit.Password.Value = "secret";
+            edit.ConnectCommand.Execute();
+
+            JobApp.WaitForTop<ConnectionOverviewViewModel>();
+            Assert.True(gateway.Logged("(TLS)"), "no TLS connection after Connect");
+            var tlsPort = gateway.Log.First(l => l.Contains("(TLS)")).Split(':').Last().Split(' ')[0];
+            Assert.True(Jobs.WaitFor(() => gateway.Device.Sip.Registrations() is var r && !r.Contains('\n') && r.Contains($":{tlsPort};")),
+                "not one registration, over TLS: " + gateway.Device.Sip.Registrations());
+            gateway.Device.Sip.Ring();
+            Assert.True(gateway.Logged("180 Ringing from user"), "the door call does not ring");
+        }
+
         [Fact]
         public async Task Job7_AddingASecondAccountLeadsBackToTheListShowingBoth()
         {

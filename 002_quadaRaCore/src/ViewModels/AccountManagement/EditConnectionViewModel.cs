@@ -159,6 +159,10 @@ namespace quadaRa.Core.ViewModels.AccountManagement
 
 			// The SIP port typed here goes with the verified account.
 			((Account) login).SipPort = SipPort.Value;
+			// The verified account may have taken over the stored SIP client (AccountManager.UpdateAccount);
+			// one on another port ends here, so the next door-call look-up registers on the new port.
+			if (login.SipClient != null && login.SipClient.SipPort != SipPort.Value)
+				login.Dispose();
 
 			// Only when the verified account differs from the stored one (or its SIP port does) is
 			// the old entry swapped out, so re-saving identical data keeps the account in place
