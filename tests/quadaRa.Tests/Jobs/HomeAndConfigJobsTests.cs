@@ -221,7 +221,8 @@ namespace quadaRa.Tests.Jobs
             Xamarin.Forms.ViewCell row = null;
             Assert.True(Jobs.WaitFor(() => (row = OnMain(() => Descendants(page).OfType<Xamarin.Forms.ListView>()
                 .SelectMany(list => ((Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>)list).TemplatedItems)
-                .OfType<Xamarin.Forms.ViewCell>().FirstOrDefault(cell => cell.BindingContext == item))) != null), "the parcel is not in the list");
+                .OfType<Xamarin.Forms.ViewCell>().FirstOrDefault(cell => (cell.BindingContext as quadaRa.Core.ViewModels.Items.DeliveryItemViewModel)?.Item.Shipment.Id == shipment.Id))) != null),
+                "the parcel is not in the list");
             var renderer = new LayoutRenderer();
             OnMain(() =>
             {
