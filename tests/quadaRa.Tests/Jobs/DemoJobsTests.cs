@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using MvvmCross.Forms.Presenters;
 using MvvmCross.Navigation;
 using quadaRa.Core.Services.Api;
 using quadaRa.Core.Services.Demo;
@@ -22,9 +20,6 @@ namespace quadaRa.Tests.Jobs
     [Collection("Core")]
     public class DemoJobsTests
     {
-        private static IEnumerable<Xamarin.Forms.Element> Tree(Xamarin.Forms.Element element) =>
-            ((Xamarin.Forms.IElementController)element).LogicalChildren.SelectMany(Tree).Prepend(element);
-
         [Fact]
         public async Task Job5_DemoModeStandsInForTheGatewaysUntilQuittingLogsThemInAgain()
         {
@@ -71,8 +66,7 @@ namespace quadaRa.Tests.Jobs
             JobApp.WaitForTop<RootTabViewModel>();
             await navigation.Navigate<GeneralViewModel>();
             JobApp.WaitForTop<GeneralViewModel>();
-            var page = ((Xamarin.Forms.NavigationPage)JobApp.Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage).CurrentPage;
-            var demoSwitch = Tree(page).OfType<Xamarin.Forms.Switch>().Single();
+            var demoSwitch = JobApp.Shown().OfType<Xamarin.Forms.Switch>().Single();
             Assert.True(await JobApp.Resolve<IDemoModeService>().StartDemoMode().Timeout(TimeSpan.FromSeconds(15)));
             // the switch shown follows the demo state, which the active accounts set later on the task pool
             Assert.True(Jobs.WaitFor(() => demoSwitch.IsToggled), "the demo switch is off");

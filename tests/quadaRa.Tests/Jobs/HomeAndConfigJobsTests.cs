@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
@@ -8,7 +7,6 @@ using Android;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using MvvmCross.Forms.Presenters;
 using MvvmCross.Navigation;
 using Xunit;
 using quadaRa.Core.Common;
@@ -95,10 +93,6 @@ namespace quadaRa.Tests.Jobs
 
         private static void Tap(ConfigViewModel config, string key) =>
             config.ConfigViewItemSelectedCommand.Execute(config.ConfigViewItems.Single(i => i.Text == config.Translate(key)));
-
-        /// <summary>The element and all it holds.</summary>
-        private static IEnumerable<Xamarin.Forms.Element> Descendants(Xamarin.Forms.Element element) =>
-            ((Xamarin.Forms.IElementController)element).LogicalChildren.SelectMany(Descendants).Prepend(element);
 
         /// <summary>A renderer of a layout, as the phone's screen makes one: it attaches the layout's effects.</summary>
         private sealed class LayoutRenderer : Xamarin.Forms.Platform.Android.VisualElementRenderer<Xamarin.Forms.VisualElement>
@@ -217,9 +211,8 @@ namespace quadaRa.Tests.Jobs
             Assert.Equal(("Parcel Post", "1"), (item.Deliverer?.Name, deliveries.BadgeText.Value));
 
             // A long press on the parcel's row in the list on screen.
-            var page = ((Xamarin.Forms.NavigationPage)JobApp.Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage).CurrentPage;
             Xamarin.Forms.ViewCell row = null;
-            Assert.True(Jobs.WaitFor(() => (row = OnMain(() => Descendants(page).OfType<Xamarin.Forms.ListView>()
+            Assert.True(Jobs.WaitFor(() => (row = OnMain(() => JobApp.Shown().OfType<Xamarin.Forms.ListView>()
                 .SelectMany(list => ((Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>)list).TemplatedItems)
                 .OfType<Xamarin.Forms.ViewCell>().FirstOrDefault(cell => (cell.BindingContext as quadaRa.Core.ViewModels.Items.DeliveryItemViewModel)?.Item.Shipment.Id == shipment.Id))) != null),
                 "the parcel is not in the list");

@@ -299,6 +299,12 @@ namespace quadaRa.Tests.Jobs
         private static Xamarin.Forms.NavigationPage Navigation =>
             Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage as Xamarin.Forms.NavigationPage;
 
+        /// <summary>The elements of the page on top of the screen, the page first.</summary>
+        public static IEnumerable<Xamarin.Forms.Element> Shown() => Descendants(Navigation.CurrentPage);
+
+        private static IEnumerable<Xamarin.Forms.Element> Descendants(Xamarin.Forms.Element element) =>
+            ((Xamarin.Forms.IElementController)element).LogicalChildren.SelectMany(Descendants).Prepend(element);
+
         /// <summary>The view models of the pages on the app's navigation stack, bottom first.</summary>
         public static IMvxViewModel[] Pages =>
             Navigation?.Navigation.NavigationStack.Select(page => page.BindingContext as IMvxViewModel).ToArray() ?? Array.Empty<IMvxViewModel>();
