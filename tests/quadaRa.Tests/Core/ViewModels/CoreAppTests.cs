@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Reflection;
 using System.Text;
@@ -206,10 +205,20 @@ namespace quadaRa.Tests.Core.ViewModels
             await Mvx.IoCProvider.Resolve<IGalreRo>().Login(account);
 
             await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RootTabViewModel>();
-            var tabs = ((RootTabViewModel)Assert.Single(setup.Shown)).Tabs;
-            await tabs.Where(t => t.Count > 0).FirstAsync().Timeout(TimeSpan.FromSeconds(10));
+            var root = (RootTabViewModel)Assert.Single(setup.Shown);
+            try
+            {
+                await root.Tabs.Where(t => t.Count > 0).FirstAsync().Timeout(TimeSpan.FromSeconds(10));
 
-            Assert.Equal(new[] { typeof(DeliveryViewModel) }, tabs.Value.Select(t => t.GetType()));
+                Assert.Equal(new[] { typeof(DeliveryViewModel) }, root.Tabs.Value.Select(t => t.GetType()));
+            }
+            finally
+            {
+                // The app ends with the test: its tab's periodic status check would otherwise go on saving this
+                // account into the data folder of whichever test runs next (the folder is read at each save).
+                root.Dispose();
+                root.Tabs.Value.ForEach(tab => tab.DisposeIfDisposable());
+            }
         }
 
         private class Texts : ILanguageService
@@ -237,10 +246,7 @@ namespace quadaRa.Tests.Core.ViewModels
 
             public Gateway(string features)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-                probe.Stop();
+                Url = $"http://127.0.0.1:{Jobs.JobGateway.FreeTcpPort()}";
                 _listener.Prefixes.Add(Url + "/");
                 _listener.Start();
                 Task.Run(async () =>
