@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using IPClient.Api;
@@ -22,10 +21,7 @@ namespace quadaRa.Tests.IPClient
 
             public Server(Func<HttpListenerContext, string, (int status, string body)> handler, bool basicAuth = false)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint) probe.LocalEndpoint).Port}/";
-                probe.Stop();
+                Url = $"http://127.0.0.1:{Jobs.JobGateway.FreeTcpPort()}/";
                 _listener.Prefixes.Add(Url);
                 if (basicAuth) _listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
                 _listener.Start();

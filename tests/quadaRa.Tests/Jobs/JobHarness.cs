@@ -84,19 +84,37 @@ namespace quadaRa.Tests.Jobs
             Device.Dispose();
         }
 
-        public static int FreeTcpPort()
+        public static int FreeTcpPort() => FreePort(port =>
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            return port;
-        }
+        });
 
-        private static int FreeUdpPort()
+        private static int FreeUdpPort() => FreePort(port => new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose());
+
+        private static int _lastPort = 20000;
+
+        /// <summary>
+        /// The next port of this process that the bind takes now. A port that the system picks (port 0) and gets back
+        /// can go to the next pick, or to any socket that binds to 0 or connects, before its user binds it. These
+        /// ports lie below the system's range for such picks (32768 and up), and each is handed out once.
+        /// </summary>
+        private static int FreePort(Action<int> bind)
         {
-            using var socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            return ((IPEndPoint)socket.Client.LocalEndPoint).Port;
+            while (true)
+            {
+                var port = Interlocked.Increment(ref _lastPort);
+                try
+                {
+                    bind(port);
+                    return port;
+                }
+                catch (SocketException)
+                {
+                    // another program holds it
+                }
+            }
         }
     }
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
@@ -28,10 +26,7 @@ namespace quadaRa.Tests.Phone
                 .Prepend(Path.Combine(bin.Parent.Parent.FullName, "Phone", bin.Name, "Phone.dll"))
                 .First(File.Exists);
             var data = Directory.CreateTempSubdirectory("quadara-phone-test");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var pushPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var pushPort = Jobs.JobGateway.FreeTcpPort();
             var start = new ProcessStartInfo("dotnet", $"\"{phone}\"")
             {
                 RedirectStandardInput = true,
