@@ -238,6 +238,8 @@ namespace quadaRa.Tests.Jobs
             (await Tab(root => root.Delivery)).ToRemovedDeliveriesCommand.Execute();
             var removed = JobApp.WaitForTop<RemovedDeliveriesViewModel>();
             Assert.True(Jobs.WaitFor(() => removed.AllDeliveries.Value.Count == 1), "no parcels");
+            // the removed ones are set just after all of them, from the same answer
+            Assert.True(Jobs.WaitFor(() => removed.RemovedDeliveries.Value.Count > 0), "no removed parcels");
             Assert.Equal(shipment.Id, Assert.Single(removed.RemovedDeliveries.Value).Shipment.Id);
         }
 
