@@ -130,10 +130,11 @@ namespace quadaRa.Core.ViewModels
                 }).DependsOn(ViewModelLifeTime);
                 // Changes to the name and the transmitted flag are only sent to the server when
                 // the user goes back. A failed update is logged and swallowed, so leaving the
-                // screen never waits on or fails because of the save.
-                GoBackCommand.SelectMany(_ => _postBoxApiService.UpdateDeliverer(_deliverer)
-                    .LogError(category: LogCategory.Other).IgnoreError())
-                    .Subscribe().DependsOn(ViewModelLifeTime);
+                // screen never waits on or fails because of the save. The update runs on after
+                // the closed page disposes this view model.
+                GoBackCommand.Subscribe(_ => _postBoxApiService.UpdateDeliverer(_deliverer)
+                    .LogError(category: LogCategory.Other).IgnoreError().Subscribe())
+                    .DependsOn(ViewModelLifeTime);
                 // Sets the check text to match the stored flag. The property was initialised to
                 // true in the constructor and only Prepare overwrites it, so the text would
                 // otherwise not follow the real value.
