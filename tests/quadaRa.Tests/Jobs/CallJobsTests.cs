@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Android;
 using Android.App;
 using Android.Content;
-using Android.OS;
 using IPClient.Interfaces;
 using IPClient.Model;
 using MvvmCross.Forms.Presenters;
@@ -47,21 +46,6 @@ namespace quadaRa.Tests.Jobs
             if (AndroidHost.TopActivity == null)
                 Application.Context.StartActivity(new Intent(Application.Context, typeof(Activity)).AddFlags(ActivityFlags.NewTask));
             Assert.True(Jobs.WaitFor(() => AndroidHost.TopActivity != null), "no activity");
-        }
-
-        /// <summary>Runs the action on the phone's main looper, as a tap does, and waits for it.</summary>
-        private static void Tap(Action action)
-        {
-            Exception error = null;
-            using var done = new ManualResetEventSlim();
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                try { action(); }
-                catch (Exception e) { error = e; }
-                finally { done.Set(); }
-            });
-            Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
-            if (error != null) throw error;
         }
 
         private static string Text(string key) => JobApp.Resolve<IMvxTextProvider>().GetText(null, null, key);
@@ -157,13 +141,13 @@ namespace quadaRa.Tests.Jobs
             using var gateway = new JobGateway();
             var home = await ShowHome(gateway);
 
-            Tap(() => home.WatchDoorCommand.Execute());
+            JobApp.OnMain(() => home.WatchDoorCommand.Execute());
             var watch = JobApp.WaitForTop<WatchDoorViewModel>();
 
             Assert.True(gateway.Logged("live view of camera1 for user"), "no live view at the gateway");
             Assert.True(Jobs.WaitFor(() => watch.SignalState.Value == CallSignalState.Ok), "signal " + watch.SignalState.Value);
             Assert.True(Jobs.WaitFor(() => watch.DoorstationAndTime.Value.StartsWith("Front door - ")), watch.DoorstationAndTime.Value);
-            Tap(() => watch.GoBackCommand.Execute());
+            JobApp.OnMain(() => watch.GoBackCommand.Execute());
             Assert.True(gateway.Logged("live view ended"), "the live view goes on");
         }
 
@@ -185,7 +169,7 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => File.Exists(recording) && new FileInfo(recording).Length > 8000), "the door hears nothing");
             Assert.True(Jobs.WaitFor(() => Sounds("audiotrack").Any(f => new FileInfo(f).Length > 8000)), "the app plays nothing");
 
-            Tap(() => call.CancelCallCommand.Execute(true));
+            JobApp.OnMain(() => call.CancelCallCommand.Execute(true));
             Assert.True(gateway.Logged("the app hung up"), "the call goes on at the door");
             Assert.True(Jobs.WaitFor(() => JobApp.Top is RootTabViewModel), "the call page stays open");
         }
@@ -200,7 +184,7 @@ namespace quadaRa.Tests.Jobs
             gateway.Device.Sip.Ring();
             var call = JobApp.WaitForTop<CallViewModel>();
             Assert.True(Jobs.WaitFor(() => Sounds("mediaplayer").Any()), "no ringtone");
-            Tap(() => call.DeclineCallCommand.Execute(true));
+            JobApp.OnMain(() => call.DeclineCallCommand.Execute(true));
             Assert.True(gateway.Logged("answered 603"), "not declined at the gateway");
             long Ringtone() => new FileInfo(Sounds("mediaplayer").Single()).Length;
             Assert.True(Jobs.WaitFor(() => { var before = Ringtone(); Thread.Sleep(1000); return Ringtone() == before; }, 5), "the ringtone rings on");

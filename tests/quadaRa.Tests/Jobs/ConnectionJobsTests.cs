@@ -46,8 +46,11 @@ namespace quadaRa.Tests.Jobs
 
             overview.ToConnectionDetail.Execute(item);
             var edit = JobApp.WaitForTop<EditConnectionViewModel>();
-            edit.Username.Value = "other";
-            edit.Password.Value = "pw";
+            JobApp.OnMain(() =>
+            {
+                edit.Username.Value = "other";
+                edit.Password.Value = "pw";
+            });
             Assert.Equal(5061, edit.SipPort.Value);
             edit.ConnectCommand.Execute();
 
@@ -78,7 +81,7 @@ namespace quadaRa.Tests.Jobs
             var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
             overview.ToConnectionDetail.Execute(Assert.Single(overview.GatewayList.Value));
             var edit = JobApp.WaitForTop<EditConnectionViewModel>();
-            edit.Password.Value = "secret";
+            JobApp.OnMain(() => edit.Password.Value = "secret");
             edit.ConnectCommand.Execute();
 
             JobApp.WaitForTop<ConnectionOverviewViewModel>();
@@ -102,11 +105,14 @@ namespace quadaRa.Tests.Jobs
             overview.AddAccountCommand.Execute();
             await JobApp.WaitForTop<GatewaySearchViewModel>().NavigateIPGatewaySearchViewModelCommand.ExecuteAsync();
             var typed = JobApp.WaitForTop<IPGatewaySearchViewModel>();
-            typed.Domain.Value = gateway.Url;
+            JobApp.OnMain(() => typed.Domain.Value = gateway.Url);
             typed.ConnectCommand.Execute();
             var login = JobApp.WaitForTop<LoginViewModel>();
-            login.Username.Value = "other";
-            login.Password.Value = "pw";
+            JobApp.OnMain(() =>
+            {
+                login.Username.Value = "other";
+                login.Password.Value = "pw";
+            });
             login.LoginCommand.Execute();
 
             Assert.Same(overview, JobApp.WaitForTop<ConnectionOverviewViewModel>());

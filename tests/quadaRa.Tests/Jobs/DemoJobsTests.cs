@@ -44,7 +44,7 @@ namespace quadaRa.Tests.Jobs
             await navigation.Navigate<GeneralViewModel>();
             var general = JobApp.WaitForTop<GeneralViewModel>();
             Assert.True(Jobs.WaitFor(() => general.RequestDemoModeActive), "the demo switch is off"); // set from the active accounts on the task pool
-            general.RequestDemoModeActive = false;
+            JobApp.OnMain(() => general.RequestDemoModeActive = false);
 
             Assert.True(Jobs.WaitFor(() => galrero.ActiveAccounts.Value.SequenceEqual(new[] { own })), "the own gateway is not logged in again");
             Assert.Equal(new[] { own }, accounts.Accounts);
@@ -71,7 +71,7 @@ namespace quadaRa.Tests.Jobs
             // the switch shown follows the demo state, which the active accounts set later on the task pool
             Assert.True(Jobs.WaitFor(() => demoSwitch.IsToggled), "the demo switch is off");
 
-            demoSwitch.IsToggled = false;
+            JobApp.OnMain(() => demoSwitch.IsToggled = false);
 
             JobApp.WaitForTop<EulaViewModel>();
             Assert.True(Jobs.WaitFor(() => JobApp.Pages.Length == 1), "the back stack is not cleared");

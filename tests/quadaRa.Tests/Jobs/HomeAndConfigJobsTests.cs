@@ -296,9 +296,12 @@ namespace quadaRa.Tests.Jobs
             var deliverer = gateway.Device.State.AddDeliverer(2, "Express Courier");
             var detail = await ShowDeliverer(gateway);
 
-            detail.Name.Value = "Courier at home";
-            detail.DelivererPinTransmitted.Value = true;
-            detail.GoBackCommand.Execute();
+            JobApp.OnMain(() =>
+            {
+                detail.Name.Value = "Courier at home";
+                detail.DelivererPinTransmitted.Value = true;
+                detail.GoBackCommand.Execute();
+            });
 
             Assert.True(gateway.Logged($"deliverer {deliverer.Id} edited: Courier at home"), "the edit did not reach the gateway");
             Assert.True(deliverer.DeliveryPinTransmitted);
@@ -322,10 +325,10 @@ namespace quadaRa.Tests.Jobs
 
             await gateway.Device.Mqtt.Set("house/kitchen/light", "ON");
             Assert.True(Jobs.WaitFor(() => light.Value), "the gateway's change is not shown");
-            light.Value = false;
+            JobApp.OnMain(() => light.Value = false);
             Assert.True(gateway.Logged("house/kitchen/light = OFF"), "the switch did not reach the gateway");
             var items = smartHome.Items.Value.SelectMany(g => g).ToList();
-            items.OfType<SliderItem>().Single().Value = 0.7;
+            JobApp.OnMain(() => items.OfType<SliderItem>().Single().Value = 0.7);
             items.OfType<ThreeStateSwitchItem>().Single().UpCommand.Execute(null);
             Assert.True(gateway.Logged("house/living/lamps = 70"), "the slider did not reach the gateway");
             Assert.True(gateway.Logged("house/living/curtain = UP"), "the shutter did not reach the gateway");
@@ -342,7 +345,7 @@ namespace quadaRa.Tests.Jobs
 
             Tap(config, "General");
             var general = JobApp.WaitForTop<GeneralViewModel>();
-            general.DoorCallFetchCount.Value = 2;
+            JobApp.OnMain(() => general.DoorCallFetchCount.Value = 2);
             await general.GoBackCommand.ExecuteAsync();
             JobApp.WaitForTop<ConfigViewModel>();
 

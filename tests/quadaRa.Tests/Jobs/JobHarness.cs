@@ -344,20 +344,35 @@ namespace quadaRa.Tests.Jobs
         /// As the phone's screen does, on the main thread: pages that left the screen disappear, the
         /// front one first, and the navigation page and its top page appear.
         /// </summary>
-        public static void Appear()
+        public static void Appear() => OnMain(() =>
+        {
+            var navigation = Navigation;
+            var chain = new List<Xamarin.Forms.Page> { navigation, navigation?.CurrentPage }.Where(p => p != null).ToList();
+            foreach (var page in Enumerable.Reverse(_onScreen).Where(p => !chain.Contains(p)))
+                ((Xamarin.Forms.IPageController)page).SendDisappearing();
+            foreach (var page in chain.Where(p => !_onScreen.Contains(p)))
+                ((Xamarin.Forms.IPageController)page).SendAppearing();
+            _onScreen = chain;
+        });
+
+        /// <summary>
+        /// Runs the action on the main thread and waits for it, as the phone's screen runs what the user types, switches
+        /// or taps: the pages' bindings take a value typed there at once, while a value set on another thread reaches
+        /// them later, after their own updates, which may write the old value back.
+        /// </summary>
+        public static void OnMain(Action action)
         {
             using var done = new ManualResetEventSlim();
+            Exception failure = null;
             new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
             {
                 try
                 {
-                    var navigation = Navigation;
-                    var chain = new List<Xamarin.Forms.Page> { navigation, navigation?.CurrentPage }.Where(p => p != null).ToList();
-                    foreach (var page in Enumerable.Reverse(_onScreen).Where(p => !chain.Contains(p)))
-                        ((Xamarin.Forms.IPageController)page).SendDisappearing();
-                    foreach (var page in chain.Where(p => !_onScreen.Contains(p)))
-                        ((Xamarin.Forms.IPageController)page).SendAppearing();
-                    _onScreen = chain;
+                    action();
+                }
+                catch (Exception e)
+                {
+                    failure = e;
                 }
                 finally
                 {
@@ -365,6 +380,7 @@ namespace quadaRa.Tests.Jobs
                 }
             });
             Assert.True(done.Wait(TimeSpan.FromSeconds(10)), "the main thread is busy");
+            if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(failure);
         }
 
         /// <summary>

@@ -54,12 +54,12 @@ namespace quadaRa.Tests.Jobs
             await JobApp.Resolve<IMvxNavigationService>().Navigate<IPGatewaySearchViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding });
             var typed = JobApp.WaitForTop<IPGatewaySearchViewModel>();
 
-            typed.Domain.Value = "http://127.0.0.1:" + JobGateway.FreeTcpPort();
+            JobApp.OnMain(() => typed.Domain.Value = "http://127.0.0.1:" + JobGateway.FreeTcpPort());
             typed.ConnectCommand.Execute();
             Assert.True(JobApp.Screen.WaitShown("alert: "), "no alert for an address where nothing answers");
             Assert.Same(typed, JobApp.Top);
 
-            typed.Domain.Value = gateway.Url;
+            JobApp.OnMain(() => typed.Domain.Value = gateway.Url);
             typed.ConnectCommand.Execute();
 
             var login = JobApp.WaitForTop<LoginViewModel>();
@@ -74,8 +74,11 @@ namespace quadaRa.Tests.Jobs
             await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding, Domain = gateway.Url });
             var login = JobApp.WaitForTop<LoginViewModel>();
 
-            login.Username.Value = "user";
-            login.Password.Value = "secret";
+            JobApp.OnMain(() =>
+            {
+                login.Username.Value = "user";
+                login.Password.Value = "secret";
+            });
             login.LoginCommand.Execute();
 
             JobApp.WaitForTop<RootTabViewModel>();
@@ -97,14 +100,20 @@ namespace quadaRa.Tests.Jobs
             await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(container);
             var login = JobApp.WaitForTop<LoginViewModel>();
 
-            login.Username.Value = "other";
-            login.Password.Value = "wrong";
+            JobApp.OnMain(() =>
+            {
+                login.Username.Value = "other";
+                login.Password.Value = "wrong";
+            });
             login.LoginCommand.Execute();
             Assert.True(JobApp.Screen.WaitShown("alert: "), "no alert for a wrong password");
             Assert.True(Jobs.WaitFor(() => !login.IsLoading));
 
-            login.Username.Value = "user";
-            login.Password.Value = "secret";
+            JobApp.OnMain(() =>
+            {
+                login.Username.Value = "user";
+                login.Password.Value = "secret";
+            });
             login.LoginCommand.Execute();
             Assert.True(Jobs.WaitFor(() => JobApp.Screen.Shown.Count(s => s.StartsWith("alert: ")) == 2), "no alert for a known account");
 
@@ -129,7 +138,7 @@ namespace quadaRa.Tests.Jobs
             JobApp.Start();
             await JobApp.Resolve<IMvxNavigationService>().Navigate<LoginViewModel, AccountContainer>(new AccountContainer { ActionType = AccountAction.Onboarding, Domain = gateway.Url });
             var login = JobApp.WaitForTop<LoginViewModel>();
-            login.Username.Value = "someone";
+            JobApp.OnMain(() => login.Username.Value = "someone");
             await login.ForgotPasswordCommand.ExecuteAsync();
             var forgot = JobApp.WaitForTop<ForgotPasswordViewModel>();
 
@@ -139,7 +148,7 @@ namespace quadaRa.Tests.Jobs
             Assert.True(JobApp.Screen.WaitShown("alert: "), "no error shown");
             Assert.Same(forgot, JobApp.Top);
 
-            forgot.Email.Value = "someone@example.org";
+            JobApp.OnMain(() => forgot.Email.Value = "someone@example.org");
             forgot.ResetPasswordCommand.Execute();
 
             Assert.True(gateway.Logged("password reset mail sent to someone@example.org"));
