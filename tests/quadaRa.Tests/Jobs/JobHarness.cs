@@ -318,14 +318,14 @@ namespace quadaRa.Tests.Jobs
             Resolve<IMvxFormsViewPresenter>().FormsApplication.MainPage as Xamarin.Forms.NavigationPage;
 
         /// <summary>The elements of the page on top of the screen, the page first.</summary>
-        public static IEnumerable<Xamarin.Forms.Element> Shown() => Descendants(Navigation.CurrentPage);
+        public static IEnumerable<Xamarin.Forms.Element> Shown() => OnMain(() => Descendants(Navigation.CurrentPage).ToList());
 
         private static IEnumerable<Xamarin.Forms.Element> Descendants(Xamarin.Forms.Element element) =>
             ((Xamarin.Forms.IElementController)element).LogicalChildren.SelectMany(Descendants).Prepend(element);
 
         /// <summary>The view models of the pages on the app's navigation stack, bottom first.</summary>
-        public static IMvxViewModel[] Pages =>
-            Navigation?.Navigation.NavigationStack.Select(page => page.BindingContext as IMvxViewModel).ToArray() ?? Array.Empty<IMvxViewModel>();
+        public static IMvxViewModel[] Pages => OnMain(() =>
+            Navigation?.Navigation.NavigationStack.Select(page => page.BindingContext as IMvxViewModel).ToArray() ?? Array.Empty<IMvxViewModel>());
 
         /// <summary>The view model of the page on top.</summary>
         public static IMvxViewModel Top => Pages.LastOrDefault();
@@ -362,6 +362,11 @@ namespace quadaRa.Tests.Jobs
         /// </summary>
         public static void OnMain(Action action)
         {
+            if (Android.OS.Looper.MainLooper.IsCurrentThread)
+            {
+                action();
+                return;
+            }
             using var done = new ManualResetEventSlim();
             Exception failure = null;
             new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
@@ -381,6 +386,14 @@ namespace quadaRa.Tests.Jobs
             });
             Assert.True(done.Wait(TimeSpan.FromSeconds(10)), "the main thread is busy");
             if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(failure);
+        }
+
+        /// <summary>Reads on the main thread, where the pages change, and returns what it read.</summary>
+        public static T OnMain<T>(Func<T> read)
+        {
+            var value = default(T);
+            OnMain(() => { value = read(); });
+            return value;
         }
 
         /// <summary>
