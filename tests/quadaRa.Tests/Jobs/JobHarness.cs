@@ -253,6 +253,10 @@ namespace quadaRa.Tests.Jobs
                 // The page presenter registers itself when first used; done here, view models left
                 // from an earlier app that send it hints find it.
                 _ = Resolve<IMvxFormsViewPresenter>().FormsPagePresenter;
+                // As the activity loads it before any page is made: the Forms application, whose resources the
+                // pages look up. Made when first asked for, it could be half made on one thread while a page
+                // looks for its styles on another.
+                _ = Resolve<IMvxFormsViewPresenter>().FormsApplication;
             }
             finally
             {
