@@ -298,7 +298,7 @@ namespace quadaRa.Tests.Jobs
 
             JobApp.OnMain(() =>
             {
-                detail.Name.Value = "Courier at home";
+                JobApp.Shown().OfType<quadaRa.Core.Views.ExtendedEntry>().Single().Text = "Courier at home"; // typed into the name field
                 detail.DelivererPinTransmitted.Value = true;
                 detail.GoBackCommand.Execute();
             });
