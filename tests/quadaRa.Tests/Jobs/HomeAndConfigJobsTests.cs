@@ -38,19 +38,6 @@ namespace quadaRa.Tests.Jobs
         }
 
         /// <summary>Runs the function on the phone's main looper, where the pages change, and returns its result.</summary>
-        private static T OnMain<T>(Func<T> function)
-        {
-            var result = default(T);
-            using var done = new System.Threading.ManualResetEventSlim();
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                result = function();
-                done.Set();
-            });
-            Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
-            return result;
-        }
-
         private static bool Shows(string channel) =>
             Notifications.GetActiveNotifications().Any(n => n.Notification.ChannelId == channel);
 
@@ -210,18 +197,19 @@ namespace quadaRa.Tests.Jobs
             var item = deliveries.WaitingDeliveries.Value[0];
             Assert.Equal(("Parcel Post", "1"), (item.Deliverer?.Name, deliveries.BadgeText.Value));
 
-            // A long press on the parcel's row in the list on screen.
-            Xamarin.Forms.ViewCell row = null;
-            Assert.True(Jobs.WaitFor(() => (row = OnMain(() => JobApp.Shown().OfType<Xamarin.Forms.ListView>()
-                .SelectMany(list => ((Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>)list).TemplatedItems)
-                .OfType<Xamarin.Forms.ViewCell>().FirstOrDefault(cell => (cell.BindingContext as quadaRa.Core.ViewModels.Items.DeliveryItemViewModel)?.Item.Shipment.Id == shipment.Id))) != null),
-                "the parcel is not in the list");
-            var renderer = new LayoutRenderer();
-            OnMain(() =>
+            // A long press on the parcel's row in the list on screen, found and pressed in one go on the main thread,
+            // where a refresh of the tab (its poll, the delivery push) replaces the rows.
+            Assert.True(Jobs.WaitFor(() => JobApp.OnMain(() =>
             {
+                var row = JobApp.Shown().OfType<Xamarin.Forms.ListView>()
+                    .SelectMany(list => ((Xamarin.Forms.ITemplatedItemsView<Xamarin.Forms.Cell>)list).TemplatedItems)
+                    .OfType<Xamarin.Forms.ViewCell>().FirstOrDefault(cell => (cell.BindingContext as quadaRa.Core.ViewModels.Items.DeliveryItemViewModel)?.Item.Shipment.Id == shipment.Id);
+                if (row == null) return false;
+                var renderer = new LayoutRenderer();
                 renderer.SetElement(row.View);
-                return renderer.PerformLongClick();
-            });
+                renderer.PerformLongClick();
+                return true;
+            })), "the parcel is not in the list");
             Assert.True(Jobs.WaitFor(() => Xamarin.Essentials.Clipboard.GetTextAsync().Result == shipment.RemovalPin), "the PIN is not copied");
         }
 
