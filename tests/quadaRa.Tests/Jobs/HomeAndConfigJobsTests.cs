@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Android;
 using Android.App;
 using Android.Content;
-using Android.OS;
 using MvvmCross.Navigation;
 using Xunit;
 using quadaRa.Core.Common;
@@ -30,14 +29,8 @@ namespace quadaRa.Tests.Jobs
             (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 
         /// <summary>Lets the phone's main looper run what was posted to it so far.</summary>
-        private static void RunMainLooper()
-        {
-            using var done = new System.Threading.ManualResetEventSlim();
-            new Handler(Looper.MainLooper).Post(done.Set);
-            Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
-        }
+        private static void RunMainLooper() => JobApp.OnMain(() => { });
 
-        /// <summary>Runs the function on the phone's main looper, where the pages change, and returns its result.</summary>
         private static bool Shows(string channel) =>
             Notifications.GetActiveNotifications().Any(n => n.Notification.ChannelId == channel);
 
