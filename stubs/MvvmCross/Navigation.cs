@@ -8,6 +8,7 @@ using MvvmCross.Forms.Presenters;
 using MvvmCross.Presenters;
 using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
+using Xamarin.Forms;
 
 namespace MvvmCross.Navigation
 {
@@ -36,7 +37,7 @@ namespace MvvmCross.Navigation
     /// Initialize(), then hands an MvxViewModelInstanceRequest (PresentationValues = the presentation
     /// bundle's entries) to the presenter. The presenter is the registered IMvxFormsPagePresenter, else
     /// the FormsPagePresenter of the registered IMvxFormsViewPresenter, else the registered
-    /// IMvxViewPresenter.
+    /// IMvxViewPresenter. The presenter runs on the main thread, as MvvmCross's view dispatcher runs it.
     /// </summary>
     public class MvxNavigationService : IMvxNavigationService
     {
@@ -95,7 +96,7 @@ namespace MvvmCross.Navigation
         /// <summary>Closing is a presentation change: the presenter handles it in turn with the other hints.</summary>
         public Task<bool> Close(IMvxViewModel viewModel)
         {
-            return Presenter.ChangePresentation(new MvxClosePresentationHint(viewModel));
+            return ChangePresentation(new MvxClosePresentationHint(viewModel));
         }
 
         /// <summary>The result is handed over before the view closes, because closing may dispose the view model.</summary>
@@ -107,7 +108,7 @@ namespace MvvmCross.Navigation
 
         public Task<bool> ChangePresentation(MvxPresentationHint hint)
         {
-            return Presenter.ChangePresentation(hint);
+            return Device.InvokeOnMainThreadAsync(() => Presenter.ChangePresentation(hint));
         }
 
         protected virtual IMvxViewModel Create(Type viewModelType)
@@ -121,7 +122,7 @@ namespace MvvmCross.Navigation
         {
             await prepare(viewModel);
             await viewModel.Initialize();
-            return await Presenter.Show(new MvxViewModelInstanceRequest(viewModel, presentationBundle));
+            return await Device.InvokeOnMainThreadAsync(() => Presenter.Show(new MvxViewModelInstanceRequest(viewModel, presentationBundle)));
         }
 
         private static Task<object> ExpectResult<TResult>(IMvxViewModelResult<TResult> viewModel)
