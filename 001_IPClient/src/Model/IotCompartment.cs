@@ -72,11 +72,11 @@ namespace IPClient.Model {
             // compare recursively, and reordering components makes two instances unequal.
             return
                 (Compartments == other.Compartments ||
-                 Compartments != null &&
+                 Compartments != null && other.Compartments != null &&
                  Compartments.SequenceEqual(other.Compartments)
                 ) &&
                 (Components == other.Components ||
-                 Components != null &&
+                 Components != null && other.Components != null &&
                  Components.SequenceEqual(other.Components)
                 ) &&
                 (Id == other.Id ||
