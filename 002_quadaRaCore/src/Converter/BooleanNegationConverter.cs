@@ -17,8 +17,8 @@ namespace quadaRa.Core.Converter
 
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Passes the value back unchanged rather than negating it again.
-            return value;
+            // Negates the value again so the source receives the original state.
+            return value is ReactiveProperty<bool> reactiveValue ? !reactiveValue.Value : !(bool)value;
         }
 
         #endregion
