@@ -74,19 +74,19 @@ namespace quadaRa.Core.Converter
 
                 result.GestureRecognizers.Add(new TapGestureRecognizer()
                 {
-                    Command = new Command(async () => await Launcher.OpenAsync(new Uri(section.Link)))
+                    Command = new Command(async () => await Launcher.OpenAsync(new UriBuilder(section.Link).Uri))
                 });
 
                 return result;
             }
 
-            if (section.HasText)
+            if (!string.IsNullOrEmpty(section.Text))
             {
                 return new Span { Text = section.Text };
             }
 
-            // Reached only for whitespace-only sections, which ProcessString can emit, so text
-            // made only of spaces around links fails.
+            // Reached only for sections with neither link nor text, which ProcessString does
+            // not emit.
             throw new ArgumentException("section is neither a link nor a text", nameof(section));
         }
 
