@@ -115,10 +115,10 @@ namespace quadaRa.Core
         {
             try
             {
-                // Blocks the calling thread until the start finishes. Any exception, wrapped in an
+                // Does not block the calling thread while the start runs. Any exception, wrapped in an
                 // AggregateException, is logged and not rethrown, so the app keeps running without
                 // a first page.
-                StartAsync(hint).Wait();
+                StartAsync(hint).ContinueWith(t => LogError(t.Exception.ToLongMessage()), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
