@@ -40,7 +40,7 @@ namespace quadaRa.Core.Models.Settings
 
             if (obj is Settings newSettings) 
                 value = CurrentAudioSettings.Equals(newSettings.CurrentAudioSettings)
-                    && Accounts.Equals(newSettings.Accounts)
+                    && Accounts.SequenceEqual(newSettings.Accounts)
                     && CurrentGeneralSettings.Equals(newSettings.CurrentGeneralSettings)
                     && CurrentVideoSettings.Equals(newSettings.CurrentVideoSettings);
 
