@@ -134,7 +134,10 @@ namespace quadaRa.Core.Pages
 
             for (int i = 0; i < ViewModel.Tabs.Value.Count; i++)
             {
-                ((ITabViewModel)ViewModel.Tabs.Value[i]).IsTabSelected.Value = TabView.SelectedIndex == i;
+                if (ViewModel.Tabs.Value[i] is ITabViewModel tabViewModel)
+                {
+                    tabViewModel.IsTabSelected.Value = TabView.SelectedIndex == i;
+                }
             }
         }
 
