@@ -201,7 +201,7 @@ namespace quadaRa.Core.Pages
                         {
                             Logger.Log($"no need to change layout for {OrientationService.CurrentOrientation}",
                                 LogLevel.Debug, category: LogCategory.Presenter);
-                            return;
+                            continue;
                         }
 
                         Logger.Log(
