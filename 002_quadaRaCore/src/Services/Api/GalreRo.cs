@@ -196,15 +196,18 @@ namespace quadaRa.Core.Services.Api
                 // are marked ApiOffline and both are disposed.
                 var loggedInAccount = _activeAccounts.Value.FirstOrDefault(acc => Equals(acc, account));
                 ((Account) account).LastStatus = AccountStatus.ApiOffline;
-                ((Account) loggedInAccount).LastStatus = AccountStatus.ApiOffline;
-                // The new list is assigned rather than changed in place, so ActiveAccounts
-                // subscribers see the removal.
-                _activeAccounts.Value = _activeAccounts.Value
-                    .Where(acc => !Equals(acc, loggedInAccount))
-                    .Distinct().ToList();
-                _accountManager.UpdateAccount(loggedInAccount);
+                if (loggedInAccount != null)
+                {
+                    ((Account) loggedInAccount).LastStatus = AccountStatus.ApiOffline;
+                    // The new list is assigned rather than changed in place, so ActiveAccounts
+                    // subscribers see the removal.
+                    _activeAccounts.Value = _activeAccounts.Value
+                        .Where(acc => !Equals(acc, loggedInAccount))
+                        .Distinct().ToList();
+                    _accountManager.UpdateAccount(loggedInAccount);
 
-                loggedInAccount.Dispose();
+                    loggedInAccount.Dispose();
+                }
                 account.Dispose();
             });
 
