@@ -96,7 +96,12 @@ namespace quadaRa.Core.Services.Call
                 .Throttle(TimeSpan.FromMilliseconds(100), Mvx.IoCProvider.Resolve<IKnowAllSchedulers>().TaskPoolScheduler)
                 .Where(_ => Device.RuntimePlatform == Device.iOS || _applicationStateService.LastKnownState == ApplicationState.Active)
                 .LogOnNext(_logger, call => $">call answered in CallManager: {call.CallID}<", caller: nameof(NavigateToCallViewModelOnCallAnswered), category: LogCategory.SipCall)
-                .SelectMany(call => _navigationService.Navigate<CallViewModel, ISipIncomingCall, IDisposable>(call))
+                .SelectMany(call => Observable.FromAsync(() => _navigationService.Navigate<CallViewModel, ISipIncomingCall, IDisposable>(call))
+                    .Catch((Exception ex) =>
+                    {
+                        _userDialogs.Toast(ToastConfigUtils.CreateErrorConfig(_textProvider.Translate("ToastTextConnectionCouldNotBeCreated")));
+                        return Observable.Empty<IDisposable>();
+                    }))
                 .Schedule(CreateOn.TaskPool, NextOn.TaskPool)
                 .Subscribe(_ =>
                 {
