@@ -17,7 +17,7 @@ namespace quadaRa.Core.Services.MQTT.Parser
 
             var options = new ClientOptions
             {
-                Port = mqttUri.Port == -1 ? 1883 : mqttUri.Port,
+                Port = mqttUri.Port == -1 ? (mqttUri.Scheme == "mqtts" ? 8883 : 1883) : mqttUri.Port,
                 Server = mqttUri.Host,
                 UserName = null,
                 Password = null
