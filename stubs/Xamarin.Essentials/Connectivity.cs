@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials' Connectivity: the network of this machine, reported again
-// whenever an address of it changes.
+// whenever an address of it changes, and read at any time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,21 +54,33 @@ namespace Xamarin.Essentials
             }
         }
 
-        private static void OnAddressChanged(object sender, EventArgs e)
+        public static NetworkAccess NetworkAccess
         {
-            var up = NetworkInterface.GetAllNetworkInterfaces()
-                .Where(n => n.OperationalStatus == OperationalStatus.Up)
-                .ToList();
-            var external = up.Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToList();
-            var access = external.Count > 0 ? NetworkAccess.Internet : up.Count > 0 ? NetworkAccess.Local : NetworkAccess.None;
-            var profiles = external.Select(n => n.NetworkInterfaceType switch
+            get
+            {
+                var up = UpInterfaces();
+                return up.Any(IsExternal) ? NetworkAccess.Internet : up.Count > 0 ? NetworkAccess.Local : NetworkAccess.None;
+            }
+        }
+
+        public static IEnumerable<ConnectionProfile> ConnectionProfiles =>
+            UpInterfaces().Where(IsExternal).Select(n => n.NetworkInterfaceType switch
             {
                 NetworkInterfaceType.Wireless80211 => ConnectionProfile.WiFi,
                 NetworkInterfaceType.Ethernet or NetworkInterfaceType.GigabitEthernet => ConnectionProfile.Ethernet,
                 NetworkInterfaceType.Wwanpp or NetworkInterfaceType.Wwanpp2 or NetworkInterfaceType.Ppp => ConnectionProfile.Cellular,
                 _ => ConnectionProfile.Unknown
             }).Distinct().ToList();
-            _changed?.Invoke(null, new ConnectivityChangedEventArgs(access, profiles));
+
+        private static List<NetworkInterface> UpInterfaces() => NetworkInterface.GetAllNetworkInterfaces()
+            .Where(n => n.OperationalStatus == OperationalStatus.Up)
+            .ToList();
+
+        private static bool IsExternal(NetworkInterface n) => n.NetworkInterfaceType != NetworkInterfaceType.Loopback;
+
+        private static void OnAddressChanged(object sender, EventArgs e)
+        {
+            _changed?.Invoke(null, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
         }
     }
 }

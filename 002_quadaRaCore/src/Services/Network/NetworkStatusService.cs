@@ -12,7 +12,7 @@ namespace quadaRa.Core.Services.Network
     public class NetworkStatusService : INetworkStatusService
     {
         /// <summary>
-        /// Starts as Disconnected until the first connectivity change arrives; subscribers get the
+        /// Set from the current connectivity when the service is created; subscribers get the
         /// latest value right away.
         /// </summary>
         private readonly BehaviorSubject<NetworkStatus> _currentNetworkStatus = new BehaviorSubject<NetworkStatus>(NetworkStatus.Disconnected);
@@ -21,6 +21,7 @@ namespace quadaRa.Core.Services.Network
         public NetworkStatusService()
         {
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            Connectivity_ConnectivityChanged(this, new ConnectivityChangedEventArgs(Connectivity.NetworkAccess, Connectivity.ConnectionProfiles));
         }
 
         private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
