@@ -304,6 +304,7 @@ namespace quadaRa.Core.Services.Sip
                 .LogOnNext(null, x => $"ON END was called with CallID: {x.Item1.CallID} and Status: {x.Item2}")
                 .Subscribe(x =>
                 {
+                    ClearSession();
                     handler.Complete(x.Item3 == SIPEvents.EndReason.Normal
                         ? CallEndReason.RemoteHangup
                         : CallEndReason.FailedToAnswer);
@@ -317,6 +318,7 @@ namespace quadaRa.Core.Services.Sip
                 .LogOnNext(_logger, "SipClient lost connection. ending call ...")
                 .Subscribe(x =>
                 {
+                    ClearSession();
                     handler.Complete(CallEndReason.LostConnection);
                 })
                 .DependsOn(handler);
