@@ -9,15 +9,22 @@ namespace quadaRa.Core.Services
     {
         /// <summary>
         /// Opens the link on the main thread and completes once the launcher returns; a throwing
-        /// launcher leaves the task pending.
+        /// launcher faults the task.
         /// </summary>
         public async Task Open(Uri uri)
         {
             var tskcs = new TaskCompletionSource<bool>();
             MainThread.BeginInvokeOnMainThread(async () =>
             {
-                await Launcher.OpenAsync(uri);
-                tskcs.SetResult(true);
+                try
+                {
+                    await Launcher.OpenAsync(uri);
+                    tskcs.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    tskcs.SetException(ex);
+                }
             });
 
             await tskcs.Task;
