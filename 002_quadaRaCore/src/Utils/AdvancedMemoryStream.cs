@@ -153,8 +153,11 @@ namespace quadaRa.Core.Utils
        /// </summary>
        public void Clear()
        {
-            _readIndex = 0;
-            _writeIndex = 0;
+            lock (_stream)
+            {
+                _readIndex = 0;
+                _writeIndex = 0;
+            }
        }
 
         protected override void Dispose(bool disposing)
