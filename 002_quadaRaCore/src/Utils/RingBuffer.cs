@@ -66,8 +66,8 @@ namespace quadaRa.Core.Utils
             }
 
             _outputRingBufferDataCount = Math.Min(_outputRingBufferDataCount + count,
-                Math.Min(_outputRingBufferDataCount + values.Length, _outputRingBuffer.Length));
-            return Math.Min(count, Math.Min(values.Length, _outputRingBuffer.Length));
+                Math.Min(_outputRingBufferDataCount + Math.Max(0, values.Length - offset), _outputRingBuffer.Length));
+            return Math.Min(count, Math.Min(Math.Max(0, values.Length - offset), _outputRingBuffer.Length));
         }
 
         public T Read()
