@@ -217,7 +217,17 @@ namespace quadaRa.Core.Utils
           {
             _started = true;
             if (_todo != null)
-              todoToBeDone = () => _todo(handler);
+              todoToBeDone = () =>
+              {
+                try
+                {
+                  _todo(handler);
+                }
+                catch (Exception e)
+                {
+                  Fail(e);
+                }
+              };
           }
 
           return handler;
