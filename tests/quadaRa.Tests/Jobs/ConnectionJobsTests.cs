@@ -121,8 +121,11 @@ namespace quadaRa.Tests.Jobs
             Assert.True(Jobs.WaitFor(() => JobApp.Resolve<IGalreRo>().ActiveAccounts.Value.Count == 2));
         }
 
-        [Fact]
-        public async Task Job7_DeletingTheLastConnectionLogsOutAndReturnsToTheGatewaySearch()
+        /// <summary>The user name may have been edited, not saved, before Delete.</summary>
+        [Theory]
+        [InlineData(null)]
+        [InlineData("someone")]
+        public async Task Job7_DeletingTheLastConnectionLogsOutAndReturnsToTheGatewaySearch(string typedUsername)
         {
             using var gateway = new JobGateway();
             JobApp.Start();
@@ -131,6 +134,8 @@ namespace quadaRa.Tests.Jobs
             var overview = JobApp.WaitForTop<ConnectionOverviewViewModel>();
             overview.ToConnectionDetail.Execute(overview.GatewayList.Value[0]);
             var edit = JobApp.WaitForTop<EditConnectionViewModel>();
+            if (typedUsername != null)
+                JobApp.OnMain(() => edit.Username.Value = typedUsername);
 
             edit.ActionCommand.Execute();
 

@@ -269,9 +269,9 @@ namespace quadaRa.Core.ViewModels.AccountManagement
 					return delete ?
 						Observable.FromAsync(async () =>
 						{
-							// The account is looked up with the current field values, so an edited
-							// but unsaved domain or username may find no match.
-							var account = _accountManager.Accounts.FirstOrDefault(account => account.HasSameCredentials(Domain, Username));
+							// The account is looked up with the values the screen opened with, so an
+							// edited but unsaved domain or username still finds the stored entry.
+							var account = _accountManager.Accounts.FirstOrDefault(account => account.HasSameCredentials(_oldAccount.Domain, _oldAccount.Username));
 
 							_accountManager.DeactivateAccount(account);
 							_accountManager.RemoveAccount(account);
