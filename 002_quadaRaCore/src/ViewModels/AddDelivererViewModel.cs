@@ -94,7 +94,9 @@ namespace quadaRa.Core.ViewModels
                                             .Select(shippingProvider => new ShippingProviderWithStatus(shippingProvider, deliverers.All(d => shippingProvider.Name != d.Name) || shippingProvider.Name == "Custom"))
                                             .ToList())
                                 .Prepare(() => IsRefreshing.Value = true)
-                                 .Finally(() => IsRefreshing.Value = false))
+                                 .Finally(() => IsRefreshing.Value = false)
+                                 .DoError(err => _logger.LogException(err, LogLevel.Error, LogCategory.Other))
+                                 .IgnoreError())
                             .Subscribe(providersWithStatus => ListItems.Value = providersWithStatus, err => _logger.LogException(err, LogLevel.Error, LogCategory.Other))
                             .DependsOn(ViewModelLifeTime);
         }
