@@ -75,6 +75,7 @@ namespace quadaRa.Core.ViewModels
 
         public virtual void Dispose()
         {
+            IsDisposed = true;
             _disposer.Dispose();
             ViewModelVisibility.Dispose();
             ViewModelLifeTime.Dispose();
