@@ -431,7 +431,10 @@ namespace quadaRa.Core.ViewModels
         {
             // The screen closes with Deleted only after the delete request completes.
             _doorCallApi.DeleteDoorCall(_call.ID)
-                .SubscribeOn(NewThreadScheduler.Default).Subscribe(_ => { }, () =>
+                .SubscribeOn(NewThreadScheduler.Default).Subscribe(_ => { }, e =>
+                {
+                    _logger.Log($"Error while deleting call ({_call?.ID}): {e.ToLongMessage()}", LogLevel.Warning);
+                }, () =>
                 {
                     Return(EventAction.Deleted);
                 })
