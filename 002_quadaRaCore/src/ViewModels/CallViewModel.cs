@@ -406,7 +406,14 @@ namespace quadaRa.Core.ViewModels
         {
             OpenDoorCommand
                 .Where(x => x)
-                .SelectMany(_ => _callControlService.OpenDoor())
+                .SelectMany(_ => _callControlService.OpenDoor()
+                    .Catch<Unit, Exception>(err =>
+                    {
+                        _logger.LogException(err, category: LogCategory.Network);
+                        _vibrationService.Vibrate(VibrationType.Alert);
+                        ShowToast(DoorOpenFailedIcon, Translate("DoorOpenFailed"));
+                        return Observable.Empty<Unit>();
+                    }))
                 .Schedule(CreateOn.TaskPool, NextOn.TaskPool)
                 .Subscribe(
                     _ =>
@@ -423,7 +430,13 @@ namespace quadaRa.Core.ViewModels
         private void ToggleLight()
         {
             ToggleLightCommand
-                .SelectMany(_ => _callControlService.ToggleLight())
+                .SelectMany(_ => _callControlService.ToggleLight()
+                    .Catch<Unit, Exception>(err =>
+                    {
+                        _logger.LogException(err, category: LogCategory.Network);
+                        _userDialogs.Toast(ToastConfigUtils.CreateErrorConfig(Translate("Error"), TimeSpan.FromSeconds(1)));
+                        return Observable.Empty<Unit>();
+                    }))
                 .Schedule(CreateOn.TaskPool, NextOn.TaskPool)
                 .Subscribe(_ =>
                 {
