@@ -218,7 +218,16 @@ namespace quadaRa.Core.ViewModels.Config
         {
             // The loading indicator covers the whole send.
             _userDialogs.ShowLoading();
-            await _feedbackService.SendFeedback(account);
+            try
+            {
+                await _feedbackService.SendFeedback(account);
+            }
+            catch (Exception ex)
+            {
+                _userDialogs.HideLoading();
+                _userDialogs.Alert(ex.Message, Translate("Warning"));
+                return;
+            }
             _userDialogs.HideLoading();
         }
 
