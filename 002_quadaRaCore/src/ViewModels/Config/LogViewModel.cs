@@ -24,6 +24,7 @@ namespace quadaRa.Core.ViewModels.Config
     {
         private readonly ILogger _logger;
         private readonly ISettingsService _settingsService;
+        private readonly object _logMessagesLock = new object();
 
         private GeneralSettings GeneralSettings => _settingsService.CurrentSettings.CurrentGeneralSettings;
 
@@ -72,7 +73,10 @@ namespace quadaRa.Core.ViewModels.Config
             // Clears only the list on screen. Nothing here deletes a file.
             DeleteLogFileCommand = new MvxCommand(() =>
             {
-                LogMessages.Clear();
+                lock (_logMessagesLock)
+                {
+                    LogMessages = new List<LogMessage>();
+                }
                 RaisePropertyChanged(() => LogMessages);
             });
 
@@ -87,7 +91,12 @@ namespace quadaRa.Core.ViewModels.Config
                 .Subscribe(logMessages =>
                 {
                     // reverse to pretend the log is read-rotated when being shown
-                    LogMessages.InsertRange(0, logMessages.Reverse());
+                    lock (_logMessagesLock)
+                    {
+                        var messages = new List<LogMessage>(logMessages.Reverse());
+                        messages.AddRange(LogMessages);
+                        LogMessages = messages;
+                    }
                     RaisePropertyChanged(() => LogMessages);
                 })
                 .DependsOn(ViewModelLifeTime);
