@@ -231,15 +231,17 @@ namespace quadaRa.Core.ViewModels
         private void PeriodicallyCheckConnection()
         {
             // The status check runs on its own interval and also on the refresh command.
+            var accountCheck = new SerialDisposable();
+            accountCheck.DependsOn(ViewModelLifeTime);
             Observable.Interval(_variables.ConnectionCheckInterval, Mvx.IoCProvider.Resolve<IKnowAllSchedulers>().TaskPoolScheduler)
                 .AsUnit()
                 .Merge(RefreshCommand.AsUnit())
                 .Do(a =>
                     {
-                        // Each tick starts fresh nested subscriptions tied to this view model
-                        // rather than to the tick. Status results are not awaited or ordered, so a
+                        // Each tick starts a fresh nested subscription that replaces the one from
+                        // the previous tick. Status results are not awaited or ordered, so a
                         // slower older answer can overwrite a newer one.
-                        _galreRo.ActiveAccounts
+                        accountCheck.Disposable = _galreRo.ActiveAccounts
                             .SelectMany(_ => _galreRo.GetPaketBoxAccount())
                             .Subscribe(
                                 packetBoxAccount =>
@@ -249,12 +251,12 @@ namespace quadaRa.Core.ViewModels
                                             status =>
                                             {
                                                 IsConnected.Value = status == AccountStatus.Online;
-                                            }
+                                            },
+                                            err => { _logger.LogException(err); }
                                         );
                                 },
                                 err => { _logger.LogException(err); }
-                            )
-                            .DependsOn(this);
+                            );
                     }
                 )
                 .Subscribe()
