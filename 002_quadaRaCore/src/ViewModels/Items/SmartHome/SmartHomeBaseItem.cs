@@ -25,7 +25,7 @@ namespace quadaRa.Core.ViewModels.Items.SmartHome
         protected SmartHomeBaseItem(IComponent component, T initialValue = default(T))
         {
             Component = component;
-            Value = new ReactiveProperty<T>(this, nameof(Value), initialValue);
+            _value = initialValue;
         }
 
         protected abstract T DeserializeValue(byte[] payload);
