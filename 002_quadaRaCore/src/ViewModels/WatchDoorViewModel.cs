@@ -181,11 +181,19 @@ namespace quadaRa.Core.ViewModels
                     RaisePropertyChanged(() => ExtraCommand3);
                 });
 
-            // True sends the open request. Any error ends this subscription, so later presses send
-            // nothing.
+            // True sends the open request. An error is reported and the subscription is renewed,
+            // so later presses still send requests.
             OpenDoorCommand.Where(a => a)
                 .SelectMany(a => _callControlService.OpenDoor())
                 .ObserveOn(SynchronizationContext.Current)
+                .Do(_ => { }, err =>
+                {
+                    _userDialogs.Toast(
+                        ToastConfigUtils.CreateErrorConfig(Translate("ToastTextConnectionError"),
+                            TimeSpan.FromSeconds(1)));
+                    _logger.LogException(err, category: LogCategory.Network);
+                })
+                .Retry()
                 .Subscribe(a =>
                 {
                     _logger.Log("door opened", category: LogCategory.Network);
@@ -315,7 +323,10 @@ namespace quadaRa.Core.ViewModels
                 .Select(x => new ReactiveUiCommand(()
                         => _doorCallApi.CallTrigger(x.Id)
                             .LogComplete($"Trigger {x.Id} '{x.Name}' called", LogLevel.Debug)
-                            .Subscribe())
+                            .Subscribe(_ => { }, err =>
+                            {
+                                _logger.LogException(err, category: LogCategory.Network);
+                            }))
                 {
                     Icon = x.IconHint.ToLower() == "s" ? LanriRaIcon : CustomConciergeIcon,
                     Label = Translate(x.Name)
