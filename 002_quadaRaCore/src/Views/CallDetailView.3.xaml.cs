@@ -68,13 +68,13 @@ namespace quadaRa.Core.Views
                     .DependsOn(disposables)
                     .Subscribe(state =>
                     {
-                        // Any state not listed here, including Prepared and Completed, maps to
+                        // Any state not listed here, including Prepared and Failed, maps to
                         // Idle.
                         viewModel.MailboxPlaybackState.Value = state switch
                         {
                             PlayerState.Playing => MailboxStatus.Playing,
-                            PlayerState.Failed => MailboxStatus.Paused,
-                            PlayerState.Initialized => MailboxStatus.Finished,
+                            PlayerState.Paused => MailboxStatus.Paused,
+                            PlayerState.Completed => MailboxStatus.Finished,
                             _ => MailboxStatus.Idle
                         };
                     })
