@@ -114,10 +114,14 @@ namespace quadaRa.Core.Views
             _mainPlayerDisposable.Disposable = null;
 
             // The main view is hidden only when playback moves to another player;
-            // ResetToMainPlayer shows it again.
+            // ResetToMainPlayer or switching back to it here shows it again.
             if (player != VideoView)
             {
                 VideoView.IsVisible = false;
+            }
+            else
+            {
+                VideoView.IsVisible = true;
             }
 
             this.InitPlayer(ViewModel, player).DependsOn(_mainPlayerDisposable);
