@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using quadaRa.Core.Models.Logger;
 using quadaRa.Core.Services.Logger;
 using quadaRa.Core.Services.Network;
@@ -24,7 +25,7 @@ namespace quadaRa.Shared.Native.Services.Network
 
         public string ResolveIpAddress(string domain)
         {
-            return IPAddress.TryParse(domain, out _)
+            return !IPAddress.TryParse(domain, out _)
                     ? Dns.GetHostAddresses(domain)?.FirstOrDefault()?.ToString() ?? domain
                     : domain;
         }
@@ -37,7 +38,15 @@ namespace quadaRa.Shared.Native.Services.Network
         {
             if (!IPAddress.TryParse(hostNameOrAddress, out var ip))
             {
-                var entry = Dns.GetHostEntry(hostNameOrAddress);
+                IPHostEntry entry;
+                try
+                {
+                    entry = Dns.GetHostEntry(hostNameOrAddress);
+                }
+                catch (SocketException)
+                {
+                    entry = null;
+                }
                 var jds = entry?.AddressList;
                 if (jds != null && jds.Length > 0)
                 {
