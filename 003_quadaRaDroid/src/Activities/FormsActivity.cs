@@ -229,12 +229,12 @@ namespace quadaRa.Droid.Activities
 
 
                 // Once onboarding is done, navigation resets to the root tab with a cleared back
-                // stack. Both calls block with Wait until they complete.
+                // stack. The back stack is cleared on the main thread after navigation completes.
                 if (_settingsService.CurrentSettings.CurrentGeneralSettings.HasAcceptedEula && _settingsService.CurrentSettings.CurrentGeneralSettings.HasViewedOnBoarding)
                 {
                     var nav = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
-                    nav.Navigate<RootTabViewModel>().Wait();
-                    nav.ChangePresentation(new CoreApp.ClearBackstackPresentationHint(null)).Wait();
+                    nav.Navigate<RootTabViewModel>().ContinueWith(_ => nav.ChangePresentation(new CoreApp.ClearBackstackPresentationHint(null)),
+                        System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                 }
 
                 // Instance may be null if the background service never started.
@@ -301,6 +301,7 @@ namespace quadaRa.Droid.Activities
             if (notificationAction.HasValue)
             {
                 ((PushNotificationService)_pushNotificationService).OnNotificationActionTriggered(notification, notificationAction.Value);
+                Intent.SetAction(null);
             }
 
             base.OnStart();
