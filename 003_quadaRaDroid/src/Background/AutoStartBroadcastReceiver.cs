@@ -85,15 +85,14 @@ namespace quadaRa.Droid.Background
                             try
                             {
                                 // Reads e.g. Lang/lang.de.json for a German device locale; a
-                                // missing file or key throws and is swallowed, keeping
-                                // key-as-text.
+                                // missing file throws and is swallowed, and a missing key
+                                // falls back to key-as-text.
                                 using (StreamReader sr = new StreamReader(context.Assets.Open($"Lang/lang.{Locale.Default.Language}.json")))
                                 {
                                     var jsonObject = sr.ReadToEnd();
                                     var jsonResult = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonObject);
-                                    // Throws KeyNotFoundException outside the try if a key is
-                                    // missing from the file.
-                                    T = key => jsonResult[key];
+                                    // Falls back to the key itself if it is missing from the file.
+                                    T = key => jsonResult.TryGetValue(key, out var value) ? value : key;
                                 }
                             }
                             catch { }
