@@ -62,6 +62,7 @@ namespace quadaRa.Droid.Effects
             Core.Effects.TouchState state = args.Event.ActionMasked == MotionEventActions.Down ? TouchState.Down :
                                             args.Event.ActionMasked == MotionEventActions.Move ? TouchState.Move : TouchState.Up;
             _touchCmd?.Execute(state);
+            args.Handled = _tapCmd == null;
         }
 
         protected override void OnDetached()
