@@ -38,9 +38,9 @@ namespace quadaRa.Droid
                 _currentSlider = e.NewElement as ExtendedSlider;
                 if (_currentSlider != null)
                 {
-                    // With Minimum 0 and Maximum 100, a Value of 50 gives progress (50 / 100 - 0)
-                    // * 1000 = 500.
-                    Control.Progress = (int)((_currentSlider.Value / _currentSlider.Maximum - _currentSlider.Minimum) * 1000.0);
+                    // With Minimum 0 and Maximum 100, a Value of 50 gives progress (50 - 0) /
+                    // (100 - 0) * 1000 = 500.
+                    Control.Progress = (int)((_currentSlider.Value - _currentSlider.Minimum) / (_currentSlider.Maximum - _currentSlider.Minimum) * 1000.0);
                     Control.StopTrackingTouch += Control_StopTrackingTouch;
 
                     // Auto-reset sliders get a plain 48 px white oval thumb and no visible track.
@@ -87,8 +87,8 @@ namespace quadaRa.Droid
             {
                 // Inverse of the mapping in OnElementChanged: with Minimum 0 and Maximum 100,
                 // progress 500 gives Value 50.
-                var progressValue = Control.Progress + _currentSlider.Minimum;
-                _currentSlider.Value = progressValue * _currentSlider.Maximum / 1000.0;
+                var progressValue = Control.Progress / 1000.0;
+                _currentSlider.Value = _currentSlider.Minimum + progressValue * (_currentSlider.Maximum - _currentSlider.Minimum);
 
                 if (_currentSlider.TouchUpCommand != null && _currentSlider.TouchUpCommand.CanExecute(_currentSlider.TouchUpCommandParameter))
                 {
