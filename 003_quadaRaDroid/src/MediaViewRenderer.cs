@@ -127,6 +127,7 @@ namespace quadaRa.Droid
                     .Concat(_videoDecodeService.OnNewSample()).LogError()
                     .Schedule(NextOn.BackgroundThread)
                     .Subscribe(sample => Render(codec, sample))
+                    .Combine(Disposable.Create(() => StopCodec(codec)))
                     .Combine(codec)
                     .Combine(surface)
                     .DependsOn(this);
@@ -309,7 +310,7 @@ namespace quadaRa.Droid
 
                         bb.Put(sample);
                         if (!_disposables.IsDisposed) 
-                            codec.QueueInputBuffer(inIndex, 0, sample.Length, 0, 0);
+                            codec.QueueInputBuffer(inIndex, 0, bb.Position(), 0, 0);
                     }
                 }
                 else
@@ -327,7 +328,7 @@ namespace quadaRa.Droid
 
                         bb.Put(sample);
                         if (!_disposables.IsDisposed)
-                            codec.QueueInputBuffer(inIndex, 0, sample.Length, 0, 0);
+                            codec.QueueInputBuffer(inIndex, 0, bb.Position(), 0, 0);
                     }
                 }
 
@@ -380,10 +381,14 @@ namespace quadaRa.Droid
         }
         
         /// <summary>
-        /// Returning false leaves releasing the SurfaceTexture to the app instead of the
-        /// TextureView.
+        /// Stops the decoding pipeline and returns true so the TextureView releases the
+        /// SurfaceTexture.
         /// </summary>
-        public bool OnSurfaceTextureDestroyed(SurfaceTexture surface) => false;
+        public bool OnSurfaceTextureDestroyed(SurfaceTexture surface)
+        {
+            _sampleDisposable?.Dispose();
+            return true;
+        }
 
         public void OnSurfaceTextureSizeChanged(SurfaceTexture surface, int width, int height)
         {

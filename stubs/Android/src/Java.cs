@@ -215,6 +215,8 @@ namespace Java.Nio
 
         public int Limit() => _limit;
 
+        public int Position() => _position;
+
         public int Remaining() => _limit - _position;
 
         public ByteBuffer Clear()
