@@ -30,15 +30,22 @@ namespace quadaRa.Droid.NotificationHandling
         // This is async void, so exceptions from the awaited handler never reach the caller.
         public async override void OnMessageReceived(RemoteMessage message)
         {
-            base.OnMessageReceived(message);
+            try
+            {
+                base.OnMessageReceived(message);
 
-            var ctx = ApplicationContext;
-            // The message can arrive before any activity has started, so MvvmCross setup must be
-            // initialized before services are resolved.
-            var setup = MvxAndroidSetupSingleton.EnsureSingletonAvailable(ctx);
-            setup.EnsureInitialized();
+                var ctx = ApplicationContext;
+                // The message can arrive before any activity has started, so MvvmCross setup must be
+                // initialized before services are resolved.
+                var setup = MvxAndroidSetupSingleton.EnsureSingletonAvailable(ctx);
+                setup.EnsureInitialized();
 
-            await PushNotificationService.OnMessageReceived(message);
+                await PushNotificationService.OnMessageReceived(message);
+            }
+            catch (System.Exception ex)
+            {
+                Logger?.LogException(ex, category: LogCategory.PushNotification);
+            }
         }
 
         public override void OnNewToken(string token)
