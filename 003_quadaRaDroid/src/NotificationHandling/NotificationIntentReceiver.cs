@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using quadaRa.Core.Services.PushNotification;
@@ -15,6 +16,8 @@ namespace quadaRa.Droid.NotificationHandling
         /// The cast to the concrete type throws if a different implementation is registered.
         /// </summary>
         private PushNotificationService _pushNotificationService => (PushNotificationService)MvvmCross.Mvx.IoCProvider.Resolve<IPushNotificationService>();
+
+        private static int _requestCode = unchecked((int)DateTime.UtcNow.Ticks);
 
         public override void OnReceive(Context context, Intent intent)
         {
@@ -36,9 +39,9 @@ namespace quadaRa.Droid.NotificationHandling
             intent.SetAction(action.AsString());
             intent.PutExtras(notification.MeltenexPayload.ToBundle());
 
-            // Request code 0 with CancelCurrent means a newer intent with the same action and
-            // target cancels the earlier one. OneShot allows a single use.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.CancelCurrent);
+            // A distinct request code per intent keeps earlier notifications' intents valid.
+            // OneShot allows a single use.
+            PendingIntent pendingIntent = PendingIntent.GetActivity(context, Interlocked.Increment(ref _requestCode), intent, PendingIntentFlags.OneShot | PendingIntentFlags.CancelCurrent);
 
             return pendingIntent;
         }
@@ -49,7 +52,7 @@ namespace quadaRa.Droid.NotificationHandling
             intent.SetAction(action.AsString());
             intent.PutExtras(notification.MeltenexPayload.ToBundle());
 
-            PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.CancelCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, Interlocked.Increment(ref _requestCode), intent, PendingIntentFlags.OneShot | PendingIntentFlags.CancelCurrent);
 
             return pendingIntent;
         }
