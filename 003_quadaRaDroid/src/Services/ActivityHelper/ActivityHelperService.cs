@@ -113,7 +113,7 @@ namespace quadaRa.Droid.Services.ActivityHelper
         public void AcquireWakeLock()
         {
             // Window flags must be changed on the UI thread.
-            TopActivity.Activity.RunOnUiThread(() =>
+            TopActivity?.Activity?.RunOnUiThread(() =>
             {
                 try
                 {
