@@ -85,6 +85,9 @@ namespace quadaRa.Droid.Services
                 // created.
                 _onStop?.Complete();
                 _onStop?.Dispose();
+                _audioTrack?.Stop();
+                _audioTrack?.Dispose();
+                _audioTrack = null;
                 _onStop = new TaskObservable();
 
                 _buffsize = AudioTrack.GetMinBufferSize(sampleRate, ChannelOut.Mono, Android.Media.Encoding.Pcm16bit);
