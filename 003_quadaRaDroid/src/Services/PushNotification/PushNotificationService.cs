@@ -131,7 +131,7 @@ namespace quadaRa.Droid.Services.PushNotification
 
         /// <summary>
         /// With no token passed, the current one is fetched from Firebase on the task pool before
-        /// it is stored. Errors from the fetch are not handled here.
+        /// it is stored. Errors from the fetch are logged.
         /// </summary>
         public void UpdateToken(string? token = null)
         {
@@ -143,7 +143,7 @@ namespace quadaRa.Droid.Services.PushNotification
                     }
                     return token;
                 }, Schedulers.TaskPool)
-                .Subscribe(t => _infoService.SetPushNotificationKey(t));
+                .Subscribe(t => _infoService.SetPushNotificationKey(t), e => Logger?.LogException(e));
         }
 
         public async Task OnMessageReceived(RemoteMessage message)
