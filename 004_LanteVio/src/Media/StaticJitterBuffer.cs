@@ -168,7 +168,17 @@ namespace LanteVio.Media
                     }
                 }
                 if (timeout != 0 && !HasData)
-                    _HasData.WaitOne(timeout);
+                {
+                    Monitor.Exit(_Lock);
+                    try
+                    {
+                        _HasData.WaitOne(timeout);
+                    }
+                    finally
+                    {
+                        Monitor.Enter(_Lock);
+                    }
+                }
 
                 bool foundData = _Data.TryGetValue(_Pos, out data);
 
