@@ -165,11 +165,15 @@ namespace LanteVio.Protocols.SIP
 				return null;
 
 			// Skips the leading '<' and stops before '>', e.g. "<sip:a@h>;x=1" gives host part
-			// "sip:a@h" and appendix ";x=1".
+			// "sip:a@h" and appendix "x=1".
 			string hostPart = input.Substring(1, appendixEndIndex - 1);
 			string appendix = input.Substring(appendixEndIndex + appendixEndChars.Length);
+			if (appendix.StartsWith(";", StringComparison.Ordinal))
+				appendix = appendix.Substring(1);
 
 			SIPAddress hostAddress = ParseHostPart(hostPart);
+			if (hostAddress == null)
+				return null;
 			hostAddress.Appendix = appendix;
 			return hostAddress;
 		}
