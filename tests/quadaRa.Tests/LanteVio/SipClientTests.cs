@@ -76,7 +76,7 @@ namespace quadaRa.Tests.LanteVio
         private static string Md5(string text) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
 
         /// <summary>Registers a client with the peer: a 401 digest challenge, then 200 for the right answer.</summary>
-        private static SIPClient Register(Peer peer)
+        private static SIPClient Register(Peer peer, string realm = "door", string nonce = "4f2a")
         {
             var client = new SIPClient("127.0.0.1", peer.Port, "app", "secret") { Enabled = true };
             try
@@ -84,10 +84,10 @@ namespace quadaRa.Tests.LanteVio
                 peer.Accept();
                 var register = peer.Read();
                 Assert.StartsWith("REGISTER sip:127.0.0.1 ", register.Start);
-                peer.Reply(register, "401 Unauthorized", "WWW-Authenticate: Digest realm=\"door\", nonce=\"4f2a\", algorithm=MD5\r\n");
+                peer.Reply(register, "401 Unauthorized", $"WWW-Authenticate: Digest realm=\"{realm}\", nonce=\"{nonce}\", algorithm=MD5\r\n");
 
                 var authorized = peer.Read();
-                string expected = Md5(Md5("app:door:secret") + ":4f2a:" + Md5("REGISTER:sip:127.0.0.1"));
+                string expected = Md5(Md5($"app:{realm}:secret") + $":{nonce}:" + Md5("REGISTER:sip:127.0.0.1"));
                 bool valid = Peer.Header(authorized.Headers, "Authorization")?.Contains($"response=\"{expected}\"") == true;
                 peer.Reply(authorized, valid ? "200 OK" : "401 Unauthorized");
                 SpinWait.SpinUntil(() => client.CurrentStatus == SIPClient.Status.Registered, 5000);
@@ -100,11 +100,14 @@ namespace quadaRa.Tests.LanteVio
             }
         }
 
-        [Fact]
-        public void RegistersWithDigestAuthentication()
+        /// <summary>A quoted realm may hold a space, and a nonce may end in base64 padding.</summary>
+        [Theory]
+        [InlineData("door", "4f2a")]
+        [InlineData("front door", "NGYyYQ==")]
+        public void RegistersWithDigestAuthentication(string realm, string nonce)
         {
             using var peer = new Peer();
-            using var client = Register(peer);
+            using var client = Register(peer, realm, nonce);
             Assert.Equal(SIPClient.Status.Registered, client.CurrentStatus);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -129,17 +130,44 @@ namespace LanteVio.Protocols.SIP
         {
             Response = SIPAuthenticate.BuildDigest(UserName, password, Realm, Nonce, method, Uri);
         }
+        private static List<string> SplitParameters(string input)
+        {
+            var parts = new List<string>();
+            var current = new StringBuilder();
+            bool inQuotes = false;
+            for (int i = 0; i < input.Length; i++)
+            {
+                char c = input[i];
+                if (inQuotes && c == '\\' && i + 1 < input.Length)
+                {
+                    current.Append(c).Append(input[++i]);
+                    continue;
+                }
+                if (c == '"')
+                    inQuotes = !inQuotes;
+                if (!inQuotes && (c == ' ' || c == ','))
+                {
+                    if (current.Length > 0)
+                        parts.Add(current.ToString());
+                    current.Length = 0;
+                }
+                else
+                    current.Append(c);
+            }
+            if (current.Length > 0)
+                parts.Add(current.ToString());
+            return parts;
+        }
         /// <summary>
-        /// Splits on spaces and commas, so a quoted value that contains either is broken apart and
-        /// its parts are skipped. A part with more than one '=' is skipped too, and unknown keys
-        /// are only logged.
+        /// Splits on spaces and commas outside quoted values. Each part is split at its first '=',
+        /// and unknown keys are only logged.
         /// </summary>
         public static SIPAuthenticate Parse(string input)
         {
             var result = new SIPAuthenticate();
-            foreach (var pair in input.Split(new string[] { " ", ", ", "," }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var pair in SplitParameters(input))
             {
-                var splitted = pair.Split(new char[] { '=' });
+                var splitted = pair.Split(new char[] { '=' }, 2);
                 if (splitted.Length == 2)
                 {
                     string value = splitted[1];
