@@ -114,15 +114,28 @@ namespace quadaRa.Tests.LanteVio
         private const string Dialog = "Via: SIP/2.0/TCP 127.0.0.1:5060;branch=z9hG4bK77\r\nFrom: <sip:door@127.0.0.1>;tag=d1\r\nTo: <sip:app@127.0.0.1>\r\nCall-ID: call-1\r\n";
 
         /// <summary>The peer rings the client, which answers 100 and 180; returns the call that OnInvite gave.</summary>
-        private static SIPCallIncomming Ring(Peer peer, SIPClient client)
+        private static SIPCallIncomming Ring(Peer peer, SIPClient client, string headers = "")
         {
             SIPCallIncomming call = null;
             client.OnInvite += (incoming, offer) => { call = incoming; return null; };
-            peer.Write($"INVITE sip:app@127.0.0.1 SIP/2.0\r\n{Dialog}CSeq: 1 INVITE\r\nContact: <sip:door@127.0.0.1:5060;transport=tcp>\r\n"
+            peer.Write($"INVITE sip:app@127.0.0.1 SIP/2.0\r\n{Dialog}{headers}CSeq: 1 INVITE\r\nContact: <sip:door@127.0.0.1:5060;transport=tcp>\r\n"
                 + $"Content-Type: application/sdp\r\nContent-Length: {SdpAndH264Tests.Offer.Length}\r\n\r\n{SdpAndH264Tests.Offer}");
             Assert.StartsWith("SIP/2.0 100 ", peer.Read().Start);
-            Assert.StartsWith("SIP/2.0 180 ", peer.Read().Start);
+            var ringing = peer.Read();
+            Assert.StartsWith("SIP/2.0 180 ", ringing.Start);
+            Assert.Equal((Dialog + headers).Split("\r\n").Count(h => h.StartsWith("Via:")), ringing.Headers.Count(h => h.StartsWith("Via:")));
             return call;
+        }
+
+        /// <summary>An INVITE through a second hop carries two Via lines; a header value may hold ": ".</summary>
+        [Theory]
+        [InlineData("Via: SIP/2.0/TCP 127.0.0.1:5070;branch=z9hG4bK78\r\n")]
+        [InlineData("Subject: Door call: front\r\n")]
+        public void IncomingInviteWithMoreHeadersIsRungWithItsViasOnce(string headers)
+        {
+            using var peer = new Peer();
+            using var client = Register(peer);
+            Assert.NotNull(Ring(peer, client, headers));
         }
 
         [Fact]

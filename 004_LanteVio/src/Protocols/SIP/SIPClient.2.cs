@@ -54,8 +54,7 @@ namespace LanteVio.Protocols.SIP
         }
 
         /// <summary>
-        /// Throws ArgumentOutOfRangeException for an unlisted method name instead of returning
-        /// Invalid, because ParseSIPCommand has no fallback. Split never returns an empty array, so
+        /// Returns Invalid for an unlisted method name. Split never returns an empty array, so
         /// the length check never fires.
         /// </summary>
         public SIPCommand Command
@@ -71,7 +70,14 @@ namespace LanteVio.Protocols.SIP
                 {
                     return SIPCommand.Invalid;
                 }
-                return ParseSIPCommand(parts[0]);
+                try
+                {
+                    return ParseSIPCommand(parts[0]);
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    return SIPCommand.Invalid;
+                }
             }
         }
 
@@ -519,7 +525,7 @@ namespace LanteVio.Protocols.SIP
         }
 
         /// <summary>
-        /// Returns null when there is no blank line between header and body. A body whose character
+        /// Returns null when there is no blank line between header and body. A body whose UTF-8 byte
         /// count differs from Content-Length throws.
         /// </summary>
         public static SIPMessage FromData(byte[] data, int offset, int length)
@@ -532,7 +538,7 @@ namespace LanteVio.Protocols.SIP
                 string header = dataString.Substring(0, offsetHeaderBody);
                 string body = dataString.Substring(offsetHeaderBody + delimiter.Length);
                 SIPMessage message = ParseHeader(header);
-                if (message.ContentLength != body.Length)
+                if (message.ContentLength != Encoding.UTF8.GetByteCount(body))
                 {
                     throw new ArgumentOutOfRangeException();
                 }
@@ -567,13 +573,13 @@ namespace LanteVio.Protocols.SIP
                     message.CommandRaw = line;
                     continue;
                 }
-                // Needs exactly one ": " per line. A value that itself holds ": ", or a header
-                // written with no space after the colon, throws.
-                string[] parts = line.Split(new string[] { ": " }, StringSplitOptions.None);
-                if (parts.Length != 2)
+                // Splits at the first colon, so a line without any colon throws.
+                int colon = line.IndexOf(':');
+                if (colon < 0)
                 {
                     throw new SIPMessageException();
                 }
+                string[] parts = new string[] { line.Substring(0, colon).Trim(), line.Substring(colon + 1).TrimStart() };
                 // Names are matched case-insensitively. Unknown headers are printed and dropped,
                 // so they are not written back out.
                 if (_PropertyAccess.TryGetValue(parts[0].ToLower(), out var pa))
@@ -634,8 +640,7 @@ namespace LanteVio.Protocols.SIP
         }
 
         /// <summary>
-        /// Sets Content-Length as a side effect. It counts characters, which matches the byte count
-        /// only for single-byte bodies.
+        /// Sets Content-Length as a side effect. It counts the UTF-8 bytes of the body.
         /// </summary>
         public override string ToString()
         {
@@ -646,13 +651,12 @@ namespace LanteVio.Protocols.SIP
             }
             else
             {
-                this.ContentLength = Body.Length;
+                this.ContentLength = Encoding.UTF8.GetByteCount(Body);
             }
             sb.Append(CommandRaw + NL);
-            // Headers that were read in come first, in their original order. Because the order
-            // list may name a header more than once, a repeated header is written again each time
-            // it appears.
-            foreach (string name in this._PropertyOrder)
+            // Headers that were read in come first, in their original order. The order list may
+            // name a header more than once, so each name is written only at its first place.
+            foreach (string name in this._PropertyOrder.Distinct())
             {
                 if (!_PropertyAccess.TryGetValue(name, out var pa))
                 {
@@ -781,9 +785,9 @@ namespace LanteVio.Protocols.SIP
         public void SendProgress(SIPMessage message, SDPPacket sdp)
         {
             SIPMessage response = _RequestBuilder.BuildResponseTo(message, SIPStatus.SessionProgress);
-            // A reliable provisional response reuses the request's CSeq text as RSeq and requires
+            // A reliable provisional response reuses the request's CSeq number as RSeq and requires
             // 100rel.
-            response.RSeq = response.CSeq;
+            response.RSeq = response.CSeqID.ToString();
             response.Require = "100rel";
             if (sdp != null)
             {
