@@ -29,6 +29,12 @@ namespace LanteVio.Protocols.SIP
             while (true)
             {
                 seperatorPos = FindSeperator();
+                if (seperatorPos == 0)
+                {
+                    // An empty header block, such as a bare CRLFCRLF keep-alive, is skipped.
+                    ConsumeFromBuffer(_Seperator.Length);
+                    continue;
+                }
                 if (seperatorPos != -1)
                     break;
 
@@ -97,8 +103,8 @@ namespace LanteVio.Protocols.SIP
                 data = Encoding.UTF8.GetString(_Buffer, 0, seperatorPos);
                 ConsumeFromBuffer(seperatorPos + _Seperator.Length);
 
-                // An empty header block, such as a bare CRLFCRLF keep-alive, is skipped here; the
-                // async version does not skip it.
+                // An empty header block, such as a bare CRLFCRLF keep-alive, is skipped here, as in
+                // the async version.
                 if (data.Length > 0)
                     break;
             }
