@@ -43,6 +43,7 @@ namespace LanteVio.Protocols.SIP
                     return ConnectionState.Unreachable;
                 }
                 cts.Cancel();
+                await task;
             }
             catch
             {
