@@ -173,6 +173,7 @@ namespace quadaRa.Core.Pages
         protected override void OnChildAdded(Element child)
         {
             base.OnChildAdded(child);
+            MakeSubViewsDependOnThis(child);
         }
 
         /// <summary>
