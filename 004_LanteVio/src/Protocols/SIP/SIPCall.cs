@@ -202,9 +202,9 @@ namespace LanteVio.Protocols.SIP
 		public void SendSessionProgress(SDPPacket sdp)
 		{
 			SIPMessage response = _RequestBuilder.BuildResponseTo(_InviteMessage, SIPStatus.SessionProgress);
-			// Reuses the INVITE's CSeq text as RSeq, and Require 100rel asks the peer to
+			// Reuses the INVITE's CSeq number as RSeq, and Require 100rel asks the peer to
 			// acknowledge this provisional reply.
-			response.RSeq = response.CSeq;
+			response.RSeq = response.CSeqID.ToString();
 			response.Require = "100rel";
 			response.SetSDPBody(sdp);
 
