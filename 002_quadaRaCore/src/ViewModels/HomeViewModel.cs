@@ -580,15 +580,17 @@ namespace quadaRa.Core.ViewModels
 
         private void PeriodicallyCheckConnection()
         {
+            var accountCheck = new SerialDisposable();
+            accountCheck.DependsOn(ViewModelLifeTime);
             Observable.Interval(_variables.ConnectionCheckInterval,
                     Mvx.IoCProvider.Resolve<IKnowAllSchedulers>().TaskPoolScheduler)
                 .AsUnit()
                 .Merge(RefreshCommand.AsUnit())
                 .Do(a =>
                 {
-                    // Every tick starts a new inner subscription tied to the view model's own
-                    // lifetime. The CheckAccountStatus subscription is not kept at all.
-                    _galreRo.ActiveAccounts.SelectMany(_ => _galreRo.GetDoorCallAccount())
+                    // Every tick starts a new inner subscription that replaces the one from the
+                    // previous tick. The CheckAccountStatus subscription is not kept at all.
+                    accountCheck.Disposable = _galreRo.ActiveAccounts.SelectMany(_ => _galreRo.GetDoorCallAccount())
                         .Subscribe(doorCallAccount =>
                         {
                             _galreRo.CheckAccountStatus(doorCallAccount)
@@ -599,9 +601,10 @@ namespace quadaRa.Core.ViewModels
                                         // connect.
                                         IsConnected.Value = status == Online;
                                         ShowOrHideUnlockButton();
-                                    }
+                                    },
+                                    err => { _logger.LogException(err); }
                                 );
-                        }, err => { _logger.LogException(err); }).DependsOn(this);
+                        }, err => { _logger.LogException(err); });
                 })
                 .Subscribe()
                 .DependsOn(ViewModelLifeTime);
