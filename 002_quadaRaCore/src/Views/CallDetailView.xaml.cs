@@ -94,8 +94,8 @@ namespace quadaRa.Core.Views
             _mainPlayerDisposable.Disposable = null;
             VideoView.IsVisible = true;
 
-            // InitPlayer and DependsOn are not shown, so what they tie to the main player slot is
-            // left as it stands; the old slot value was already disposed just above.
+            // The main view's player subscriptions take the main player slot, whose old value was
+            // already disposed just above.
             this.InitPlayer(ViewModel, VideoView).DependsOn(_mainPlayerDisposable);
             _currentPlayer = VideoView;
         }
