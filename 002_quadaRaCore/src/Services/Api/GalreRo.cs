@@ -296,7 +296,7 @@ namespace quadaRa.Core.Services.Api
                             // An explicit port is passed, 5060 when none is stored, so SipLogin's
                             // fallback to a second port never applies on this path.
                             return Observable.Return(SipLogin(account.Domain, account.Username, account.Password,
-                                    account.SipPort ?? 5060, sipUid)
+                                    account.SipPort ?? Constants.DefaultSipPort, sipUid)
                                 .Select(client =>
                                 {
                                     ((Account) account).SipClient = client;
@@ -329,8 +329,8 @@ namespace quadaRa.Core.Services.Api
         {
             string uid = sipUid ?? Guid.NewGuid().ToString();
             // Without a port, 5061 is tried first and 5060 is used as the alternative.
-            int preferredSipPort = sipPort ?? 5061;
-            int alternativeSipPort = 5060;
+            int preferredSipPort = sipPort ?? Constants.SslSipPort;
+            int alternativeSipPort = Constants.DefaultSipPort;
 
             return _sipService.Login(domain.RemovePort().RemoveProtocol(), preferredSipPort, username, password, uid)
                 .Catch((Exception e) =>

@@ -38,7 +38,7 @@ namespace quadaRa.Core.Services.Sip
             // A port of 5061 switches on the last constructor flag, so the transport choice
             // follows the port alone; the password is turned back into a plain string here because
             // the library takes one.
-            _sipClient = new SIPClient(hostname, port, username, password.AsString(), guid, (message, level) => { Log((message, level)); }, SIPEvents.LogLevels.ALL, (IPAddress)null, port == 5061);
+            _sipClient = new SIPClient(hostname, port, username, password.AsString(), guid, (message, level) => { Log((message, level)); }, SIPEvents.LogLevels.ALL, (IPAddress)null, port == Constants.SslSipPort);
             // The status stream is observed on the task pool, so CurrentStatus can change on any
             // thread, never on the library's event thread; the subscription is disposed with this
             // client.

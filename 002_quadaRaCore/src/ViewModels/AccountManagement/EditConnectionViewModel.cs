@@ -64,7 +64,7 @@ namespace quadaRa.Core.ViewModels.AccountManagement
 			CanGoBack.Value = true;
 			ConnectCommand = new ReactiveCommand();
 			Domain = new ReactiveProperty<string>(this, nameof(Domain), string.Empty);
-			SipPort = new ReactiveProperty<int>(this, nameof(SipPort), 5061);
+			SipPort = new ReactiveProperty<int>(this, nameof(SipPort), Constants.SslSipPort);
 			HttpPort = new ReactiveProperty<int>(this, nameof(HttpPort), 5061);
 			Username = new ReactiveProperty<string>(this, nameof(Username), string.Empty);
 			Password = new ReactiveProperty<string>(this, nameof(Password), string.Empty);
@@ -86,7 +86,7 @@ namespace quadaRa.Core.ViewModels.AccountManagement
 			Password.Value = _oldAccount.Password.AsString();
 			// A stored account without a SIP port falls back to 5061, the same as the constructor
 			// default.
-			SipPort.Value = _oldAccount.SipPort ?? 5061;
+			SipPort.Value = _oldAccount.SipPort ?? Constants.SslSipPort;
 			GatewayName.Value = _oldAccount.GatewayName ?? string.Empty;
 
 			Domain

@@ -89,7 +89,7 @@ namespace quadaRa.Core.ViewModels.AccountManagement
                         // the stripped host used for the check.
                         _accountContainer.Domain = DomainConverter.ConvertToDomain(Domain.Value);
                         // A manually entered gateway always gets SIP port 5061.
-                        _accountContainer.SipPort = 5061;
+                        _accountContainer.SipPort = Constants.SslSipPort;
                         await Continue();
                     }
                     else
