@@ -58,7 +58,7 @@ namespace quadaRa.Droid.Services
             // down.
             using (_lock.Lock(timeout: TimeSpan.FromMilliseconds(StartStopTimeout)))
             {
-                StartAudioTrack(8000, _settings.CurrentSettings.CurrentAudioSettings.TalkVolume);
+                StartAudioTrack(Constants.VoipAudioSampleRate, _settings.CurrentSettings.CurrentAudioSettings.TalkVolume);
             }
         }
 
@@ -148,7 +148,7 @@ namespace quadaRa.Droid.Services
                 {
                     // Each block holds 160 mu-law bytes, which is 20 ms at 8 kHz. Decoding yields
                     // 320 bytes of 16-bit PCM.
-                    byte[] audioData = new byte[160];
+                    byte[] audioData = new byte[Constants.AudioPacketDataSize];
                     byte[] decodedData = new byte[audioData.Length * 2];
 
                     while (!handler.IsDisposed)

@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Android.Media;
 using Android.Media.Audiofx;
+using quadaRa.Core;
 using quadaRa.Core.Common;
 using quadaRa.Core.Services;
 using quadaRa.Core.Services.Audio;
@@ -79,7 +80,7 @@ namespace quadaRa.Droid.Services
             using (Locker.Lock(_lock, TimeSpan.FromMilliseconds(StartStopTimeout)))
             {
                 // Records at 8000 Hz, the sample rate the mu-law packets below are built for.
-                StartAudioRecorder(8000, _settingsService.CurrentSettings.CurrentAudioSettings.RecVolume);
+                StartAudioRecorder(Constants.VoipAudioSampleRate, _settingsService.CurrentSettings.CurrentAudioSettings.RecVolume);
             }
         }
 
@@ -123,7 +124,7 @@ namespace quadaRa.Droid.Services
         /// </summary>
         private IObservable<byte[]> OnSampleRecorded()
         {
-            var buffer = new short[160];
+            var buffer = new short[Constants.AudioPacketDataSize];
             return Observable.Create<byte[]>(o =>
             {
                 var tcs = new CancellationDisposable();
@@ -134,7 +135,7 @@ namespace quadaRa.Droid.Services
                         _logger.Log("recording samples");
                         while (!tcs.Token.IsCancellationRequested)
                         {
-                            var result = new byte[160];
+                            var result = new byte[Constants.AudioPacketDataSize];
                             var recordingOffset = 0;
                             // Keeps reading until the packet is full, since a single Read may
                             // return fewer samples than asked for.

@@ -36,7 +36,7 @@ namespace quadaRa.Core.Services.Audio
                 // playback continuous.
                 if ((_data = _getMoreData()) == null || _data.Length == 0)
                 {
-                    _data = new byte[160];
+                    _data = new byte[Constants.AudioPacketDataSize];
                     for (var i = 0; i < _data.Length; i++)
                     {
                         _data[i] = _lastFrame;

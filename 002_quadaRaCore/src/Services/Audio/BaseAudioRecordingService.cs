@@ -17,7 +17,7 @@ namespace quadaRa.Core.Services.Audio
         /// <summary>
         /// 160 bytes of silence, used as the packet sent while the microphone is muted.
         /// </summary>
-        protected readonly byte[] _silence = new byte[160].Select(_ => (byte)255).ToArray();
+        protected readonly byte[] _silence = new byte[Constants.AudioPacketDataSize].Select(_ => Constants.AudioSilenceByte).ToArray();
         protected readonly Subject<byte[]> _packetSubject = new Subject<byte[]>();
         protected readonly ILogger _logger;
         protected IObservable<byte[]> _onNewMulawPacket;

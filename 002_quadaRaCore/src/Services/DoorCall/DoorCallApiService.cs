@@ -133,7 +133,7 @@ namespace quadaRa.Core.Services.DoorCall
                 var protocol = account.Domain.GetProtocol() ??
                                (account.Domain.GetPort() == 80 ? "http" : "https");
                 var cleanDomain = account.Domain.RemoveProtocol().RemovePort();
-                var port = account.Domain.GetPort() ?? (account.Domain.GetProtocol() == "http" ? 80 : 443);
+                var port = account.Domain.GetPort() ?? (account.Domain.GetProtocol() == "http" ? Constants.DefaultApiPort : Constants.SslApiPort);
                 // relativePath is appended verbatim, so it should start with "/".
                 var uri = string.Format(format, protocol, cleanDomain, port) + relativePath;
                 return HttpRequestBytes(account, uri);

@@ -129,7 +129,7 @@ namespace quadaRa.Core.Services.Rtp
             {
                 // Initiate Audio Receive Udp Client
                 _audioReceiver = MvvmCross.Mvx.IoCProvider.Resolve<BufferedRtpReceiverFactory>()(_audioUdpClient, RTPPacket.PayloadType.PCMU_8000kbit,
-                    160);
+                    Constants.AudioPacketDataSize);
 
                 // Tied to _receiveDisposable so the buffered receive loop ends when the client is
                 // disposed.

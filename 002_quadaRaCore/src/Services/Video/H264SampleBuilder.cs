@@ -76,7 +76,7 @@ namespace quadaRa.Core.Services.Video
         /// Holds the Annex B byte stream that has been received but not yet cut into units; access
         /// is guarded by locking this list.
         /// </summary>
-        private readonly List<byte> _buffer = new List<byte>(100 * 1024);
+        private readonly List<byte> _buffer = new List<byte>(100 * Constants.KB);
 
         private ILogger _logger;
         private IH264Depacketizer _depacketizer;

@@ -94,7 +94,7 @@ namespace quadaRa.Core.ViewModels.AccountManagement
 				{
 					// The HTTP port follows the domain: it takes the port from the domain and uses
 					// 443 when there is none or the domain is null.
-					HttpPort.Value = domain?.GetPort() ?? 443;
+					HttpPort.Value = domain?.GetPort() ?? Constants.SslApiPort;
 				})
 				.DependsOn(this);
 

@@ -112,7 +112,7 @@ namespace quadaRa.Core.ViewModels.AccountManagement
         {
             if (await _connectivity.IsRemoteReachable(
                 DomainConverter.ConvertToDomain(domain).RemoveProtocol().RemovePort(),
-                DomainConverter.ConvertToDomain(domain).GetPort() ?? 443))
+                DomainConverter.ConvertToDomain(domain).GetPort() ?? Constants.SslApiPort))
             {
                 return true;
             }
