@@ -30,11 +30,14 @@ namespace quadaRa.Core.Services.Caching
         {
             return Observable.FromAsync(async () =>
             {
-                if (_cache.TryGetValue(key, out var value))
+                using (_cache.Lock(true))
                 {
-                    if (!value.AbsoluteExpiration.HasValue || DateTime.Now <= value.AbsoluteExpiration.Value)
+                    if (_cache.TryGetValue(key, out var value))
                     {
-                        return (T)value.Data;
+                        if (!value.AbsoluteExpiration.HasValue || DateTime.Now <= value.AbsoluteExpiration.Value)
+                        {
+                            return (T)value.Data;
+                        }
                     }
                 }
 
@@ -72,6 +75,7 @@ namespace quadaRa.Core.Services.Caching
         {
             return Observable.Start(() =>
             {
+                using var _ = _cache.Lock(true);
                 if (_cache.TryGetValue(key, out var value))
                 {
                     return value.AbsoluteExpiration.HasValue && DateTime.Now <= value.AbsoluteExpiration.Value
@@ -105,6 +109,7 @@ namespace quadaRa.Core.Services.Caching
                 }
             }, Schedulers.TaskPool).Select(_ =>
             {
+                using var __ = _persistanceCache.Lock(true);
                 if (!hardReload && _persistanceCache.TryGetValue(key, out var value))
                 {
                     // Entries with no expiry are treated as misses and fetched again.
@@ -171,6 +176,7 @@ namespace quadaRa.Core.Services.Caching
                 _persistanceCache[key] = (absoluteExpiration, data);
             }, Schedulers.TaskPool).Select(u =>
             {
+                using var _ = _persistanceCache.Lock(true);
                 SaveCache(_persistanceCache);
                 return u;
             });
@@ -195,6 +201,8 @@ namespace quadaRa.Core.Services.Caching
 
             if (alsoPersisted)
             {
+                // Loaded on first use, as in GetOrFetchObjectPersist.
+                _persistanceCache ??= ReadCache();
                 using var _ = _persistanceCache.Lock(true);
                 // The on-disk copy is reloaded first, so in-memory changes that were never saved
                 // are lost.
