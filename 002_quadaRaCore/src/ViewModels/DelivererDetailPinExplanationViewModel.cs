@@ -79,7 +79,7 @@ namespace quadaRa.Core.ViewModels
             return Observable
                 .FromAsync(async () => await _userDialogs.ConfirmAsync(new ConfirmConfig { Title = Translate("DelivererDetailToPortal"), Message = Translate("DeliveryDetailsToPortalDialogMessage", deliverer.Name), OkText = Translate("OK"), CancelText = Translate("Cancel") }, CancellationToken.None))
                 .WhereIsTrue()
-                .Select(_ => MapShippingProviderNameToUri(deliverer.Name))
+                .Select(_ => MapShippingProviderNameToUri(deliverer.ShippingProviderName))
                 .WhereNotNull()
                 .Do(_ => _clipboardService.SetText(deliverer.DelivererPin))
                 .Do(uri => _uriService.Open(uri))
@@ -118,12 +118,12 @@ namespace quadaRa.Core.ViewModels
         }
 
         /// <summary>
-        /// IsCustom reads ShippingProviderName while the portal lookup uses Name, so a custom
-        /// deliverer whose Name matches a carrier still shares instead of opening a portal.
+        /// IsCustom and the portal lookup both read ShippingProviderName, so a custom deliverer
+        /// shares instead of opening a portal whatever its Name.
         /// </summary>
         public bool IsCustom => _deliverer.ShippingProviderName == "Custom";
 
-        public bool HasUrlToShippingProvider => MapShippingProviderNameToUri(_deliverer.Name) != null;
+        public bool HasUrlToShippingProvider => MapShippingProviderNameToUri(_deliverer.ShippingProviderName) != null;
 
         /// <summary>
         /// Must stay the negation of the OperatorIf predicate in Initialize, otherwise the label

@@ -96,8 +96,7 @@ namespace quadaRa.Core.ViewModels
         public ReactiveProperty<bool> DelivererPinTransmitted { get; }
         public ReactiveProperty<string> CheckText { get; set; }
         /// <summary>
-        /// Compares the provider name, while the portal lookup below is keyed by the deliverer's
-        /// own name.
+        /// Compares the provider name, as the portal lookup below does.
         /// </summary>
         public bool IsCustom => _deliverer.ShippingProviderName == "Custom";
 
@@ -105,7 +104,7 @@ namespace quadaRa.Core.ViewModels
         /// Null when the name matches none of the known carriers or the translated URL is
         /// malformed, and then the button shares the PIN instead.
         /// </summary>
-        public bool HasUrlToShippingProvider => MapShippingProviderNameToUri(_deliverer.Name) != null;
+        public bool HasUrlToShippingProvider => MapShippingProviderNameToUri(_deliverer.ShippingProviderName) != null;
 
         public string GoToDelivererPortalButtonText =>
             (IsCustom || !HasUrlToShippingProvider)
@@ -239,7 +238,7 @@ namespace quadaRa.Core.ViewModels
                 Message = Translate("DeliveryDetailsToPortalDialogMessage", deliverer.Name),
                 OkText = Translate("OK"),
                 CancelText = Translate("Cancel")
-            })).WhereIsTrue().Select(_ => MapShippingProviderNameToUri(deliverer.Name))
+            })).WhereIsTrue().Select(_ => MapShippingProviderNameToUri(deliverer.ShippingProviderName))
                 .WhereNotNull()
                 .Do(_ => _clipboardService.SetText(deliverer.DelivererPin))
                 .Do(uri => _uriService.Open(uri)).AsUnit();

@@ -271,6 +271,21 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job22_ARenamedDelivererOfAKnownCarrierOpensTheCarriersPortal()
+        {
+            using var gateway = new JobGateway();
+            gateway.Device.State.ShippingProviders.Add(new global::IPClient.Model.ShippingProvider { Id = 4, Name = "DHL" });
+            gateway.Device.State.AddDeliverer(4, "Courier at home");
+            var detail = await ShowDeliverer(gateway);
+
+            detail.GoToDelivererPortalCommand.Execute();
+            Assert.True(JobApp.Screen.WaitShown("open: https://www.vendor.example/parcel-portal/dhl"), string.Join("\n", JobApp.Screen.Shown));
+            detail.DelivererPinExplanationCommand.Execute();
+            JobApp.WaitForTop<DelivererDetailPinExplanationViewModel>().GoToDelivererPortalCommand.Execute();
+            Assert.True(Jobs.WaitFor(() => JobApp.Screen.Shown.Count(s => s.StartsWith("open: ")) == 2), "no portal on the explanation");
+        }
+
+        [Fact]
         public async Task Job22_ARenameAndThePinGivenAreSentToTheGatewayOnBack()
         {
             using var gateway = new JobGateway();
