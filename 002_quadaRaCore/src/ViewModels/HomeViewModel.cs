@@ -256,7 +256,14 @@ namespace quadaRa.Core.ViewModels
 
                 OpenDoorCommand
                     .WhereIsTrue()
-                    .SelectMany(_ => _callControlService.OpenDoor())
+                    .SelectMany(_ => _callControlService.OpenDoor()
+                        .Catch<Unit, Exception>(err =>
+                        {
+                            _userDialogs.Toast(ToastConfigUtils.CreateErrorConfig(Translate("ToastTextConnectionError"),
+                                TimeSpan.FromSeconds(1)));
+                            _logger.LogException(err, category: Network);
+                            return Observable.Empty<Unit>();
+                        }))
                     .Schedule(CreateOn.TaskPool, NextOn.TaskPool)
                     .Subscribe(
                         _ => { _logger.Log("door opened", LogLevel.Info, category: Network); },
@@ -425,6 +432,7 @@ namespace quadaRa.Core.ViewModels
             Refresh,
             Thumbnails,
             DeleteCall,
+            DeleteAction,
             Ringing
         }
 
@@ -683,7 +691,7 @@ namespace quadaRa.Core.ViewModels
             _galreRo.GetDoorCallAccount().Subscribe(account =>
             {
                 CanWatchDoor.Value = account.Features.Contains(Feature.DoorSpy);
-            }).DependsOn(ViewModelVisibility);
+            }, err => { _logger.LogException(err); }).DependsOn(ViewModelVisibility);
         }
 
         public override void ViewAppeared()
@@ -769,11 +777,11 @@ namespace quadaRa.Core.ViewModels
 
                     HasAction.Value = orientation.HasLandscape() && SelectedEvent.Value != null;
                     ActionText.Value = Translate("Delete");
-                    // Every orientation change adds another subscription to ActionCommand, so a
-                    // later Action runs DeleteSelectedEvent once per change seen so far.
+                    // Each orientation change replaces the subscription to ActionCommand, so an
+                    // Action runs DeleteSelectedEvent once.
                     ActionCommand
                         .Subscribe(_ => DeleteSelectedEvent())
-                        .DependsOn(this);
+                        .DependsOn(this, Disposables.DeleteAction);
                     RaisePropertyChanged(() => ActionCommand);
                 })
                 .DependsOn(ViewModelLifeTime);
@@ -820,7 +828,7 @@ namespace quadaRa.Core.ViewModels
                             // After the server confirms the delete, a refetch moves the selection
                             // to the next event, because the deleted call is now gone.
                             RefreshCallList(selectNextEventIfSelectedEventDisappeared: true);
-                        })
+                        }, err => { _logger.LogException(err); })
                         .DependsOn(this, Disposables.DeleteCall);
                     break;
                 case NewsItem news:

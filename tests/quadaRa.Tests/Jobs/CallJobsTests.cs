@@ -136,6 +136,22 @@ namespace quadaRa.Tests.Jobs
         }
 
         [Fact]
+        public async Task Job12_AfterAFailedDoorOpenTheNextPressOpensTheDoor()
+        {
+            using var gateway = new JobGateway();
+            var home = await ShowHome(gateway);
+            Assert.True(Jobs.WaitFor(() => home.CanOpenDoor.Value), "no door button");
+
+            gateway.Device.Settings.Offline = "/ipclient/trigger";
+            home.OpenDoorCommand.Execute(true);
+            Assert.True(JobApp.Screen.WaitShown("toast: " + Text("ToastTextConnectionError")), "no error toast");
+            gateway.Device.Settings.Offline = "";
+            home.OpenDoorCommand.Execute(true);
+
+            Assert.True(gateway.Logged("DOOR OPENER triggered by user"), "the second press is ignored");
+        }
+
+        [Fact]
         public async Task Job13_WatchDoorShowsTheCamerasVideoAndEndsTheLiveViewOnBack()
         {
             using var gateway = new JobGateway();
