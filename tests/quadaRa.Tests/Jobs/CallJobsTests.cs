@@ -14,6 +14,7 @@ using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using quadaRa.Core.Common;
 using quadaRa.Core.Services.Api;
+using quadaRa.Core.Services.Audio;
 using quadaRa.Core.Services.Call;
 using quadaRa.Core.Services.Settings;
 using quadaRa.Core.Utils;
@@ -167,12 +168,17 @@ namespace quadaRa.Tests.Jobs
             Assert.True(gateway.Logged("live view ended"), "the live view goes on");
         }
 
-        [Fact]
-        public async Task Job14_AnIncomingDoorCallOpensTheCallPageIsAnsweredWithAudioBothWaysAndHungUp()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // the microphone already records when the call is answered
+        public async Task Job14_AnIncomingDoorCallOpensTheCallPageIsAnsweredWithAudioBothWaysAndHungUp(bool recordingBefore)
         {
             using var gateway = new JobGateway();
             await ShowHome(gateway);
             using var calls = JobApp.Resolve<ICallManager>().Initialize(); // FormsActivity.OnCreate
+            var microphone = JobApp.Resolve<IAudioRecordingService>();
+            using var earlier = recordingBefore ? microphone.OnNewMulawPacket().Subscribe() : null;
+            Assert.True(Jobs.WaitFor(() => microphone.IsRunning == recordingBefore), "recording " + microphone.IsRunning);
 
             gateway.Device.Sip.Ring();
             var call = JobApp.WaitForTop<CallViewModel>();

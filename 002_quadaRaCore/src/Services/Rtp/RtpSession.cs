@@ -95,10 +95,11 @@ namespace quadaRa.Core.Services.Rtp
             if (!hasAudio)
                 return;
 
-            // Polls every 0.5 s until recording runs, subscribing to μ-law packets on each tick;
-            // the serial disposable drops the earlier subscription.
+            // Subscribes to μ-law packets on the first tick, even when recording already runs,
+            // then on each tick every 0.5 s until recording runs; the serial disposable drops the
+            // earlier subscription.
             Observable.Interval(TimeSpan.FromSeconds(0.5), MvvmCross.Mvx.IoCProvider.Resolve<IKnowAllSchedulers>().TaskPoolScheduler)
-                .TakeWhile(_ => !_audioRecordingService.IsRunning)
+                .TakeWhile(tick => tick == 0 || !_audioRecordingService.IsRunning)
                 .Do(_ =>
                     _logger.Log("waiting for Audio Recording to Startup", LogLevel.Debug, category: LogCategory.RTPInfo))
                 .Subscribe(_ =>
