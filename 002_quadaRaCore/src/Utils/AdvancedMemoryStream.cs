@@ -116,6 +116,14 @@ namespace quadaRa.Core.Utils
                     _readIndex = _writeIndex - _maxLength;
                 }
 
+                // Once the bytes in front of the read index reach maxLength, the unread bytes move
+                // to the start, so the inner MemoryStream stays near twice maxLength even when
+                // the reader never drains it.
+                if (_maxLength > 0 && _readIndex >= _maxLength)
+                {
+                    MoveUnreadToStart();
+                }
+
                 // Wakes a ReadByte that is waiting for data.
                 Monitor.Pulse(_stream);
             }
@@ -139,8 +147,21 @@ namespace quadaRa.Core.Utils
                     _readIndex = _writeIndex - _maxLength;
                 }
 
+                if (_maxLength > 0 && _readIndex >= _maxLength)
+                {
+                    MoveUnreadToStart();
+                }
+
                 Monitor.Pulse(_stream);
             }
+        }
+
+        private void MoveUnreadToStart()
+        {
+            var buffer = _stream.GetBuffer();
+            Buffer.BlockCopy(buffer, _readIndex, buffer, 0, _writeIndex - _readIndex);
+            _writeIndex -= _readIndex;
+            _readIndex = 0;
         }
 
         public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
